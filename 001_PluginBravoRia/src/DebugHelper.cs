@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+
+using Windows.UI;
+
+using Plugin.BravoRia.Abstractions;
+
+
+/*
+ * Extensions/Helper functions
+ */
+namespace Plugin.BravoRia
+{
+    internal static class DebugHelper
+    {
+        #region Properties
+        /// <summary>
+        /// Entries are never removed, so every object passed in stays referenced. Keys compare by
+        /// Equals, so equal objects share one id.
+        /// </summary>
+        static Dictionary<System.Object, uint> _dobject = new Dictionary<System.Object, uint>();
+        static uint _gid = 0;
+        #endregion
+
+
+        #region Extensions DebugInfo
+        /// <summary>
+        /// Extensions method of object class to get Identity value
+        /// This method is Extesions 
+        /// 
+        /// Value is valid until application end
+        /// 
+        /// </summary>
+        /// <param name="o"></param>
+        /// <returns></returns>
+        public static string GetId(this System.Object o)
+        {
+            uint id = 0;
+
+            if (_dobject.ContainsKey(o))
+            {
+                id = _dobject[o];
+            }
+            else
+            {
+                // Post-increment: the first object gets 0.
+                id = _gid++;
+                _dobject[o] = id;
+            }
+
+            return id.ToString();
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,1024 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Plugin.BravoRia;
+using Plugin.BravoRia.Abstractions;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Windows.UI.Xaml.Media.Imaging;
+
+namespace Plugin.BravoRia
+{
+    internal partial class MPosDevicePrinterImplementation : MPosControllerPrinter, MPosControllerDevices
+    {
+        public MPosDeviceType DeviceType { get; private set; }
+        public string _ModelName { get; private set; }
+        public string _FirmwareVersion { get; private set; }
+        public string _CodePageName { get; private set; }
+        public int DeviceID { get; private set; }
+
+        public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.MPOSINTERFACE_NONE;
+        public MPosCommandMode CommandMode { get; private set; }
+
+        public bool IsOpen { get; private set; } = false;
+
+        public bool _AsbEnable { get; private set; }
+        public bool _PageModeInOut { get; private set; }
+        public bool _TransactionModeInOut { get; private set; }
+
+        private MPosDeviceDataProcessor _DeviceDataProcessor = new MPosDeviceDataProcessor();
+
+        public string _ConnectionString { get; private set; }
+        public IMPosConnection _MPosConnection { get; private set; }
+
+        private String _DebugId;
+
+        private uint _lastStatus = 0;
+
+        /// <summary>
+        /// Code page used by getEncodedTextData when no font attribute is given.
+        /// </summary>
+        public int _TextEncoding { get; private set; } = ((int)MPosCodePage.MPOSCODEPAGE_1252);
+
+
+        /// <summary>
+        /// _DebugId is assigned after the first log line, so the START line is written with a null
+        /// id.
+        /// </summary>
+        public MPosDevicePrinterImplementation(MPosDeviceType deviceType, int deviceId)
+        {
+            MPosDebug.WriteLine("DevicePrinterImplementation Constructor : START", _DebugId);
+
+            DeviceID = deviceId;
+            DeviceType = deviceType;
+            _DebugId = DebugHelper.GetId(this);
+            MPosDebug.WriteLine("DevicePrinterImplementation Constructor : DeviceID = " + DeviceID, _DebugId);
+            MPosDebug.WriteLine("DevicePrinterImplementation Constructor : DeviceType = " + DeviceType, _DebugId);
+
+            MPosDebug.WriteLine("DevicePrinterImplementation Constructor : END", _DebugId);
+        }
+
+        /// <summary>
+        /// This operation opens a channel to the printer.
+        /// </summary>
+        /// <param name="deviceId">device ID</param>
+        /// <param name="timeout">Specifies the timeout duration when a printer is busy.</param>
+        /// <returns></returns>
+        public async Task<int> openService(uint deviceId = 0, uint timeout = 3)
+        {
+            int ret = (int)MPosResult.MPOS_FAIL;
+            MPosDebug.WriteLine("DevicePrinterImplementation openService : START", _DebugId);
+            MPosDebug.WriteLine("DevicePrinterImplementation openService : InterfaceType = " + InterfaceType, _DebugId);
+            MPosDebug.WriteLine("DevicePrinterImplementation openService : _ConnectionString = " + _ConnectionString, _DebugId);
+
+            // The commands are cleared before any connection attempt, so this happens even when
+            // the open fails.
+            if (_DeviceDataProcessor != null) _DeviceDataProcessor.clearCommands();
+            switch (InterfaceType)
+            {
+                case MPosInterfaceType.MPOSINTERFACE_NONE:
+                    ret = (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+                    MPosDebug.WriteLine("DevicePrinterImplementation openService : END : MPOSINTERFACE_NONE", _DebugId);
+                    break;
+                case MPosInterfaceType.MPOSINTERFACE_ETHERNET:
+                    _MPosConnection = new MPosConnectionEthernetImplementation();
+                    ret = await _MPosConnection.openPort(_ConnectionString, -1);
+                    break;
+                case MPosInterfaceType.MPOSINTERFACE_USB:
+                    _MPosConnection = new MPosConnectionUsbImplementation();
+                    ret = await _MPosConnection.openPort(_ConnectionString, -1);
+                    break;
+                case MPosInterfaceType.MPOSINTERFACE_BLUETOOTH:
+                    _MPosConnection = new MPosConnectionBluetoothImplementation();
+                    ret = await _MPosConnection.openPort(_ConnectionString, -1);
+                    break;
+                case MPosInterfaceType.MPOSINTERFACE_SERIALPORT:
+                    _MPosConnection = new MPosConnectionSerialImplementation();
+                    ret = await _MPosConnection.openPort(_ConnectionString, -1);
+                    break;
+                // selectInterface stores only defined enum values, so this branch is reached only
+                // for a defined member not listed above.
+                default:
+                    ret = (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+                    MPosDebug.WriteLine("DevicePrinterImplementation openService : openPort : default : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
+                    if (_MPosConnection != null)
+                        await _MPosConnection.closePort(0);
+                    _MPosConnection = null;
+                    MPosDebug.WriteLine("DevicePrinterImplementation openService : END : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
+                    break;
+            }
+            // Every non-success result lands here, including MPOS_FAIL_INVALID_PARAMETER for
+            // MPOSINTERFACE_NONE. MPosResult keeps the code for callers and for closeService.
+            if (ret != (int)MPosResult.MPOS_SUCCESS)
+            {
+                MPosResult = (uint)ret;
+                if (_MPosConnection != null)
+                    await _MPosConnection.closePort(0);
+                _MPosConnection = null;
+                MPosDebug.WriteLine("DevicePrinterImplementation openService : END : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
+                return ret;
+            }
+
+            //print An initialization command that is required
+            byte[] initDatas = new byte[] { 0x1b, 0x40 };
+            // Initialization is written right after the port opens and before the status read and
+            // the ASB setting.
+            ret = await _MPosConnection.writePort(initDatas, 0, initDatas.Length);
+            if (ret != (int)MPosResult.MPOS_SUCCESS)
+            {
+                MPosResult = (uint)ret;
+                await _MPosConnection.closePort(0);
+                _MPosConnection = null;
+                return ret;
+            }
+            MPosDebug.WriteLine("DevicePrinterImplementation openService : send set await initial command", _DebugId);
+
+            // The returned status is not checked; IsOpen becomes true once initialization was
+            // written, whatever the status holds.
+            Task<object> backgroundReadingTask = getStatus(timeout, MPosCancelButtonMode.NotUsePaperFeedButton);
+            var status = await backgroundReadingTask as Dictionary<MPosDeviceStatusType, int>;
+            // IsOpen is set before the ASB write, so a failure there returns with IsOpen still
+            // true.
+            this.IsOpen = true;
+
+            //set ASB
+            byte[] asbData = new byte[] { 29, 97, 15 };
+            ret = await _MPosConnection.writePort(asbData, 0, asbData.Length);
+            if (ret != (int)MPosResult.MPOS_SUCCESS)
+            {
+                MPosResult = (uint)ret;
+                await _MPosConnection.closePort(0);
+                _MPosConnection = null;
+                return ret;
+            }
+            // _AsbEnable becomes true only after the ASB write succeeded; closeService and a
+            // failed single-argument open clear it.
+            _AsbEnable = true;
+
+
+            MPosResult = (uint)ret;
+            MPosDebug.WriteLine("DevicePrinterImplementation openService : RESULT : MPOS_SUCCESS", _DebugId);
+            MPosDebug.WriteLine("DevicePrinterImplementation openService : END", _DebugId);
+            return (int)MPosResult.MPOS_SUCCESS;
+        }
+
+        /// <summary>
+        /// This operation opens a channel to the printer.
+        /// </summary>
+        /// <param name="timeout">Specifies the timeout duration when a printer is busy.</param>
+        /// <returns></returns>
+        public async Task<int> openService(uint timeout = 3)
+        {
+            int ret = await openService(0, timeout);
+            if (ret < (int)MPosResult.MPOS_SUCCESS)
+            {
+                if (_MPosConnection != null)
+                    await _MPosConnection.closePort(0);
+                this.IsOpen = false;
+                this._AsbEnable = false;
+                this._PageModeInOut = false;
+                this._TransactionModeInOut = false;
+                this.MPosResult = (uint)ret;
+                return ret;
+            }
+
+            this.MPosResult = (uint)ret;
+            return (int)MPosResult.MPOS_SUCCESS;
+        }
+
+        /// <summary>
+        /// This operation closes the channel to the printer.
+        /// </summary>
+        /// <param name="closeTimeout">Specify the close processing conditions.</param>
+        /// <returns></returns>
+        public async Task<int> closeService(uint closeTimeout = 0)
+        {
+            int ret = (int)MPosResult.MPOS_SUCCESS;
+
+            MPosDebug.WriteLine("DevicePrinterImplementation closeService : START", _DebugId);
+
+            // The initialization command is sent before closing only when OriginalStatus is 1 and
+            // the stored result is one of the printer error codes listed.
+            if (OriginalStatus == 1)
+            {
+                if (MPosResult == (uint)MPosResult.MPOS_E_TIMEOUT
+                    || MPosResult == (uint)MPosResult.MPOS_E_OFF_LINE
+                    || MPosResult == (uint)MPosResult.MPOS_E_COVER_OPEN
+                    || MPosResult == (uint)MPosResult.MPOS_E_HARD_ERROR
+                    || MPosResult == (uint)MPosResult.MPOS_E_ILLEGAL
+                    || MPosResult == (uint)MPosResult.MPOS_E_BUSY
+                    || MPosResult == (uint)MPosResult.MPOS_E_OFF_CANCEL
+                    || MPosResult == (uint)MPosResult.MPOS_E_OK_TIMEOUT)
+                {
+                    //print An initialization command that is required
+                    byte[] initDatas = new byte[] { 0x1b, 0x40 };
+                    ret = await _MPosConnection.writePort(initDatas, 0, initDatas.Length);
+                    if (ret != (int)MPosResult.MPOS_SUCCESS)
+                    {
+                        MPosResult = (uint)ret;
+                        await _MPosConnection.closePort(closeTimeout);
+                        _MPosConnection = null;
+                        return ret;
+                    }
+                    MPosDebug.WriteLine("DevicePrinterImplementation openService : send set await initial command");
+                }
+            }
+
+            // Closing with no connection counts as success.
+            if (_MPosConnection != null)
+                ret = await _MPosConnection.closePort(closeTimeout);
+            else
+                ret = (int)MPosResult.MPOS_SUCCESS;
+
+            // Rela Status Update
+
+            while(OriginalStatus > 0)
+            {
+                Task<object>backgroundReadingTask = getStatus(2000, MPosCancelButtonMode.NotUsePaperFeedButton);
+                var status = await backgroundReadingTask as Dictionary<MPosDeviceStatusType, int>;
+                if (status == null || (int)status[MPosDeviceStatusType.OFFLINE] == (int)MPosOfflineStatus.OFFLINE)
+                    break;
+            }
+            this.IsOpen = false;
+            this._AsbEnable = false;
+            this._PageModeInOut = false;
+            this._TransactionModeInOut = false;
+
+            MPosDebug.WriteLine("DevicePrinterImplementation closeService : CLOSE END" + MPosResult);
+            MPosDebug.WriteLine("DevicePrinterImplementation closeService : END", _DebugId);
+
+            // MPosResult keeps the closePort result, but the method always returns MPOS_SUCCESS.
+            this.MPosResult = (uint)ret;
+            return (int)MPosResult.MPOS_SUCCESS;
+        }
+
+        /// <summary>
+        /// Only stores the interface and address; nothing is opened until openService. Values
+        /// outside MPosInterfaceType are rejected and leave the previous selection unchanged. The
+        /// address is stored as given, without checks.
+        /// </summary>
+        public int selectInterface(int interfaceType, string address)
+        {
+            MPosDebug.WriteLine("PrinterImplementation selectInterface : START", _DebugId);
+            MPosDebug.WriteLine("PrinterImplementation selectInterface : interfaceType = " + interfaceType, _DebugId);
+            MPosDebug.WriteLine("PrinterImplementation selectInterface : address = " + address, _DebugId);
+
+            if (Enum.GetValues(typeof(MPosInterfaceType)).Cast<int>().Any(x => x == interfaceType))
+            {
+                InterfaceType = (MPosInterfaceType)interfaceType;
+                _ConnectionString = address;
+                MPosDebug.WriteLine("PrinterImplementation selectInterface : END", _DebugId);
+                return (int)MPosResult.MPOS_SUCCESS;
+            }
+
+            MPosDebug.WriteLine("PrinterImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
+            MPosDebug.WriteLine("PrinterImplementation selectInterface : END", _DebugId);
+            return (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+        }
+        
+        /// <summary>
+        /// Values outside MPosCommandMode are rejected and leave the current mode unchanged.
+        /// </summary>
+        public int selectCommandMode(int commandMode)
+        {
+            MPosDebug.WriteLine("PrinterImplementation selectCommandMode : START", _DebugId);
+            MPosDebug.WriteLine("PrinterImplementation selectCommandMode : commandMode = " + commandMode, _DebugId);
+
+            if (Enum.GetValues(typeof(MPosCommandMode)).Cast<int>().Any(x => x == commandMode))
+            {
+                CommandMode = (MPosCommandMode)commandMode;
+                MPosDebug.WriteLine("PrinterImplementation selectCommandMode : END", _DebugId);
+                return (int)MPosResult.MPOS_SUCCESS;
+            }
+
+            MPosDebug.WriteLine("PrinterImplementation selectCommandMode : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
+            MPosDebug.WriteLine("PrinterImplementation selectCommandMode : END", _DebugId);
+            return (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+        }
+
+        public bool isOpen()
+        {
+            return IsOpen;
+        }
+
+        /// <summary>
+        /// This operation stores the specified byte string in the device-specific output buffer as device-specific raw data.
+        /// </summary>
+        /// <param name="data">The array of the unsigned 8-bit integer type.</param>
+        /// <returns></returns>
+        public async Task<int> directIO(Byte[] data)
+        {
+            MPosDebug.WriteLine("PrinterImplementation directIO : START", _DebugId);
+            int ret = (int)MPosResult.MPOS_FAIL;
+
+            if (data == null || data.Length <= 0)
+            {
+                MPosDebug.WriteLine("PrinterImplementation directIO : END : FAIL_INVALID_PARAMETER", _DebugId);
+                return (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+            }
+
+            if (_MPosConnection == null)
+            {
+                MPosDebug.WriteLine("PrinterImplementation directIO : END : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
+                return (int)MPosResult.MPOS_FAIL;
+            }
+            ret = await this._MPosConnection.writePort(data, 0, data.Length);
+
+            if (ret != (int)MPosResult.MPOS_SUCCESS)
+            {
+                MPosDebug.WriteLine("PrinterImplementation directIO : END : FAIL : ret = " + ret, _DebugId);
+                return ret;
+            }
+            MPosDebug.WriteLine("PrinterImplementation directIO : END : MPOS_SUCCESS", _DebugId);
+            return (int)MPosResult.MPOS_SUCCESS;
+        }
+
+        /// <summary>
+        /// Parses one inline formatting code at the start of data and returns its command bytes,
+        /// removing the consumed code from data through ref. When nothing matches it returns null
+        /// and data is unchanged. Empty data returns null.
+        /// </summary>
+        private byte[] getEscapeCharCmd(ref string data)
+        {
+            MPosDebug.WriteLine("PrinterImplementation getEscapeCharCmd : data = " + data + ", length = " + data.Length, _DebugId);
+
+            //Logical paper travel
+            if (data.Length >= 2 && char.IsDigit(data[0]))
+            {
+                // data[0] is a digit, so the first digit run starts at index 0; "12lFabc" gives
+                // LFval "12", LFcnt "lF", data "abc" and twelve LF bytes.
+                string LFval = Regex.Match(data, @"\d+").Value;
+                string LFcnt;
+                if (LFval.Length + 2 <= data.Length)
+                {
+                    LFcnt = data.Substring(LFval.Length, 2);
+                    if (LFcnt == "lF")
+                    {
+                        data = data.Substring(LFval.Length + 2, data.Length - (LFval.Length + 2));
+                        // A digit run above int.MaxValue makes Int32.Parse throw
+                        // OverflowException.
+                        byte[] tmpStr = new byte[Int32.Parse(LFval)];
+                        for (int i = 0; i < tmpStr.Length; i++)
+                        {
+                            tmpStr[i] = 10; //LF
+                        }
+
+                        return tmpStr;
+                    }
+                    //Page length
+                    else if (LFcnt == "fP")
+                    {
+                        data = data.Substring(LFval.Length + 2, data.Length - (LFval.Length + 2));
+                        return new byte[] { 0x1d, 0x56, 0x42, 0x00 };
+                    }
+                    //Font type
+                    else if (LFcnt == "fT")
+                    {
+                        data = data.Substring(LFval.Length + 2, data.Length - (LFval.Length + 2));
+                        switch (Int32.Parse(LFval))
+                        {
+                            case 0:
+                                return new byte[] { 0x08, 0x4d, 0x00, 0x41 };
+                            case 1:
+                                return new byte[] { 0x08, 0x4d, 0x00, 0x42 };
+                            case 2:
+                                return new byte[] { 0x08, 0x4d, 0x00, 0x43 };
+                            default:
+                                return new byte[] { 0x08, 0x4d, 0x00, 0x41 };
+                        }
+                    }
+                    //Font size
+                    else if (LFcnt == "hC")
+                    {
+                        data = data.Substring(LFval.Length + 2, data.Length - (LFval.Length + 2));
+                        switch (Int32.Parse(LFval))
+                        {
+                            case 1:
+                                return new byte[] { 0x1d, 0x21, 0x00 };
+                            case 2:
+                                return new byte[] { 0x1d, 0x21, 0x10 };
+                            case 3:
+                                return new byte[] { 0x1d, 0x21, 0x20 };
+                            case 4:
+                                return new byte[] { 0x1d, 0x21, 0x30 };
+                            case 5:
+                                return new byte[] { 0x1d, 0x21, 0x40 };
+                            case 6:
+                                return new byte[] { 0x1d, 0x21, 0x50 };
+                            case 7:
+                                return new byte[] { 0x1d, 0x21, 0x60 };
+                            case 8:
+                                return new byte[] { 0x1d, 0x21, 0x70 };
+                            default:
+                                return new byte[] { 0x1d, 0x21, 0x00 };
+                        }
+                    }
+                    //Vertical direction enlargement
+                    else if (LFcnt == "vC")
+                    {
+                        data = data.Substring(LFval.Length + 2, data.Length - (LFval.Length + 2));
+                        switch (Int32.Parse(LFval))
+                        {
+                            case 1:
+                                return new byte[] { 0x1d, 0x21, 0x00 };
+                            case 2:
+                                return new byte[] { 0x1d, 0x21, 0x01 };
+                            case 3:
+                                return new byte[] { 0x1d, 0x21, 0x02 };
+                            case 4:
+                                return new byte[] { 0x1d, 0x21, 0x03 };
+                            case 5:
+                                return new byte[] { 0x1d, 0x21, 0x04 };
+                            case 6:
+                                return new byte[] { 0x1d, 0x21, 0x05 };
+                            case 7:
+                                return new byte[] { 0x1d, 0x21, 0x06 };
+                            case 8:
+                                return new byte[] { 0x1d, 0x21, 0x07 };
+                            default:
+                                return new byte[] { 0x1d, 0x21, 0x00 };
+                        }
+                    }
+                    //Underline
+                    else if (LFcnt == "uC")
+                    {
+                        data = data.Substring(LFval.Length + 2, data.Length - (LFval.Length + 2));
+                        switch (Int32.Parse(LFval))
+                        {
+                            case 1:
+                                return new byte[] { 0x1b, 0x2d, 0x01 };
+                            case 2:
+                                return new byte[] { 0x1b, 0x2d, 0x02 };
+                            default:
+                                return new byte[] { 0x1b, 0x2d, 0x01 };
+                        }
+                    }
+                }
+
+                //Page cutout and speed
+                if (LFval.Length + 1 <= data.Length)
+                {
+                    LFcnt = data.Substring(LFval.Length, 1);
+                    //Page cutout
+                    if (LFcnt == "P")
+                    {
+                        data = data.Substring(LFval.Length + 1, data.Length - (LFval.Length + 1));
+                        return new byte[] { 0x1d, 0x56, 0x31 };
+                    }
+                    //Character pitch
+                    else if (LFcnt == "C")
+                    {
+                        data = data.Substring(LFval.Length + 1, data.Length - (LFval.Length + 1));
+                        switch (Int32.Parse(LFval))
+                        {
+                            case 1:
+                                return new byte[] { 0x1d, 0x21, 0x00 };
+                            case 2:
+                                return new byte[] { 0x1d, 0x21, 0x10 };
+                            case 3:
+                                return new byte[] { 0x1d, 0x21, 0x01 };
+                            case 4:
+                                return new byte[] { 0x1d, 0x21, 0x11 };
+                            default:
+                                return new byte[] { 0x1d, 0x21, 0x00 };
+                        }
+                    }
+                }
+            }
+
+            //Vertical direction 90? turn
+            if (data.Substring(0, data.Length >= 4 ? 4 : data.Length).CompareTo("!rvC") == 0)
+            {
+                data = (data.Length == 4) ? "" : data.Substring(4, data.Length - 4);
+                return new byte[] { 0x1d, 0x42, 0x00 };
+            }
+            //Inverted
+            else if (data.Substring(0, data.Length >= 3 ? 3 : data.Length).CompareTo("!uC") == 0)
+            {
+                data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
+                return new byte[] { 0x1b, 0x2d, 0x00 };
+            }
+            //Emphasis
+            else if (data.Substring(0, data.Length >= 3 ? 3 : data.Length).CompareTo("!bC") == 0)
+            {
+                data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
+                return new byte[] { 0x1b, 0x45, 0x00 };
+            }
+            //Vertical direction 90? turn
+            else if (data.Substring(0, data.Length >= 3 ? 3 : data.Length).CompareTo("rvC") == 0)
+            {
+                data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
+                return new byte[] { 0x1d, 0x42, 0x01 };
+            }
+            //Alignment is Left
+            else if (data.Substring(0, data.Length >= 2 ? 2 : data.Length).CompareTo("lA") == 0)
+            {
+                data = (data.Length == 2) ? "" : data.Substring(2, data.Length - 2);
+                return new byte[] { 0x1b, 0x61, 0x00 };
+            }
+            //Alignment is Center
+            else if (data.Substring(0, data.Length >= 2 ? 2 : data.Length).CompareTo("cA") == 0)
+            {
+                data = (data.Length == 2) ? "" : data.Substring(2, data.Length - 2);
+                return new byte[] { 0x1b, 0x61, 0x01 };
+            }
+            //Alignment is Right
+            else if (data.Substring(0, data.Length >= 2 ? 2 : data.Length).CompareTo("rA") == 0)
+            {
+                data = (data.Length == 2) ? "" : data.Substring(2, data.Length - 2);
+                return new byte[] { 0x1b, 0x61, 0x02 };
+            }
+            //Emphasis
+            else if (data.Substring(0, data.Length >= 2 ? 2 : data.Length).CompareTo("bC") == 0)
+            {
+                data = (data.Length == 2) ? "" : data.Substring(2, data.Length - 2);
+                return new byte[] { 0x1b, 0x45, 0x01 };
+            }
+            // Font size normal
+            else if (data.Substring(0, data.Length >= 1 ? 1 : data.Length).CompareTo("N") == 0)
+            {
+                data = (data.Length == 1) ? "" : data.Substring(1, data.Length - 1);
+                return new byte[] { 0x08, 0x4d, 0x00, 0x41,     // font = A
+                                    0x1b, 0x61, 0x00,           // alignment = left
+                                    0x1b, 0x45, 0x00,           // no-emphasis
+                                    0x1d, 0x42, 0x00,           // no-inverted
+                                    0x1b, 0x2d, 0x00,           // no-underline
+                                    0x1d, 0x21, 0x00 };
+            }
+
+            MPosDebug.WriteLine("PrinterImplementation getEscapeCharCmd : NO MATCH", _DebugId);
+            //If the command has not been decided
+            return null;
+        }
+    
+        /// <summary>
+        /// When data is "{C" followed by digits and has an even total length, two digits are packed
+        /// per byte after the "{C" prefix; otherwise data is returned as plain ASCII bytes. Data
+        /// shorter than 2 characters makes Substring throw ArgumentOutOfRangeException.
+        /// </summary>
+        private byte[] getCode128SubsetData(String data, byte[] attributeCmd)
+        {
+            int codeValue = 0;
+            int parsedCodeLength = 2;
+            byte[] query = null;
+            byte[] result = null;
+
+            // The int.TryParse gate means a digit string too large for int takes the plain ASCII
+            // path instead of being packed.
+            if (data.Substring(0, 2).CompareTo("{C") == 0 && int.TryParse(data.Substring(2, data.Length - 2), out codeValue) == true && data.Length % 2 == 0)
+            {
+                query = Encoding.ASCII.GetBytes(data);
+                result = new byte[query.Length / 2 + 1];
+                System.Buffer.BlockCopy(query, 0, result, 0, 2);
+
+                for (int i = 2; i < data.Length; i += 2)
+                {
+                    // Each digit pair packs into one byte; for example '1','2' gives 49*10-480 +
+                    // 50-48 = 12, so "{C1234" becomes '{','C',12,34 and the result is 4 bytes long
+                    // (6/2+1).
+                    codeValue = query[i] * 10 - 48 * 10;
+                    codeValue += query[i + 1] - 48;
+                    result[parsedCodeLength++] = (byte)codeValue;
+                }
+                MPosDebug.WriteLine("PrinterImplementation getCode128SubsetData : parsedCodeData.Length = " + result.Length);
+                attributeCmd[18] = (byte)result.Length;
+            }
+            else
+            {
+                result = Encoding.ASCII.GetBytes(data);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Builds six 3-byte commands in a fixed order: alignment, font type, bold, underline,
+        /// inverted and size. A null attribute returns null. Font type and underline values not
+        /// listed leave their byte at 0.
+        /// </summary>
+        private byte[] getFontAttributeCommand(MPosFontAttribute attribute)
+        {
+            if (attribute == null)
+            {
+                return null;
+            }
+            byte[] fontAttributeCmd = new byte[18] { 0x1b, 0x61, 0x00,   //Alignment
+                                                     0x1b, 0x4d, 0x00,   //Font type
+                                                     0x1b, 0x45, 0x00,   //bold
+                                                     0x1b, 0x2d, 0x00,   //Underline
+                                                     0x1d, 0x42, 0x00,   //Inverted
+                                                     0x1d, 0x21, 0x00 }; //Width or height
+
+            switch (attribute.Alignment)
+            {
+                case MPosAlignment.LEFT:
+                    fontAttributeCmd[2] = (byte)0x00;
+                    break;
+                case MPosAlignment.CENTER:
+                    fontAttributeCmd[2] = (byte)0x01;
+                    break;
+                case MPosAlignment.RIGHT:
+                    fontAttributeCmd[2] = (byte)0x02;
+                    break;
+                default:
+                    fontAttributeCmd[0] = 0x00;
+                    fontAttributeCmd[1] = 0x00;
+                    break;
+            }
+
+            switch (attribute.FontType)
+            {
+                case MPosFontType.TYPE_A:
+                    fontAttributeCmd[5] = (byte)0x00;
+                    break;
+                case MPosFontType.TYPE_B:
+                    fontAttributeCmd[5] = (byte)0x01;
+                    break;
+                case MPosFontType.TYPE_C:
+                    fontAttributeCmd[5] = (byte)0x02;
+                    break;
+            }
+
+
+            if (attribute.Bold)
+            {
+                fontAttributeCmd[8] = (byte)0x01;
+            }
+
+            switch (attribute.Underline)
+            {
+                case MPosFontUnderline.NORMAL:
+                    fontAttributeCmd[11] = (byte)0x01;
+                    break;
+                case MPosFontUnderline.THICK:
+                    fontAttributeCmd[11] = (byte)0x02;
+                    break;
+            }
+
+            if (attribute.Reverse)
+            {
+                fontAttributeCmd[14] = (byte)0x01;
+            }
+
+            // Width and Height are OR'ed into one size byte, so their values must use separate
+            // bits; overlapping bits would merge into a different size.
+            fontAttributeCmd[17] = (byte)(Convert.ToInt32(attribute.Width) | Convert.ToInt32(attribute.Height));
+
+            return fontAttributeCmd;
+        }
+
+        /// <summary>
+        /// Returns a 3-byte character table command, or null when the value is not supported or is
+        /// one of the multi-byte East Asian pages listed below.
+        /// </summary>
+        private byte[] getCharactersetCmd(int characterset)
+        {
+            MPosDebug.WriteLine("PrinterImplementation getCharactersetCmd : START", _DebugId);
+            MPosDebug.WriteLine("PrinterImplementation getCharactersetCmd : characterset = " + characterset, _DebugId);
+            bool isSupported = Enum.GetValues(typeof(MPosCodePage)).Cast<int>().Any(x => x == characterset);
+            isSupported |= Enum.GetValues(typeof(MPosEastAsiaCodePage)).Cast<int>().Any(x => x == characterset);
+            //user defined code page
+            if (characterset >= 0 && characterset <= 100)
+            {
+                isSupported = true;
+            }
+
+            if (!isSupported)
+            {
+                MPosDebug.WriteLine("PrinterImplementation getCharactersetCmd : END", _DebugId);
+                return null;
+            }
+
+            byte[] ret = new byte[3] { 0x1b, 0x74, 0x00 };
+
+            switch (characterset)
+            {
+                case ((int)MPosCodePage.MPOSCODEPAGE_437):
+                    ret[2] = (byte)0;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_932):
+                    ret[2] = (byte)1;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_850):
+                    ret[2] = (byte)2;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_860):
+                    ret[2] = (byte)3;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_863):
+                    ret[2] = (byte)4;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_865):
+                    ret[2] = (byte)5;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_1252):
+                    ret[2] = (byte)16;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_866):
+                    ret[2] = (byte)17;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_852):
+                    ret[2] = (byte)18;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_858):
+                    ret[2] = (byte)19;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_862):
+                    ret[2] = (byte)21;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_864):
+                    ret[2] = (byte)22;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_874):
+                    ret[2] = (byte)23;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_1253):
+                    ret[2] = (byte)24;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_1254):
+                    ret[2] = (byte)25;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_1257):
+                    ret[2] = (byte)26;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_WCP1252):
+                    ret[2] = (byte)27;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_WCP866):
+                    ret[2] = (byte)27;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_1251):
+                    ret[2] = (byte)28;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_737):
+                    ret[2] = (byte)29;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_775):
+                    ret[2] = (byte)30;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_WPC775):
+                    ret[2] = (byte)31;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_1255):
+                    ret[2] = (byte)33;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_WPC855):
+                    ret[2] = (byte)34;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_WPC857):
+                    ret[2] = (byte)35;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_855):
+                    ret[2] = (byte)36;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_857):
+                    ret[2] = (byte)37;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_928):
+                    ret[2] = (byte)38;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_WPC772):
+                    ret[2] = (byte)39;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_1256):
+                    ret[2] = (byte)40;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_1258):
+                    ret[2] = (byte)41;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_WPC773):
+                    ret[2] = (byte)42;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_1250):
+                    ret[2] = (byte)47;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_WPC856):
+                    ret[2] = (byte)48;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_WCP864):
+                    ret[2] = (byte)49;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_DEVANAGARI):
+                    ret[2] = (byte)50;
+                    break;
+                case ((int)MPosCodePage.MPOSCODEPAGE_VIETNAMESE):
+                    ret[2] = (byte)51;
+                    break;
+                default:
+                    // Any other accepted value is written as (byte)characterset, keeping only its
+                    // low 8 bits.
+                    ret[2] = (byte)characterset;
+                    break;
+            }
+
+            // This switch runs after the first and overrides it: Shift-JIS maps to table 1, and
+            // the listed multi-byte pages return null, so their text is sent without a table
+            // command.
+            switch (characterset)
+            {
+                case ((int)MPosEastAsiaCodePage.MPOSCODEPAGE_SHIFT_JIS):
+                    ret[2] = (byte)1;
+                    break;
+                case ((int)MPosEastAsiaCodePage.MPOSCODEPAGE_GB18030):
+                case ((int)MPosEastAsiaCodePage.MPOSCODEPAGE_KSC):
+                case ((int)MPosEastAsiaCodePage.MPOSCODEPAGE_BIG5):
+                case ((int)MPosEastAsiaCodePage.MPOSCODEPAGE_GB2312):
+                    ret = null;
+                    break;
+            }
+
+            if (ret != null)
+            {
+                MPosDebug.WriteLine("PrinterImplementation getCharactersetCmd : command[2] = " + ret[2], _DebugId);
+            }
+            MPosDebug.WriteLine("PrinterImplementation getCharactersetCmd : END", _DebugId);
+            return ret;
+        }
+
+        /// <summary>
+        /// Encodes text in the selected code page and prefixes the table-select command when one
+        /// exists. Empty text returns null; with no attribute, _TextEncoding is used.
+        /// </summary>
+        private byte[] getEncodedTextData(String data, MPosFontAttribute attribute = null)
+        {
+            byte[] dataByte = null;
+            int codePage = 0;
+
+            if (data.Length <= 0)
+            {
+                return null;
+            }
+
+            // The code page provider must be registered before any GetEncoding call below; without
+            // it .NET 5 cannot supply pages such as 437, 874 or 1252.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
+            byte[] commandByte = null;
+            if (attribute == null)
+            {
+                codePage = _TextEncoding;
+            }
+            else
+            {
+                codePage = attribute.CodePage;
+            }
+            commandByte = getCharactersetCmd(codePage);
+
+            switch (codePage)
+            {
+                // For these pages the text is replaced by a fixed message encoded in 437, while
+                // the table command for the selected page is still prefixed.
+                case (int)MPosCodePage.MPOSCODEPAGE_WPC773:
+                case (int)MPosCodePage.MPOSCODEPAGE_864:
+                case (int)MPosCodePage.MPOSCODEPAGE_1256:
+                    dataByte = Encoding.GetEncoding((int)MPosCodePage.MPOSCODEPAGE_437).GetBytes("NOT SUPPORTED CODEPAGE");
+                    break;
+                case (int)MPosCodePage.MPOSCODEPAGE_WCP1252:
+                case (int)MPosCodePage.MPOSCODEPAGE_WCP866:
+                    dataByte = MPosCharacterEncoder.getFarsiEncodingData(data, (MPosCodePage)codePage);
+                    break;
+                // All of these pages encode the text with Windows code page 874, whatever table
+                // the command selects.
+                case (int)MPosCodePage.MPOSCODEPAGE_874:
+                case (int)MPosCodePage.MPOSCODEPAGE_WPC775:
+                case (int)MPosCodePage.MPOSCODEPAGE_WPC855:
+                case (int)MPosCodePage.MPOSCODEPAGE_WPC857:
+                case (int)MPosCodePage.MPOSCODEPAGE_WPC772:
+                    dataByte = Encoding.GetEncoding(874).GetBytes(data);
+                    break;
+                case (int)MPosCodePage.MPOSCODEPAGE_WCP864:
+                case (int)MPosCodePage.MPOSCODEPAGE_DEVANAGARI:
+                case (int)MPosCodePage.MPOSCODEPAGE_VIETNAMESE:
+                    dataByte = MPosCharacterEncoder.getVietnamEncodingData(data, (MPosCodePage)codePage);
+                    break;
+                default:
+                    // Raw table numbers accepted by getCharactersetCmd also reach here and are
+                    // looked up as .NET code page numbers; a number with no matching encoding
+                    // makes GetEncoding throw.
+                    dataByte = Encoding.GetEncoding(codePage).GetBytes(data);
+                    break;
+            }
+
+            if (commandByte != null)
+            {
+                byte[] result = new byte[commandByte.Length + dataByte.Length];
+                System.Buffer.BlockCopy(commandByte, 0, result, 0, commandByte.Length);
+                System.Buffer.BlockCopy(dataByte, 0, result, commandByte.Length, dataByte.Length);
+                return result;
+            }
+            else
+            {
+                return dataByte;
+            }
+        }
+
+        /// <summary>
+        /// Converts the bitmap to grey, resizes it to a width that is a multiple of 8, resizes
+        /// again to the requested width, thresholds it to monochrome, optionally dithers it, and
+        /// packs it into printer bytes. Height is capped at 0x7ff (2047) at each resize.
+        /// </summary>
+        private async Task<byte[]> getPrintImageData(WriteableBitmap wb, int width, int alignment, int brightness, bool isDithering = true, bool isCompress = true)
+        {
+            MPosDebug.WriteLine("PrinterImplementation getPrintImageData : START");
+            if (wb == null)
+            {
+                MPosDebug.WriteLine("PrinterImplementation getPrintImageData : END : data == null");
+                return null;
+            }
+
+            // Width upper limit
+            int limitWidth = 0;
+            // Source width is capped at 256 before maxWidth; a 300x600 image gives limitWidth 256,
+            // ratio 2, maxWidth 256 and maxHeight 512.
+            if ((limitWidth = wb.PixelWidth) > 256)
+            {
+                limitWidth = 256;
+            }
+            double imageRatio = (double)wb.PixelHeight / wb.PixelWidth;
+
+            int maxColors = 256; // Bitmap format RGBA8888
+            quantization quantizedBMP = new quantization();
+            // A new CancellationToken() can never be cancelled, so each step here runs to
+            // completion.
+            CancellationToken token = new CancellationToken();
+            await quantizedBMP.convertToGrey(wb, maxColors, token);
+
+            int maxWidth = (limitWidth / 8) * 8;
+            int maxHeight = (int)(maxWidth * imageRatio);
+            if (maxHeight > 0x7ff)
+            {
+                maxHeight = 0x7ff;
+            }
+
+            int adjustWidth;
+            int adjustHeight;
+            // Rounds the source width up to the next multiple of 8, so 300 becomes 304 and 256
+            // stays 256.
+            if ((int)(wb.PixelWidth % 8) > 0)
+            {
+                adjustWidth = (((int)(wb.PixelWidth / 8)) * 8) + 8;
+            }
+            else
+            {
+                adjustWidth = (int)(wb.PixelWidth / 8) * 8;
+            }
+            // For the 300x600 example, adjustWidth 304 is not below maxWidth 256, so the first
+            // resize targets 304x512.
+            adjustHeight = (adjustWidth < maxWidth) ? adjustWidth * imageRatio > 0x7ff ? 0x7ff : (int)(adjustWidth * imageRatio) : maxHeight;
+
+            // Resizing
+            ImageEditor ie = new ImageEditor(quantizedBMP);
+            Windows.Foundation.Size size = new Windows.Foundation.Size(adjustWidth, adjustHeight);
+            CancellationToken token2 = new CancellationToken();
+            WriteableBitmap quantizedBMP2 = await ie.resizeAsync(size, token2);
+
+            // Fiting adjustWidth
+            int bitmapWidth = (int)(width / 8) * 8;
+            double bitmapHeight = quantizedBMP2.PixelHeight * ((double)bitmapWidth / (double)quantizedBMP2.PixelWidth);
+
+            if (bitmapHeight > 0x7ff)
+            {
+                bitmapHeight = 0x7ff;
+            }
+
+            Windows.Foundation.Size size2 = new Windows.Foundation.Size((int)bitmapWidth, (int)bitmapHeight);
+            CancellationToken token3 = new CancellationToken();
+            WriteableBitmap quantizedBMP3 = await ie.resizeAsync(size2, token3);
+
+            await ie.initialize(quantizedBMP3).monochromeAsync(70);
+            WriteableBitmap monochromeBMP = ie.getWriteableBitmap();
+
+            // Dithering uses both the thresholded image and the resized grey image; with dithering
+            // off, the thresholded image is packed as is.
+            if (isDithering)
+            {
+                ScatterMatrix scatterMatrix = new ScatterMatrix();
+                error_diffusion errorDiffusionBMP = new error_diffusion();
+
+                CancellationToken token4 = new CancellationToken();
+                await errorDiffusionBMP.dithering(monochromeBMP, quantizedBMP3, scatterMatrix, token4);
+                monochromeBMP = errorDiffusionBMP.getMonochromeImage();
+            }
+
+            // Compress image
+            byte[] imageData = null;
+            bitmap_data data_temp = new bitmap_data();
+            CancellationToken token5 = new CancellationToken();
+            // isCompress chooses between the compressed and the plain packing of the same
+            // monochrome image.
+            if (isCompress)
+            {
+                imageData = await data_temp.convertImageToDataCompressAsync(monochromeBMP, token5);
+            }
+            else
+            {
+                imageData = await data_temp.convertImageToDataAsync(monochromeBMP, token5);
+            }
+
+            MPosDebug.WriteLine("PrinterImplementation getPrintImageData : END");
+            return imageData;
+        }
+    }
+}
