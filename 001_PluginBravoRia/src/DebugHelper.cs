@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Windows.UI;
 
 using Plugin.BravoRia.Abstractions;
 

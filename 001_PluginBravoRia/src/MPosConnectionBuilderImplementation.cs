@@ -77,6 +77,7 @@ namespace Plugin.BravoRia
             IMPosConnection connection = null;
             switch (connectionType)
             {
+                case MPosInterfaceType.NETWORK:
                 case MPosInterfaceType.Bluetooth:
                 case MPosInterfaceType.BLE:
                 case MPosInterfaceType.USB:

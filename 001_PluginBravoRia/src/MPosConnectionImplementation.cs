@@ -9,6 +9,8 @@ using System.Threading.Tasks;
 using Windows.Networking;
 using Windows.Networking.Sockets;
 using Windows.Storage.Streams;
+// Windows.Storage.Streams has a Buffer too; the code means System.Buffer.
+using Buffer = System.Buffer;
 
 namespace Plugin.BravoRia
 {

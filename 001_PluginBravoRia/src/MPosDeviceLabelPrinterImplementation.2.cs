@@ -33,6 +33,7 @@ namespace Plugin.BravoRia
                 _MPosConnection.addDataReadEvent(onDataReadEvent);
                 _MPosConnection.addDisconnectedEvent(onDisconnectedEvent);
                 _MPosConnection.addConnectedEvent(onConnectedEvent);
+                _MPosConnection.addStatusUpdateEvent(onStatusUpdateEvent);
 
                 if (await _MPosConnection.openAsync(DeviceType, timeout))
                 {
@@ -147,7 +148,7 @@ namespace Plugin.BravoRia
             if (100 < brightness) brightness = 100;
             if (brightness < 0) brightness = 0;
 
-            return await async_DrawImageWithFile(filePath, startPosX, startPosY, width, brightness, isDithering, isCompress);
+            return await async_DrawImageWithFile(filePath, brightness, startPosX, startPosY, width, isCompress, isDithering);
         }
         public async Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width, int brightness = 50, bool isDithering = true, bool isCompress = true)
         {
@@ -161,7 +162,7 @@ namespace Plugin.BravoRia
             if (100 < brightness) brightness = 100;
             if (brightness < 0) brightness = 0;
 
-            return await async_DrawBase64ImageString(base64String, xPos, yPos, width, brightness, isDithering, isCompress);
+            return await drawImageWithBase64(brightness, xPos, yPos, width, isCompress, base64String, isDithering);
         }
         /// <summary>
         /// The default option 'B' and thickness 2 are passed on as they are. Their meaning is left
@@ -174,7 +175,7 @@ namespace Plugin.BravoRia
             {
                 return errorcode;
             }
-            return await async_DrawBlock(startPosX, startPosY, endPosX, endPosY, option, thickness);
+            return await drawBlock(option, startPosX, startPosY, endPosX, endPosY, thickness);
         }
         /// <summary>
         /// Arguments are passed through without range checks. Only the connection state is checked
@@ -196,7 +197,7 @@ namespace Plugin.BravoRia
             {
                 return errorcode;
             }
-            return await async_DrawBarcodeMaxiCode(data, xPos, yPos, mode);
+            return await drawBarcodeMaxiCode(mode, data, xPos, yPos);
         }
         public async Task<int> drawBarcodePDF417(string data, int xPos, int yPos, int maximumRowCount, int maximumColumnCount, int errorCorrectionLevel, int dataCompressionMethod, bool hri, int barcodeOriginPoint, int moduleWidth, int barHeight, int rotation)
         {
@@ -205,7 +206,7 @@ namespace Plugin.BravoRia
             {
                 return errorcode;
             }
-            return await async_DrawBarcodePDF417(data, xPos, yPos, maximumRowCount, maximumColumnCount, errorCorrectionLevel, dataCompressionMethod, hri, barcodeOriginPoint, moduleWidth, barHeight, rotation);
+            return await drawBarcodePDF417(errorCorrectionLevel, dataCompressionMethod, barcodeOriginPoint, rotation, data, xPos, yPos, hri, moduleWidth, barHeight, maximumRowCount, maximumColumnCount);
         }
         public async Task<int> drawBarcodeQRCode(string data, int xPos, int yPos, int size, int model, int errorCorrectionLevel, int rotation)
         {
@@ -214,7 +215,7 @@ namespace Plugin.BravoRia
             {
                 return errorcode;
             }
-            return await async_DrawBarcodeQRCode(data, xPos, yPos, size, model, errorCorrectionLevel, rotation);
+            return await drawBarcodeQrCode(model, errorCorrectionLevel, rotation, data, xPos, yPos, size);
         }
         public async Task<int> drawBarcodeDataMatrix(string data, int xPos, int yPos, int size, bool reverse, int rotation)
         {
@@ -223,7 +224,7 @@ namespace Plugin.BravoRia
             {
                 return errorcode;
             }
-            return await async_DrawBarcodeDataMatrix(data, xPos, yPos, size, reverse, rotation);
+            return await drawBarcodeDataMatrix(rotation, data, xPos, yPos, size, reverse);
         }
         public async Task<int> drawBarcodeAztec(string data, int xPos, int yPos, int size, bool extendedChannel, int errorCorrectionLevel, bool menuSymbol, int numberOfSymbols, string optionalID, int rotation)
         {
@@ -232,7 +233,7 @@ namespace Plugin.BravoRia
             {
                 return errorcode;
             }
-            return await async_DrawBarcodeAztec(data, xPos, yPos, size, extendedChannel, errorCorrectionLevel, menuSymbol, numberOfSymbols, optionalID, rotation);
+            return await drawBarcodeAztec(rotation, data, xPos, yPos, size, extendedChannel, errorCorrectionLevel, menuSymbol, numberOfSymbols, optionalID);
         }
         public async Task<int> drawBarcodeCode49(string data, int xPos, int yPos, int widthNarrow, int widthWide, int height, int hri, int startingMode, int rotation)
         {
@@ -250,7 +251,7 @@ namespace Plugin.BravoRia
             {
                 return errorcode;
             }
-            return await async_DrawBarcodeCodaBlock(data, xPos, yPos, widthNarrow, widthWide, height, securityLevel, numberOfCharactersPerRow, mode, numberOfRowToEncode);
+            return await drawBarcodeCodaBlock(mode, data, xPos, yPos, widthNarrow, widthWide, height, securityLevel, numberOfCharactersPerRow, numberOfRowToEncode);
         }
         public async Task<int> drawBarcodeMicroPDF(string data, int xPos, int yPos, int moduleWidth, int moduleHeight, int mode, int rotation)
         {
@@ -259,7 +260,7 @@ namespace Plugin.BravoRia
             {
                 return errorcode;
             }
-            return await async_DrawBarcodeMicroPDF(data, xPos, yPos, moduleWidth, moduleHeight, mode, rotation);
+            return await drawBarcodeMicroPDF(rotation, data, xPos, yPos, moduleWidth, moduleHeight, mode);
         }
         public async Task<int> drawBarcodeIMB(string data, int xPos, int yPos, bool hri, int rotation)
         {
@@ -268,7 +269,7 @@ namespace Plugin.BravoRia
             {
                 return errorcode;
             }
-            return await async_DrawBarcodeIMB(data, xPos, yPos, hri, rotation);
+            return await drawBarcodeIMB(rotation, data, xPos, yPos, hri);
         }
         public async Task<int> drawBarcodeMSI(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, int checkDigitSelection, bool printCheckDigit, int hri, int rotation)
         {
@@ -313,7 +314,7 @@ namespace Plugin.BravoRia
             {
                 return errorcode;
             }
-            return await async_DrawTextVectorFont(data, xPos, yPos, fontSelection, fontWidth, fontHeight, rightSpace, rotation, reverse, bold, italic, rightToLeft, alignment);
+            return await drawTextVectorFont(fontSelection, rotation, alignment, data, xPos, yPos, fontWidth, fontHeight, rightSpace, reverse, bold, italic, rightToLeft);
         }
         public async Task<int> drawTextDeviceFont(string data, int xPos, int yPos, char fontSelection, int fontWidth, int fontHeight, int rightSpace, int rotation, bool reverse, bool bold, bool rightToLeft, int alignment)
         {

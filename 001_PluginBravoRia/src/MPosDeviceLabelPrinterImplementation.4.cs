@@ -51,7 +51,7 @@ namespace Plugin.BravoRia
             }
 
             // Every command in this class is ASCII text ended by CR LF.
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"), doAsync:true);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"));
 
             MPosDebug.WriteLine("PrinterImplementation setAutoCutter : written bytes = " + writtenBytes);
             MPosDebug.WriteLine("PrinterImplementation setAutoCutter : END");
@@ -102,7 +102,7 @@ namespace Plugin.BravoRia
             writeData += sizeSelection + ",";
             writeData += multiplier.ToString();
 
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"), doAsync:true);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"));
 
             MPosDebug.WriteLine("PrinterImplementation drawCircle : written bytes = " + writtenBytes);
             MPosDebug.WriteLine("PrinterImplementation drawCircle : END");
@@ -143,7 +143,7 @@ namespace Plugin.BravoRia
                 writeData += "-" + cuttingPosition.ToString();
             }
 
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"), doAsync:true);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"));
 
             MPosDebug.WriteLine("PrinterImplementation setCuttingPosition : written bytes = " + writtenBytes);
             MPosDebug.WriteLine("PrinterImplementation setCuttingPosition : END");
@@ -183,7 +183,7 @@ namespace Plugin.BravoRia
                 writeData += "-" + offset.ToString();
             }
 
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"), doAsync:true);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"));
 
             MPosDebug.WriteLine("PrinterImplementation setOffset : written bytes = " + writtenBytes);
             MPosDebug.WriteLine("PrinterImplementation setOffset : END");
@@ -218,7 +218,7 @@ namespace Plugin.BravoRia
             // The character itself, not its numeric code, is appended to the command text.
             string writeData = "SO" + orientation;
 
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"), doAsync:true);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"));
 
             MPosDebug.WriteLine("PrinterImplementation setOrientation : written bytes = " + writtenBytes);
             MPosDebug.WriteLine("PrinterImplementation setOrientation : END");
@@ -247,7 +247,7 @@ namespace Plugin.BravoRia
             string writeData = "SD";
             writeData += density.ToString();
 
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"), doAsync:true);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"));
 
             MPosDebug.WriteLine("PrinterImplementation setDensity : written bytes = " + writtenBytes);
             MPosDebug.WriteLine("PrinterImplementation setDensity : END");
@@ -275,7 +275,7 @@ namespace Plugin.BravoRia
             string writeData = "SS";
             writeData += speed.ToString();
 
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"), doAsync:true);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"));
 
             MPosDebug.WriteLine("PrinterImplementation setSpeed : written bytes = " + writtenBytes);
             MPosDebug.WriteLine("PrinterImplementation setSpeed : END");
@@ -309,7 +309,7 @@ namespace Plugin.BravoRia
                 writeData += "0";
             }
 
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"), doAsync:true);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(writeData + "\r\n"));
 
             MPosDebug.WriteLine("PrinterImplementation setBufferMode : written bytes = " + writtenBytes);
             MPosDebug.WriteLine("PrinterImplementation setBufferMode : END");

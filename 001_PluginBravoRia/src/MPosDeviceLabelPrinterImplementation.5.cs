@@ -14,13 +14,13 @@ namespace Plugin.BravoRia
     /// raster label commands and writes them to the open connection, returning a POSPrinterResult
     /// code as int.
     /// </summary>
-    internal class MPosDeviceLabelPrinterImplementation: MPosControllerLabelPrinter, MPosControllerDevices
+    internal partial class MPosDeviceLabelPrinterImplementation: MPosControllerLabelPrinter, MPosControllerDevices
     {
         //
         // IMPLEMENTATION
         //
 
-        internal async Task<int> drawImage (object bitmapSrc, int brightness, int startPosX, int startPosY , int width , bool isCompress, bool isDithering)
+        internal async Task<int> async_DrawImage (object bitmapSrc, int brightness, int startPosX, int startPosY , int width , bool isCompress, bool isDithering)
         {
             int result = (int)POSPrinterResult.ERR_FAILURE; 
             try 
@@ -190,7 +190,7 @@ namespace Plugin.BravoRia
             }
         }
 
-        internal async Task<int> drawImageFile (string filePath , int brightness, int startPosX, int startPosY , int width , bool isCompress, bool isDithering)
+        internal async Task<int> async_DrawImageWithFile (string filePath , int brightness, int startPosX, int startPosY , int width , bool isCompress, bool isDithering)
         {
             int result = (int)POSPrinterResult.ERR_FAILURE; 
             try 

@@ -13,7 +13,7 @@ namespace Plugin.BravoRia
         /// if the device is not open, 1004 for a rotation outside MPosLabelRotation, and 1000 if
         /// nothing was written.
         /// </summary>
-        async Task<int> MPosControllerLabelPrinter.drawBarcodeDataMatrix(int rotation, string data, int xPos, int yPos, int size, bool reverse)
+        async Task<int> drawBarcodeDataMatrix(int rotation, string data, int xPos, int yPos, int size, bool reverse)
         {
             int ret = 0;
 
@@ -111,7 +111,7 @@ namespace Plugin.BravoRia
         /// <summary>
         /// Builds one Aztec "B2 ... A" line. Same return codes as drawBarcodeDataMatrix.
         /// </summary>
-        async Task<int> MPosControllerLabelPrinter.drawBarcodeAztec(int rotation, string data, int xPos, int yPos, int size, bool extendedChannel, int errorCorrectionLevel, bool menuSymbol, int numberOfSymbols, string optionalID)
+        async Task<int> drawBarcodeAztec(int rotation, string data, int xPos, int yPos, int size, bool extendedChannel, int errorCorrectionLevel, bool menuSymbol, int numberOfSymbols, string optionalID)
         {
             int ret = 0;
 
@@ -233,7 +233,7 @@ namespace Plugin.BravoRia
         /// Builds one Codablock "B2 ... C" line. Unlike the other methods, it takes no rotation,
         /// and mode is the value that is validated.
         /// </summary>
-        async Task<int> MPosControllerLabelPrinter.drawBarcodeCodaBlock(char mode, string data, int xPos, int yPos, int widthNarrow, int widthWide, int height, bool securityLevel, int numberOfCharactersPerRow, int numberOfRowToEncode)
+        async Task<int> drawBarcodeCodaBlock(char mode, string data, int xPos, int yPos, int widthNarrow, int widthWide, int height, bool securityLevel, int numberOfCharactersPerRow, int numberOfRowToEncode)
         {
             int ret = 0;
 
@@ -373,7 +373,7 @@ namespace Plugin.BravoRia
         /// <summary>
         /// Builds one MicroPDF "B2 ... B" line. Same return codes as drawBarcodeDataMatrix.
         /// </summary>
-        async Task<int> MPosControllerLabelPrinter.drawBarcodeMicroPDF(int rotation, string data, int xPos, int yPos, int moduleWidth, int moduleHeight, int mode)
+        async Task<int> drawBarcodeMicroPDF(int rotation, string data, int xPos, int yPos, int moduleWidth, int moduleHeight, int mode)
         {
             int ret = 0;
 
@@ -475,7 +475,7 @@ namespace Plugin.BravoRia
         /// Builds one Intelligent Mail line. It uses the "B3" prefix instead of "B2" and has no
         /// size parameter.
         /// </summary>
-        async Task<int> MPosControllerLabelPrinter.drawBarcodeIMB(int rotation, string data, int xPos, int yPos, bool hri)
+        async Task<int> drawBarcodeIMB(int rotation, string data, int xPos, int yPos, bool hri)
         {
             int ret = 0;
 

@@ -43,88 +43,6 @@ namespace Plugin.BravoRia
             DeviceType = deviceType;
             _DebugId = DebugHelper.GetId(this);
         }
-        public async Task<int> openService(uint deviceId = 0, uint timeout = 5)
-        {
-            MPosDebug.WriteLine("openService : START");
-
-            MPosDebug.WriteLine("openService : DeviceType = " + DeviceType);
-            MPosDebug.WriteLine("openService : DeviceID = " + deviceId);
-            MPosDebug.WriteLine("openService : Timeout = " + timeout);
-
-            // A second open returns FailOpened before the driver manager is asked to search again,
-            // so the existing connection is kept.
-            if (IsOpen == true)
-            {
-                MPosDebug.WriteLine("openService : END");
-                return (int)MPosStatus.FailOpened;
-            }
-
-             // This overload keeps the currently loaded driver. deviceId and timeout are only
-             // logged and do not affect the search.
-             CyroviaLabelPrinter printer = await MPOSDriverManager.findLabelPrinter(CommandMode, InterfaceType, _ConnectionString, unloadCurrentDriver: false);
-
-            if (printer != null)
-            {
-                MPosDebug.WriteLine("openService : Connection Success");
-                IsOpen = true;
-            }
-            else
-            {
-                // On failure the driver manager is told to close this instance, so no half-built
-                // driver state remains. The return code is FailClose, not a failure-to-open
-                // status.
-                MPosDebug.WriteLine("openService : Connection Failed");
-                await MPOSDriverManager.closeService(this);
-                MPosDebug.WriteLine("openService : END");
-                return (int)MPosStatus.FailClose;
-            }
-            // The model name is a fixed string. The firmware version is read from the driver only
-            // after a successful connection, so both hold their previous values until the first
-            // successful open.
-            _ModelName = "RP Series";
-            _FirmwareVersion = GetDriver().getFirmwareVersion();
-            MPosDebug.WriteLine("openService : END");
-            return (int)MPosStatus.Success;
-        }
-
-        public async Task<int> openService(uint timeout = 5)
-        {
-            MPosDebug.WriteLine("openService : START");
-
-            MPosDebug.WriteLine("openService : DeviceType = " + DeviceType);
-            MPosDebug.WriteLine("openService : Timeout = " + timeout);
-
-            if (IsOpen == true)
-            {
-                MPosDebug.WriteLine("openService : END");
-                return (int)MPosStatus.FailOpened;
-            }
-
-            CyroviaLabelPrinter printer = null;
-
-            // Unlike the other overload, this one uses the driver manager's default for unloading
-            // the current driver. timeout is only logged.
-            printer = await MPOSDriverManager.findLabelPrinter(CommandMode, InterfaceType, _ConnectionString);
-
-            if (printer != null)
-            {
-                MPosDebug.WriteLine("openService : Connection Success");
-                IsOpen = true;
-            }
-            else
-            {
-                MPosDebug.WriteLine("openService : Connection Failed");
-                await MPOSDriverManager.closeService(this);
-                MPosDebug.WriteLine("openService : END");
-                return (int)MPosStatus.FailClose;
-            }
-            _ModelName = "RP Series";
-            _FirmwareVersion = GetDriver().getFirmwareVersion();
-            MPosDebug.WriteLine("openService : END");
-            return (int)MPosStatus.Success;
-
-        }
-
         public async Task<int> closeService(uint closeTimeout = 0)
         {
             MPosDebug.WriteLine("closeService : START");
@@ -141,16 +59,21 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("independentImplementation : END");
                 return (int)MPosStatus.FailClose;
             }
-            // Pending data is flushed first, while the driver is still loaded. IsOpen is cleared
-            // only after the driver manager has closed, so a failed close leaves the instance
-            // still marked open.
-            _DeviceDataProcessor.flushData();
+            // In the gateway mode the shared link stays open while other devices use it.
+            if (CommandMode == MPosCommandMode.ALWAYS_ONLINE)
+            {
+                MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
+            }
 
-            // Turn off's and Device specific actions
-            closeDevice();
+            _DeviceDataProcessor.clearDataStream();
 
             // close
-            await MPOSDriverManager.closeService(this);
+            _MPosConnection.removeDataReadEvent(onDataReadEvent);
+            _MPosConnection.removeStatusUpdateEvent(onStatusUpdateEvent);
+            _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+            _MPosConnection.removeConnectedEvent(onConnectedEvent);
+            await _MPosConnection.closeAsync(closeTimeout);
+            _MPosConnection = null;
 
             IsOpen = false;
             
@@ -232,13 +155,15 @@ namespace Plugin.BravoRia
 
         public async Task<int> printRawData(byte[] data)
         {
-            return await Task.Run(() =>
+            var errorcode = checkConnection();
+            if (MPosConst.MPOS_SUCCESS != errorcode)
             {
-                // Null or empty data is rejected before the driver is reached. The driver call
-                // runs on the thread pool because Print blocks.
-                if (data == null || data.Length == 0) return (int)MPosStatus.FailInvalidParameter;
-                return GetDriver().Print(data);
-            });
+                return errorcode;
+            }
+            // Null or empty data is rejected before the printer is reached.
+            if (data == null || data.Length == 0) return (int)MPosStatus.FailInvalidParameter;
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, data, true, true, 3000);
+            return (writtenBytes > 0) ? (int)MPosStatus.Success : MPosFunctionResult.FAIL_PRINT;
         }
 
 
@@ -316,13 +241,12 @@ namespace Plugin.BravoRia
         private async void onConnectedEvent()
         {
             MPosDebug.WriteLine("LabelPrinterImplementation onConnectedEvent");
-            // Task.FromResult wraps an already-finished call, so open() runs synchronously on the
-            // caller's thread. Because the method is async void, an exception from open() cannot
-            // be caught by the event source.
-            IsOpen = await Task.FromResult(GetDriver().open());
+            // Task.FromResult wraps an already-finished check, so it runs synchronously on the
+            // caller's thread: the device counts as open again once its link is back.
+            IsOpen = await Task.FromResult(_MPosConnection != null && _MPosConnection.isConnected());
             if (!IsOpen)
             {
-                TPHLogger.logEvent("LabelPrinterImplementation onConnectedEvent: Failed to reopen the port!", TPHLogger.EVENT_ERROR);
+                MPosDebug.WriteLine("LabelPrinterImplementation onConnectedEvent: Failed to reopen the port!");
             }
         }
 
@@ -341,24 +265,86 @@ namespace Plugin.BravoRia
             if (CommandMode == MPosCommandMode.Normal && deviceId != DeviceID) return;
 
             _DeviceDataProcessor.writeData(data);
+            onDataReadEvent(data);
+        }
+
+        /// <summary>
+        /// Raises statusUpdateEvent with the automatic status the printer sent, read the same way
+        /// as the POS printer reads it.
+        /// </summary>
+        private void onStatusUpdateEvent(int deviceId, byte[] data)
+        {
+            if (data == null) return;
+            if (CommandMode == MPosCommandMode.Normal && deviceId != DeviceID) return;
+
+            _statusUpdateEvent?.Invoke(MPosDevicePrinterImplementation.interpreteStatusData(data));
+        }
+
+        /// <summary>
+        /// The draw calls and the calls below share this check: the device must be open and hold
+        /// its connection.
+        /// </summary>
+        private int checkConnection()
+        {
+            if (!IsOpen || _MPosConnection == null)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation checkConnection : MPOS_FAIL_NO_OPEN");
+                return MPosResult.MPOS_FAIL_NO_OPEN;
+            }
+            return MPosConst.MPOS_SUCCESS;
+        }
+
+        /// <summary>
+        /// Sends an information query and returns the printer's reply line without its CR LF, or
+        /// null when no reply came. In the gateway mode the query is wrapped the way
+        /// getFirmwareVersion wraps it.
+        /// </summary>
+        private async Task<byte[]> queryPrinter(string szCmd)
+        {
+            byte[] cmds = Encoding.ASCII.GetBytes(szCmd);
+            if (this.CommandMode == MPosCommandMode.BGATE)
+            {
+                cmds = MPosByteArrayHelper.concat(MPosBgateCmdBuilder.getReadModeCmd((uint)this.DeviceID, BgateDeviceReadMode.ASYNC),
+                                                  MPosBgateCmdBuilder.addMPosHeaderData((uint)this.DeviceID, cmds));
+            }
+
+            if (cmds.Length != await this._MPosConnection.writeAsync(DeviceID, cmds, false, false, 3000))
+            {
+                return null;
+            }
+            return await this._DeviceDataProcessor.getDataFromMemoryStream(new byte[] { 0x0D, 0x0A }, 1500);
         }
 
         #region LabelPrinter Implementation
         public async Task<int> printBuffer(int numberOfCopies)
         {
-            return  await Task.Run(() =>
+            var errorcode = checkConnection();
+            if (MPosConst.MPOS_SUCCESS != errorcode)
             {
-                // numberOfCopies is passed to the driver unchecked. The driver's return value is
-                // returned as the status unchanged.
-                return GetDriver().LabelPrinter.Print(numberOfCopies);
-            });
+                return errorcode;
+            }
+            // numberOfCopies is passed to the printer unchecked, in the print command "P<n>".
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes("P" + numberOfCopies + "\r\n"), true, true, 3000);
+            return (writtenBytes > 0) ? (int)MPosStatus.Success : MPosFunctionResult.FAIL_PRINT;
         }
+        /// <summary>
+        /// Asks the printer for its status: 0 is normal, 1 cover open, 2 paper empty (OR'ed).
+        /// A closed device gives its error code, and no reply gives MPOS_FAIL.
+        /// </summary>
         public async Task<uint> checkPrinterStatus()
         {
-            return await Task.Run(() =>
+            var errorcode = checkConnection();
+            if (MPosConst.MPOS_SUCCESS != errorcode)
             {
-                return GetDriver().LabelPrinter.CheckPrinterStatus();
-            });
+                return (uint)errorcode;
+            }
+            byte[] reply = await queryPrinter("CB@^PS\r\n");
+            uint status;
+            if (reply == null || !uint.TryParse(Encoding.ASCII.GetString(reply), out status))
+            {
+                return MPosResult.MPOS_FAIL;
+            }
+            return status;
         }
         /// <summary>
         /// Builds "CS&lt;charset&gt;,&lt;index&gt;\r\n". For example, international set 3 with
@@ -451,44 +437,26 @@ namespace Plugin.BravoRia
         #region LabelPrinterErrorsConfigurationFunctions
         public async Task<int> getModelName(Action<string> modelDelegate)
         {
-            // The callback is invoked through Task.Factory.StartNew, so it may run off the
-            // caller's thread. It receives null if no open has succeeded yet.
-            return await Task.Factory.StartNew(() =>
+            MPosDebug.WriteLine("LabelPrinterImplementation getModelName : START");
+            var errorcode = checkConnection();
+            if (MPosConst.MPOS_SUCCESS != errorcode)
             {
-                MPosDebug.WriteLine("LabelPrinterImplementation getModelName : START");
-                MPosDebug.WriteLine("LabelPrinterImplementation getModelName : " + _ModelName);
-                modelDelegate(_ModelName);
-                MPosDebug.WriteLine("LabelPrinterImplementation getModelName : END");
-                return (int)MPosStatus.Success;
-            });
+                return errorcode;
+            }
+            // The model name is asked from the printer; no reply leaves _ModelName as it was and
+            // reports FAIL_PRINT without calling the delegate.
+            byte[] reply = await queryPrinter("CB@^PI1\r\n^PI0\r\n");
+            if (reply == null)
+            {
+                return MPosFunctionResult.FAIL_PRINT;
+            }
+            _ModelName = Encoding.ASCII.GetString(reply);
+            MPosDebug.WriteLine("LabelPrinterImplementation getModelName : " + _ModelName);
+            modelDelegate?.Invoke(_ModelName);
+            MPosDebug.WriteLine("LabelPrinterImplementation getModelName : END");
+            return (int)MPosStatus.Success;
         }
 
-        public async Task<int> getFirmwareVersion(Action<string> versionDelegate)
-        {
-            // As with the model name, the callback may run off the caller's thread and receives
-            // null before the first successful open.
-            return await Task.Factory.StartNew(() =>
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : START");
-                MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : " + _FirmwareVersion);
-                versionDelegate(_FirmwareVersion);
-                MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : END");
-                return (int)MPosStatus.Success;
-            });
-        }
-        #endregion
-
-        #region LabelPrinterTransactionControlFunctions
-        /// <summary>
-        /// Transactions are not supported. The call still forces TransactionModeInOut to the Out
-        /// value and always returns FailInvalidType, whatever mode was requested.
-        /// </summary>
-        public async Task<int> setTransaction(int transactionMode)
-        {
-            MPosDebug.WriteLine("setTransaction : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
-        }
         #endregion
 
         #region LabelPrinterSetting
@@ -521,35 +489,32 @@ namespace Plugin.BravoRia
         }
 
         /// <summary>
-        /// Like every unsupported setter below, this call only resets TransactionModeInOut to the
-        /// Out value and returns FailInvalidType. The arguments are ignored.
+        /// Sends the character set select command that getCharSetSelectCommand builds; charset is
+        /// the code page. On success the text and vector-font commands use the new sets.
         /// </summary>
         public async Task<int> setCharacterset(int charset, int internationalCharset)
         {
-            MPosDebug.WriteLine("setCharacterset : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
-        }
-
-        public async Task<int> setPrintingType(char printingType)
-        {
-            MPosDebug.WriteLine("setPrintingType : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
-        }
-
-        public async Task<int> setMargin(int horizontalMargin, int verticalMargin)
-        {
-            MPosDebug.WriteLine("setMargin : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
-        }
-
-        public async Task<int> setBackFeedOption(bool bEnable, int stepQuantity = 0)
-        {
-            MPosDebug.WriteLine("setBackFeedOption : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
+            MPosDebug.WriteLine("setCharacterset : START");
+            var errorcode = checkConnection();
+            if (MPosConst.MPOS_SUCCESS != errorcode)
+            {
+                return errorcode;
+            }
+            // A code page the printer has no table for gives an empty command.
+            string cmd = getCharSetSelectCommand(internationalCharset, charset);
+            if (cmd.Length == 0)
+            {
+                return (int)MPosStatus.FailInvalidParameter;
+            }
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(cmd), true, true, 3000);
+            if (writtenBytes <= 0)
+            {
+                return MPosFunctionResult.FAIL_PRINT;
+            }
+            ICS = (MPosICS)internationalCharset;
+            CodePage = (MPosLabelCodePage)charset;
+            MPosDebug.WriteLine("setCharacterset : END");
+            return (int)MPosStatus.Success;
         }
 
         public async Task<int> setLength(int labelLength, int gapLength, char mediaType, int offsetLength)
@@ -557,83 +522,6 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("setLength : Not Applicable");
             TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
             return (int)MPosStatus.FailInvalidType;
-        }
-
-        public async Task<int> setWidth(int labelWidth)
-        {
-            MPosDebug.WriteLine("setWidth : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
-        }
-
-        public async Task<int> setBufferMode(bool doubleBufferEnable)
-        {
-            MPosDebug.WriteLine("setBufferMode : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
-        }
-
-        public async Task<int> setSpeed(int speed)
-        {
-            MPosDebug.WriteLine("setSpeed : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
-        }
-
-        public async Task<int> setDensity(int density)
-        {
-            MPosDebug.WriteLine("setDensity : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
-        }
-
-        public async Task<int> setOrientation(char orientation)
-        {
-            MPosDebug.WriteLine("setOrientation : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
-        }
-
-        public async Task<int> setOffset(int offset)
-        {
-            MPosDebug.WriteLine("setOffset : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
-        }
-
-        public async Task<int> setCuttingPosition(int cuttingPosition)
-        {
-            MPosDebug.WriteLine("setCuttingPosition : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
-        }
-
-        public async Task<int> setAutoCutter(bool enable, int period = 1)
-        {
-            MPosDebug.WriteLine("setAutoCutter : Not Applicable");
-            TransactionModeInOut = Convert.ToBoolean(MPosTransaction.Out);
-            return (int)MPosStatus.FailInvalidType;
-        }
-
-        public async Task<int> drawCircle(int startPosX, int startPosY, int sizeSelection, int multiplier)
-        {
-            MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : START");
-            MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : startPosX = " + startPosX);
-            MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : startPosY = " + startPosY);
-            MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : sizeSelection = " + sizeSelection);
-            MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : multiplier = " + multiplier);
-
-            return await Task.Factory.StartNew(() =>
-            {
-                // Only a driver result of -4 is reported as an invalid parameter. Every other
-                // driver result, including other negative values, is reported as Success.
-                if (GetDriver().LabelPrinter.DrawCircle(startPosX, startPosY, sizeSelection, multiplier) == -4)
-                {
-                    return (int)MPosStatus.FailInvalidParameter;
-                }
-                MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : END");
-                return (int)MPosStatus.Success;
-            });
         }
 
         public async Task<int> drawImage(object bitmapSrc, int startPosX, int startPosY, int width, int brightness = 50, bool isDithering = true, bool isCompress = true)
@@ -646,22 +534,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("LabelPrinterImplementation drawImage : isDithering = " + isDithering);
             MPosDebug.WriteLine("LabelPrinterImplementation drawImage : isCompress = " + isCompress);
 
-            // A source that is not an IBitmap becomes null here and is still handed to the driver.
-            IBitmap btmTemp = (bitmapSrc as IBitmap);
-
-            return await Task.Factory.StartNew(() =>
-            {
-
-                // Only -4 from the driver maps to FailInvalidParameter. All other results are
-                // reported as Success.
-                if (GetDriver().LabelPrinter.DrawImage(btmTemp, startPosX, startPosY, width, brightness, isDithering, isCompress) == -4)
-                {
-                    return (int)MPosStatus.FailInvalidParameter;
-                }
-
-                MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
-                return (int)MPosStatus.Success;
-            });
+            return await async_DrawImage(bitmapSrc, brightness, startPosX, startPosY, width, isCompress, isDithering);
         }
 
         #endregion

@@ -105,7 +105,7 @@ namespace Plugin.BravoRia
         /// Needs at least three bytes; a shorter array throws IndexOutOfRangeException. Flags are
         /// ORed, so several can be set at once. Example: {0x20, 0x01, 0x04} gives 1 | 64 = 65.
         /// </summary>
-        private uint interpreteStatusData(byte[] statusBufferArray)
+        internal static uint interpreteStatusData(byte[] statusBufferArray)
         {
             uint status = 0;
 
@@ -181,6 +181,7 @@ namespace Plugin.BravoRia
                     return;
 
             _DeviceDataProcessor.writeData(data);
+            fireDataEvent(data);
         }
 
         // Sets the text encoding .

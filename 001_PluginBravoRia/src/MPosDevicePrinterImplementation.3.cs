@@ -18,7 +18,7 @@ namespace Plugin.BravoRia
     {
         #region override
 
-        async public override Task<int> openService(uint deviceId, uint timeout = 10000)
+        async public Task<int> openService(uint deviceId, uint timeout = 10000)
         {
             MPosDebug.WriteLine("PrinterImplementation openService : START", _DebugId);
             MPosDebug.WriteLine("PrinterImplementation openService : deviceId = " + deviceId
@@ -108,6 +108,10 @@ namespace Plugin.BravoRia
             }
             else
             {
+                // Automatic status back, without which statusUpdateEvent never fires.
+                byte[] asbData = new byte[] { 29, 97, 15 };
+                await _MPosConnection.writeAsync(DeviceID, asbData, false, true, 3000);
+                _AsbEnable = true;
                 rCode = MPosResult.MPOS_SUCCESS;
             }
             // Record Id
@@ -120,7 +124,7 @@ namespace Plugin.BravoRia
             return rCode;
         }
 
-        async public override Task<int> openService(uint timeout = 10000)
+        async public Task<int> openService(uint timeout = 10000)
         {
             if (IsOpen)
             {
@@ -132,7 +136,7 @@ namespace Plugin.BravoRia
             return await openService((uint)DeviceID, timeout);
         }
 
-        async public override Task<int> closeService(uint closeTimeout)
+        async public Task<int> closeService(uint closeTimeout)
         {
             MPosDebug.WriteLine("PrinterImplementation closeService : START", _DebugId);
             if (CommandMode == default(MPosCommandMode))
@@ -160,7 +164,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation closeService : END", _DebugId);
             return MPosResult.MPOS_SUCCESS;
         }
-        async public override Task<int> directIO(byte[] data)
+        async public Task<int> directIO(byte[] data)
         {
             MPosDebug.WriteLine("PrinterImplementation directIO : START", _DebugId);
             int writeBytes = 0, rCode = MPosResult.MPOS_SUCCESS;
@@ -193,7 +197,7 @@ namespace Plugin.BravoRia
         }
         async void onStatusUpdateEvent(int deviceId, byte[] data)
         {
-            uint status = data != null && data.Length > 0 ? data[0] : 0u;
+            uint status = data != null && data.Length > 0 ? interpreteStatusData(data) : 0u;
             await Task.Run(() => { fireStatusUpdateEvent(status); });
         }
         #endregion

@@ -6,6 +6,8 @@ using Plugin.BravoRia.Abstractions;
 using Windows.Graphics.Imaging;
 using Windows.Storage;
 using Windows.Storage.Streams;
+// Windows.Storage.Streams has a Buffer too; the code means System.Buffer.
+using Buffer = System.Buffer;
 
 namespace Plugin.BravoRia
 {
@@ -406,7 +408,7 @@ namespace Plugin.BravoRia
                     // whose name does not match its format fails here and ends in the catch block.
                     BitmapDecoder decoder = await BitmapDecoder.CreateAsync(encoderId, randomAccessStream);
 
-                    resultData = await getPrintImageData(decoder, width, alignment, brightness, isDithering, isCompress);
+                    resultData = await getPrintImageData(decoder, width, isCompress, brightness, alignment, isDithering);
                     printData = resultData;
 
                     if (printData != null)

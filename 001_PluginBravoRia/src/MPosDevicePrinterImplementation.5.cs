@@ -4,15 +4,9 @@ namespace Plugin.BravoRia
     using System.Threading.Tasks;
     using Plugin.BravoRia.Abstractions;
 #if NETFX_CORE
-    using global::Windows.UI.Text;
-    using Windows.UI.Xaml;
-    using Windows.UI.Xaml.Controls;
-    using Windows.UI.Xaml.Media;
     using Windows.UI.Xaml.Media.Imaging;
 #if WINDOWS_UWP
-    using Windows.ApplicationModel.Core;
     using global::Windows.Foundation;
-    using global::Windows.Foundation.Diagnostics;
     using global::Windows.Graphics.Imaging;
     using global::Windows.Storage;
     using global::Windows.Storage.Streams;
@@ -53,7 +47,7 @@ namespace Plugin.BravoRia
             {
                 if (platformImage is WriteableBitmap)
                 {
-                    printImageData = await getPrintImageData(platformImage as WriteableBitmap, width, alignment, brightness, isDithering, isCompress);
+                    printImageData = await getPrintImageData(platformImage as WriteableBitmap, width, isCompress, brightness, alignment, isDithering);
 
                 }
                 else if (platformImage is BitmapImage)
@@ -64,7 +58,7 @@ namespace Plugin.BravoRia
                     {
                         var dec = await BitmapDecoder.CreateAsync(mstream);
 
-                        printImageData = await getPrintImageData(dec, width, alignment, brightness, isDithering, isCompress);
+                        printImageData = await getPrintImageData(dec, width, isCompress, brightness, alignment, isDithering);
                     }
                 }
             }

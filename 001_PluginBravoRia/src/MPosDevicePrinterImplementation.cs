@@ -61,200 +61,6 @@ namespace Plugin.BravoRia
         }
 
         /// <summary>
-        /// This operation opens a channel to the printer.
-        /// </summary>
-        /// <param name="deviceId">device ID</param>
-        /// <param name="timeout">Specifies the timeout duration when a printer is busy.</param>
-        /// <returns></returns>
-        public async Task<int> openService(uint deviceId = 0, uint timeout = 3)
-        {
-            int ret = (int)MPosResult.MPOS_FAIL;
-            MPosDebug.WriteLine("DevicePrinterImplementation openService : START", _DebugId);
-            MPosDebug.WriteLine("DevicePrinterImplementation openService : InterfaceType = " + InterfaceType, _DebugId);
-            MPosDebug.WriteLine("DevicePrinterImplementation openService : _ConnectionString = " + _ConnectionString, _DebugId);
-
-            // The commands are cleared before any connection attempt, so this happens even when
-            // the open fails.
-            if (_DeviceDataProcessor != null) _DeviceDataProcessor.clearCommands();
-            switch (InterfaceType)
-            {
-                case MPosInterfaceType.MPOSINTERFACE_NONE:
-                    ret = (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
-                    MPosDebug.WriteLine("DevicePrinterImplementation openService : END : MPOSINTERFACE_NONE", _DebugId);
-                    break;
-                case MPosInterfaceType.MPOSINTERFACE_ETHERNET:
-                    _MPosConnection = new MPosConnectionEthernetImplementation();
-                    ret = await _MPosConnection.openPort(_ConnectionString, -1);
-                    break;
-                case MPosInterfaceType.MPOSINTERFACE_USB:
-                    _MPosConnection = new MPosConnectionUsbImplementation();
-                    ret = await _MPosConnection.openPort(_ConnectionString, -1);
-                    break;
-                case MPosInterfaceType.MPOSINTERFACE_BLUETOOTH:
-                    _MPosConnection = new MPosConnectionBluetoothImplementation();
-                    ret = await _MPosConnection.openPort(_ConnectionString, -1);
-                    break;
-                case MPosInterfaceType.MPOSINTERFACE_SERIALPORT:
-                    _MPosConnection = new MPosConnectionSerialImplementation();
-                    ret = await _MPosConnection.openPort(_ConnectionString, -1);
-                    break;
-                // selectInterface stores only defined enum values, so this branch is reached only
-                // for a defined member not listed above.
-                default:
-                    ret = (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
-                    MPosDebug.WriteLine("DevicePrinterImplementation openService : openPort : default : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
-                    if (_MPosConnection != null)
-                        await _MPosConnection.closePort(0);
-                    _MPosConnection = null;
-                    MPosDebug.WriteLine("DevicePrinterImplementation openService : END : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
-                    break;
-            }
-            // Every non-success result lands here, including MPOS_FAIL_INVALID_PARAMETER for
-            // MPOSINTERFACE_NONE. MPosResult keeps the code for callers and for closeService.
-            if (ret != (int)MPosResult.MPOS_SUCCESS)
-            {
-                MPosResult = (uint)ret;
-                if (_MPosConnection != null)
-                    await _MPosConnection.closePort(0);
-                _MPosConnection = null;
-                MPosDebug.WriteLine("DevicePrinterImplementation openService : END : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
-                return ret;
-            }
-
-            //print An initialization command that is required
-            byte[] initDatas = new byte[] { 0x1b, 0x40 };
-            // Initialization is written right after the port opens and before the status read and
-            // the ASB setting.
-            ret = await _MPosConnection.writePort(initDatas, 0, initDatas.Length);
-            if (ret != (int)MPosResult.MPOS_SUCCESS)
-            {
-                MPosResult = (uint)ret;
-                await _MPosConnection.closePort(0);
-                _MPosConnection = null;
-                return ret;
-            }
-            MPosDebug.WriteLine("DevicePrinterImplementation openService : send set await initial command", _DebugId);
-
-            // The returned status is not checked; IsOpen becomes true once initialization was
-            // written, whatever the status holds.
-            Task<object> backgroundReadingTask = getStatus(timeout, MPosCancelButtonMode.NotUsePaperFeedButton);
-            var status = await backgroundReadingTask as Dictionary<MPosDeviceStatusType, int>;
-            // IsOpen is set before the ASB write, so a failure there returns with IsOpen still
-            // true.
-            this.IsOpen = true;
-
-            //set ASB
-            byte[] asbData = new byte[] { 29, 97, 15 };
-            ret = await _MPosConnection.writePort(asbData, 0, asbData.Length);
-            if (ret != (int)MPosResult.MPOS_SUCCESS)
-            {
-                MPosResult = (uint)ret;
-                await _MPosConnection.closePort(0);
-                _MPosConnection = null;
-                return ret;
-            }
-            // _AsbEnable becomes true only after the ASB write succeeded; closeService and a
-            // failed single-argument open clear it.
-            _AsbEnable = true;
-
-
-            MPosResult = (uint)ret;
-            MPosDebug.WriteLine("DevicePrinterImplementation openService : RESULT : MPOS_SUCCESS", _DebugId);
-            MPosDebug.WriteLine("DevicePrinterImplementation openService : END", _DebugId);
-            return (int)MPosResult.MPOS_SUCCESS;
-        }
-
-        /// <summary>
-        /// This operation opens a channel to the printer.
-        /// </summary>
-        /// <param name="timeout">Specifies the timeout duration when a printer is busy.</param>
-        /// <returns></returns>
-        public async Task<int> openService(uint timeout = 3)
-        {
-            int ret = await openService(0, timeout);
-            if (ret < (int)MPosResult.MPOS_SUCCESS)
-            {
-                if (_MPosConnection != null)
-                    await _MPosConnection.closePort(0);
-                this.IsOpen = false;
-                this._AsbEnable = false;
-                this._PageModeInOut = false;
-                this._TransactionModeInOut = false;
-                this.MPosResult = (uint)ret;
-                return ret;
-            }
-
-            this.MPosResult = (uint)ret;
-            return (int)MPosResult.MPOS_SUCCESS;
-        }
-
-        /// <summary>
-        /// This operation closes the channel to the printer.
-        /// </summary>
-        /// <param name="closeTimeout">Specify the close processing conditions.</param>
-        /// <returns></returns>
-        public async Task<int> closeService(uint closeTimeout = 0)
-        {
-            int ret = (int)MPosResult.MPOS_SUCCESS;
-
-            MPosDebug.WriteLine("DevicePrinterImplementation closeService : START", _DebugId);
-
-            // The initialization command is sent before closing only when OriginalStatus is 1 and
-            // the stored result is one of the printer error codes listed.
-            if (OriginalStatus == 1)
-            {
-                if (MPosResult == (uint)MPosResult.MPOS_E_TIMEOUT
-                    || MPosResult == (uint)MPosResult.MPOS_E_OFF_LINE
-                    || MPosResult == (uint)MPosResult.MPOS_E_COVER_OPEN
-                    || MPosResult == (uint)MPosResult.MPOS_E_HARD_ERROR
-                    || MPosResult == (uint)MPosResult.MPOS_E_ILLEGAL
-                    || MPosResult == (uint)MPosResult.MPOS_E_BUSY
-                    || MPosResult == (uint)MPosResult.MPOS_E_OFF_CANCEL
-                    || MPosResult == (uint)MPosResult.MPOS_E_OK_TIMEOUT)
-                {
-                    //print An initialization command that is required
-                    byte[] initDatas = new byte[] { 0x1b, 0x40 };
-                    ret = await _MPosConnection.writePort(initDatas, 0, initDatas.Length);
-                    if (ret != (int)MPosResult.MPOS_SUCCESS)
-                    {
-                        MPosResult = (uint)ret;
-                        await _MPosConnection.closePort(closeTimeout);
-                        _MPosConnection = null;
-                        return ret;
-                    }
-                    MPosDebug.WriteLine("DevicePrinterImplementation openService : send set await initial command");
-                }
-            }
-
-            // Closing with no connection counts as success.
-            if (_MPosConnection != null)
-                ret = await _MPosConnection.closePort(closeTimeout);
-            else
-                ret = (int)MPosResult.MPOS_SUCCESS;
-
-            // Rela Status Update
-
-            while(OriginalStatus > 0)
-            {
-                Task<object>backgroundReadingTask = getStatus(2000, MPosCancelButtonMode.NotUsePaperFeedButton);
-                var status = await backgroundReadingTask as Dictionary<MPosDeviceStatusType, int>;
-                if (status == null || (int)status[MPosDeviceStatusType.OFFLINE] == (int)MPosOfflineStatus.OFFLINE)
-                    break;
-            }
-            this.IsOpen = false;
-            this._AsbEnable = false;
-            this._PageModeInOut = false;
-            this._TransactionModeInOut = false;
-
-            MPosDebug.WriteLine("DevicePrinterImplementation closeService : CLOSE END" + MPosResult);
-            MPosDebug.WriteLine("DevicePrinterImplementation closeService : END", _DebugId);
-
-            // MPosResult keeps the closePort result, but the method always returns MPOS_SUCCESS.
-            this.MPosResult = (uint)ret;
-            return (int)MPosResult.MPOS_SUCCESS;
-        }
-
-        /// <summary>
         /// Only stores the interface and address; nothing is opened until openService. Values
         /// outside MPosInterfaceType are rejected and leave the previous selection unchanged. The
         /// address is stored as given, without checks.
@@ -304,35 +110,50 @@ namespace Plugin.BravoRia
         }
 
         /// <summary>
-        /// This operation stores the specified byte string in the device-specific output buffer as device-specific raw data.
+        /// Write timeout of the code page commands.
         /// </summary>
-        /// <param name="data">The array of the unsigned 8-bit integer type.</param>
-        /// <returns></returns>
-        public async Task<int> directIO(Byte[] data)
+        private uint _WriteTimeoutMilliseconds = 3000;
+
+        /// <summary>
+        /// Asks the printer for its model name (GS I 67: "_" + name + NUL), keeps it in _ModelName
+        /// and hands it to modelDelegate. No reply within 1500 ms gives MPOS_FAIL.
+        /// </summary>
+        public async Task<int> getModelName(Action<string> modelDelegate)
         {
-            MPosDebug.WriteLine("PrinterImplementation directIO : START", _DebugId);
-            int ret = (int)MPosResult.MPOS_FAIL;
-
-            if (data == null || data.Length <= 0)
-            {
-                MPosDebug.WriteLine("PrinterImplementation directIO : END : FAIL_INVALID_PARAMETER", _DebugId);
-                return (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
-            }
-
+            MPosDebug.WriteLine("PrinterImplementation getModelName : START", _DebugId);
             if (_MPosConnection == null)
             {
-                MPosDebug.WriteLine("PrinterImplementation directIO : END : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
-                return (int)MPosResult.MPOS_FAIL;
+                MPosDebug.WriteLine("PrinterImplementation getModelName : MPOS_FAIL_NO_OPEN", _DebugId);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
-            ret = await this._MPosConnection.writePort(data, 0, data.Length);
 
-            if (ret != (int)MPosResult.MPOS_SUCCESS)
+            byte[] cmd = { MPosConstants.GS, (byte)'I', 67 };
+            if (cmd.Length != await _MPosConnection.writeAsync(DeviceID, cmd, false, true, _WriteTimeoutMilliseconds))
             {
-                MPosDebug.WriteLine("PrinterImplementation directIO : END : FAIL : ret = " + ret, _DebugId);
-                return ret;
+                return MPosResult.MPOS_FAIL;
             }
-            MPosDebug.WriteLine("PrinterImplementation directIO : END : MPOS_SUCCESS", _DebugId);
-            return (int)MPosResult.MPOS_SUCCESS;
+            byte[] reply = await _DeviceDataProcessor.getDataFromMemoryStream(new byte[] { 0x00 }, 1500);
+            if (reply == null || reply.Length == 0)
+            {
+                MPosDebug.WriteLine("PrinterImplementation getModelName : no reply", _DebugId);
+                return MPosResult.MPOS_FAIL;
+            }
+            _ModelName = Encoding.ASCII.GetString(reply).TrimStart('_');
+            modelDelegate?.Invoke(_ModelName);
+            MPosDebug.WriteLine("PrinterImplementation getModelName : END : " + _ModelName, _DebugId);
+            return MPosResult.MPOS_SUCCESS;
+        }
+
+        /// <summary>
+        /// After the link came back, the printer is asked again for its automatic status.
+        /// </summary>
+        private async void onConnectedEvent()
+        {
+            MPosDebug.WriteLine("PrinterImplementation onConnectedEvent", _DebugId);
+            if (_AsbEnable && _MPosConnection != null)
+            {
+                await _MPosConnection.writeAsync(DeviceID, new byte[] { MPosConstants.GS, (byte)'a', 15 }, false, true, _WriteTimeoutMilliseconds);
+            }
         }
 
         /// <summary>
@@ -912,113 +733,6 @@ namespace Plugin.BravoRia
             {
                 return dataByte;
             }
-        }
-
-        /// <summary>
-        /// Converts the bitmap to grey, resizes it to a width that is a multiple of 8, resizes
-        /// again to the requested width, thresholds it to monochrome, optionally dithers it, and
-        /// packs it into printer bytes. Height is capped at 0x7ff (2047) at each resize.
-        /// </summary>
-        private async Task<byte[]> getPrintImageData(WriteableBitmap wb, int width, int alignment, int brightness, bool isDithering = true, bool isCompress = true)
-        {
-            MPosDebug.WriteLine("PrinterImplementation getPrintImageData : START");
-            if (wb == null)
-            {
-                MPosDebug.WriteLine("PrinterImplementation getPrintImageData : END : data == null");
-                return null;
-            }
-
-            // Width upper limit
-            int limitWidth = 0;
-            // Source width is capped at 256 before maxWidth; a 300x600 image gives limitWidth 256,
-            // ratio 2, maxWidth 256 and maxHeight 512.
-            if ((limitWidth = wb.PixelWidth) > 256)
-            {
-                limitWidth = 256;
-            }
-            double imageRatio = (double)wb.PixelHeight / wb.PixelWidth;
-
-            int maxColors = 256; // Bitmap format RGBA8888
-            quantization quantizedBMP = new quantization();
-            // A new CancellationToken() can never be cancelled, so each step here runs to
-            // completion.
-            CancellationToken token = new CancellationToken();
-            await quantizedBMP.convertToGrey(wb, maxColors, token);
-
-            int maxWidth = (limitWidth / 8) * 8;
-            int maxHeight = (int)(maxWidth * imageRatio);
-            if (maxHeight > 0x7ff)
-            {
-                maxHeight = 0x7ff;
-            }
-
-            int adjustWidth;
-            int adjustHeight;
-            // Rounds the source width up to the next multiple of 8, so 300 becomes 304 and 256
-            // stays 256.
-            if ((int)(wb.PixelWidth % 8) > 0)
-            {
-                adjustWidth = (((int)(wb.PixelWidth / 8)) * 8) + 8;
-            }
-            else
-            {
-                adjustWidth = (int)(wb.PixelWidth / 8) * 8;
-            }
-            // For the 300x600 example, adjustWidth 304 is not below maxWidth 256, so the first
-            // resize targets 304x512.
-            adjustHeight = (adjustWidth < maxWidth) ? adjustWidth * imageRatio > 0x7ff ? 0x7ff : (int)(adjustWidth * imageRatio) : maxHeight;
-
-            // Resizing
-            ImageEditor ie = new ImageEditor(quantizedBMP);
-            Windows.Foundation.Size size = new Windows.Foundation.Size(adjustWidth, adjustHeight);
-            CancellationToken token2 = new CancellationToken();
-            WriteableBitmap quantizedBMP2 = await ie.resizeAsync(size, token2);
-
-            // Fiting adjustWidth
-            int bitmapWidth = (int)(width / 8) * 8;
-            double bitmapHeight = quantizedBMP2.PixelHeight * ((double)bitmapWidth / (double)quantizedBMP2.PixelWidth);
-
-            if (bitmapHeight > 0x7ff)
-            {
-                bitmapHeight = 0x7ff;
-            }
-
-            Windows.Foundation.Size size2 = new Windows.Foundation.Size((int)bitmapWidth, (int)bitmapHeight);
-            CancellationToken token3 = new CancellationToken();
-            WriteableBitmap quantizedBMP3 = await ie.resizeAsync(size2, token3);
-
-            await ie.initialize(quantizedBMP3).monochromeAsync(70);
-            WriteableBitmap monochromeBMP = ie.getWriteableBitmap();
-
-            // Dithering uses both the thresholded image and the resized grey image; with dithering
-            // off, the thresholded image is packed as is.
-            if (isDithering)
-            {
-                ScatterMatrix scatterMatrix = new ScatterMatrix();
-                error_diffusion errorDiffusionBMP = new error_diffusion();
-
-                CancellationToken token4 = new CancellationToken();
-                await errorDiffusionBMP.dithering(monochromeBMP, quantizedBMP3, scatterMatrix, token4);
-                monochromeBMP = errorDiffusionBMP.getMonochromeImage();
-            }
-
-            // Compress image
-            byte[] imageData = null;
-            bitmap_data data_temp = new bitmap_data();
-            CancellationToken token5 = new CancellationToken();
-            // isCompress chooses between the compressed and the plain packing of the same
-            // monochrome image.
-            if (isCompress)
-            {
-                imageData = await data_temp.convertImageToDataCompressAsync(monochromeBMP, token5);
-            }
-            else
-            {
-                imageData = await data_temp.convertImageToDataAsync(monochromeBMP, token5);
-            }
-
-            MPosDebug.WriteLine("PrinterImplementation getPrintImageData : END");
-            return imageData;
         }
     }
 }
