@@ -175,6 +175,12 @@ namespace Plugin.BravoRia
                 return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
+            if (data == null || data.Length <= 0)
+            {
+                MPosDebug.WriteLine("PrinterImplementation directIO : END : FAIL_INVALID_PARAMETER", _DebugId);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+            }
+
             if (null != data)
             {
                 MPosDebug.WriteLine("PrinterImplementation directIO : data.Length = " + data.Length, _DebugId);
