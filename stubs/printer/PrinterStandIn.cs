@@ -706,7 +706,16 @@ namespace PrinterStandIn
                         }
                         return data[2] <= 6 ? UntilNul(data, 3) : 4 + data[3];
                     case 'v':
-                        return n < 8 ? 0 : 8 + (data[4] + data[5] * 256) * (data[6] + data[7] * 256);
+                        if (n < 8)
+                        {
+                            return 0;
+                        }
+                        // GS v 1 (the library's compressed raster) gives its data length in n1..n4.
+                        if (data[2] == 0x31)
+                        {
+                            return n < 12 ? 0 : 12 + data[8] + (data[9] << 8) + (data[10] << 16) + (data[11] << 24);
+                        }
+                        return 8 + (data[4] + data[5] * 256) * (data[6] + data[7] * 256);
                     case '(':
                         return n < 5 ? 0 : 5 + data[3] + data[4] * 256;
                     case '8':
