@@ -82,10 +82,11 @@ namespace Plugin.BravoRia
                 case MPosInterfaceType.BLE:
                 case MPosInterfaceType.USB:
                     // BGATE connections are shared: every device gets the same instance until the
-                    // device list becomes empty.
+                    // device list becomes empty. While no device is listed nobody uses it, so a
+                    // failed open does not leave its address to the next one.
                     if ((MPosCommandMode)commandMode == MPosCommandMode.BGATE)
                     {
-                        if (_bGateConnection == null)
+                        if (_bGateConnection == null || _DeviceList.Count == 0)
                         {
                             _bGateConnection = new MPosConnectionImplementation(connectionType, connectionInfo, commandMode);
                         }
@@ -106,8 +107,8 @@ namespace Plugin.BravoRia
             return connection;
         }
         /// <summary>
-        /// Set only by the first BGATE Build, so later connection details are ignored until it is
-        /// cleared.
+        /// Set by the first BGATE Build while no device is listed, so later connection details are
+        /// ignored until the list is empty again.
         /// </summary>
         private static IMPosConnection _bGateConnection = null;
         private static List<MPosDeviceOpenCloseInfo> _DeviceList = new List<MPosDeviceOpenCloseInfo>();

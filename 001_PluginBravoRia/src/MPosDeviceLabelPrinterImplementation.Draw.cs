@@ -335,7 +335,7 @@ namespace Plugin.BravoRia
 
         /// <summary>
         /// Builds one device-font text line: the character set select prefix, then
-        /// "Tx,y,font,width,height,±space,B|N,R|N,rotation,L|R|C,0|1,'text'" where the alignment
+        /// "Tx,y,font,width,height,+/-space,B|N,R|N,rotation,L|R|C,0|1,'text'" where the alignment
         /// field is left out for right-to-left text, as in drawTextVectorFont. Width and height
         /// are magnifications kept within 1..9. The text is encoded in the current code page.
         /// Returns 0 on success (also when the text is empty and nothing is sent), 1002 if not
@@ -410,53 +410,5 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation drawTextDeviceFont : END");
             return returnStatus;
         }
-    }
-}
-
-namespace Plugin.BravoRia.Abstractions
-{
-    /// <summary>
-    /// Linear symbologies of drawBarcode1D; the number is the type field of its "B1" line.
-    /// </summary>
-    public enum MPosLabelBarcode1DType
-    {
-        CODE39 = 0,
-        CODE128 = 1,
-        I2OF5 = 2,
-        CODABAR = 3,
-        CODE93 = 4,
-        UPCA = 5,
-        UPCE = 6,
-        EAN13 = 7,
-        EAN8 = 8,
-        UCC_EAN128 = 9,
-        CODE11 = 10
-    }
-
-    /// <summary>
-    /// Kinds of drawBarcodeRSS; the number is the type field of its "B2 ... R" line.
-    /// </summary>
-    public enum MPosLabelRssType
-    {
-        RSS14 = 0,
-        RSS14_TRUNCATED = 1,
-        RSS14_STACKED = 2,
-        RSS14_STACKED_OMNIDIRECTIONAL = 3,
-        RSS_LIMITED = 4,
-        RSS_EXPANDED = 5
-    }
-
-    /// <summary>
-    /// Device (bitmap) fonts of drawTextDeviceFont; each value is the font character sent.
-    /// </summary>
-    public enum MPosLabelDeviceFont
-    {
-        MPOS_LABEL_DEVICE_FONT_6PT = '0',
-        MPOS_LABEL_DEVICE_FONT_8PT = '1',
-        MPOS_LABEL_DEVICE_FONT_10PT = '2',
-        MPOS_LABEL_DEVICE_FONT_12PT = '3',
-        MPOS_LABEL_DEVICE_FONT_15PT = '4',
-        MPOS_LABEL_DEVICE_FONT_20PT = '5',
-        MPOS_LABEL_DEVICE_FONT_30PT = '6'
     }
 }

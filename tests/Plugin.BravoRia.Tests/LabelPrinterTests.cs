@@ -223,7 +223,7 @@ namespace Plugin.BravoRia.Tests
         }
 
         [Fact]
-        public async Task DataEvent_GetsThePrinterReplies()
+        public async Task Events_CarryRepliesAndStatus()
         {
             var label = await Open();
             var received = new List<byte>();
@@ -239,6 +239,16 @@ namespace Plugin.BravoRia.Tests
                 lock (received) text = Encoding.ASCII.GetString(received.ToArray());
             }
             Assert.Equal("0\r\n", text);
+
+            // A status the printer sends by itself comes through statusUpdateEvent: 1 is cover open.
+            uint status = 0;
+            label.statusUpdateEvent += s => status = s;
+            _printer.SetStatus(PrinterStatus.CoverOpen);
+            for (int i = 0; i < 60 && status == 0; i++)
+            {
+                await Task.Delay(50);
+            }
+            Assert.Equal(1u, status);
         }
 
         [Fact]

@@ -24,9 +24,6 @@ namespace Plugin.BravoRia.Tests
             {
                 await _pos.closeService(0);
             }
-            // A failed gateway open keeps the shared link, with its address, until the last device
-            // is removed; the next test's stand-in listens on another port.
-            MPosConnectionBuilderImplementation.RemoveDevice(-1);
             _printer.Dispose();
         }
 

@@ -350,10 +350,10 @@ namespace Plugin.BravoRia.Abstractions
 
     public enum MPosLabelQrCodeErrorCorrectionLevel
     {
-        LEVEL_L = 'L',
-        LEVEL_M = 'M',
-        LEVEL_Q = 'Q',
-        LEVEL_H = 'H',
+        LEVEL_L = 0,
+        LEVEL_M = 1,
+        LEVEL_Q = 2,
+        LEVEL_H = 3,
     }
 
     public enum MPosLabelQrCodeRotation
@@ -362,5 +362,50 @@ namespace Plugin.BravoRia.Abstractions
         ROTATION_90 = 1,
         ROTATION_180 = 2,
         ROTATION_270 = 3,
+    }
+
+    /// <summary>
+    /// Linear symbologies of drawBarcode1D; the number is the type field of its "B1" line.
+    /// </summary>
+    public enum MPosLabelBarcode1DType
+    {
+        CODE39 = 0,
+        CODE128 = 1,
+        I2OF5 = 2,
+        CODABAR = 3,
+        CODE93 = 4,
+        UPCA = 5,
+        UPCE = 6,
+        EAN13 = 7,
+        EAN8 = 8,
+        UCC_EAN128 = 9,
+        CODE11 = 10
+    }
+
+    /// <summary>
+    /// Kinds of drawBarcodeRSS; the number is the type field of its "B2 ... R" line.
+    /// </summary>
+    public enum MPosLabelRssType
+    {
+        RSS14 = 0,
+        RSS14_TRUNCATED = 1,
+        RSS14_STACKED = 2,
+        RSS14_STACKED_OMNIDIRECTIONAL = 3,
+        RSS_LIMITED = 4,
+        RSS_EXPANDED = 5
+    }
+
+    /// <summary>
+    /// Device (bitmap) fonts of drawTextDeviceFont; each value is the font character sent.
+    /// </summary>
+    public enum MPosLabelDeviceFont
+    {
+        MPOS_LABEL_DEVICE_FONT_6PT = '0',
+        MPOS_LABEL_DEVICE_FONT_8PT = '1',
+        MPOS_LABEL_DEVICE_FONT_10PT = '2',
+        MPOS_LABEL_DEVICE_FONT_12PT = '3',
+        MPOS_LABEL_DEVICE_FONT_15PT = '4',
+        MPOS_LABEL_DEVICE_FONT_20PT = '5',
+        MPOS_LABEL_DEVICE_FONT_30PT = '6'
     }
 }
