@@ -1274,8 +1274,8 @@ namespace Plugin.BravoRia
         }
 
         /// <summary>
-        /// Returns 1000 only when the whole stored buffer was accepted by writeAsync. It returns 0
-        /// when nothing was stored or the write came up short.
+        /// Returns 0 when the whole stored buffer was accepted by writeAsync or nothing was stored,
+        /// and 1000 when the write came up short.
         /// </summary>
         public async Task<int> clearBufferStored(int deviceId)
         {
@@ -1287,10 +1287,10 @@ namespace Plugin.BravoRia
             {
                 // This passes storeData true, so if page or transaction mode is still on, the
                 // buffer is appended to itself rather than sent. The result then equals the input
-                // length, and the return value is 1000 whichever path ran.
+                // length, and the return value is 0 whichever path ran.
                 int result = await writeAsync(deviceId, _DataStored, storeData: true); 
 
-                if (result == _DataStored.Length)
+                if (result != _DataStored.Length)
                 {
                     ret = 1000;
                 }

@@ -163,7 +163,7 @@ namespace Plugin.BravoRia.Tests
             await Task.Delay(300);
             Assert.DoesNotContain("SW400", Lines());
 
-            await label.setTransaction((int)MPosTransactionMode.MPOS_TRANSACTION_OUT);
+            Assert.Equal(0, await label.setTransaction((int)MPosTransactionMode.MPOS_TRANSACTION_OUT));
             await AssertReceived("SW400");
         }
 
