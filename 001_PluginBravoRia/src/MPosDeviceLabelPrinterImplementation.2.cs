@@ -166,7 +166,7 @@ namespace Plugin.BravoRia
         }
         /// <summary>
         /// The default option 'B' and thickness 2 are passed on as they are. Their meaning is left
-        /// to async_DrawBlock.
+        /// to the drawBlock body.
         /// </summary>
         public async Task<int> drawBlock(int startPosX, int startPosY, int endPosX, int endPosY, char option = 'B', int thickness = 2)
         {
