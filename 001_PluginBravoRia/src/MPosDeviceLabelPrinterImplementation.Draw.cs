@@ -11,23 +11,14 @@ namespace Plugin.BravoRia
         /// <summary>
         /// Builds one linear barcode line "B1x,y,type,narrow,wide,height,rotation,hri,quiet,'data'"
         /// and writes it to the device; type is the MPosLabelBarcode1DType number, hri the
-        /// MPosLabelBarcodeHri number. Returns 0 on success, 1002 if the device is not open, 1004
-        /// for a type, HRI or rotation outside its enum, and 1000 if nothing was written.
+        /// MPosLabelBarcodeHri number. Returns 0 on success, 1004 for a type, HRI or rotation
+        /// outside its enum, and 1000 if nothing was written.
         /// </summary>
         private async Task<int> async_DrawBarcode1D(string data, int xPos, int yPos, int barcodeType, int widthNarrow, int widthWide, int height, int hri, int quietZoneWidth, int rotation)
         {
-            int ret = 0;
-
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos + ", barcodeType = " + barcodeType);
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : widthNarrow = " + widthNarrow + ", widthWide = " + widthWide + ", height = " + height + ", hri = " + hri + ", quietZoneWidth = " + quietZoneWidth + ", rotation = " + rotation);
-
-            if (this.IsOpen == false)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : MPOS_FAIL_NO_OPEN");
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : END");
-                return (1002);
-            }
 
             if (Enum.GetValues(typeof(MPosLabelBarcode1DType)).Cast<int>().Any(x => x == barcodeType) == false
                 || Enum.GetValues(typeof(MPosLabelBarcodeHri)).Cast<int>().Any(x => x == hri) == false
@@ -51,17 +42,7 @@ namespace Plugin.BravoRia
             printCommand += rotation + "," + hri + "," + quietZoneWidth + ",";
             printCommand += "'" + data + "'" + "\r\n";
 
-            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : printCommand = " + printCommand);
-
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, 3000);
-
-            MPosDebug.WriteLine("PrinterImplementation drawBarcode1D : written bytes = " + writtenBytes);
-            if (writtenBytes <= 0)
-            {
-                ret = 1000;
-            }
-            MPosDebug.WriteLine("PrinterImplementation drawBarcode1D : END");
-            return (ret);
+            return await writeCommandLine("drawBarcode1D", printCommand);
         }
 
         /// <summary>
@@ -71,18 +52,9 @@ namespace Plugin.BravoRia
         /// </summary>
         private async Task<int> async_DrawBarcodeCode49(string data, int xPos, int yPos, int widthNarrow, int widthWide, int height, int hri, int startingMode, int rotation)
         {
-            int ret = 0;
-
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : widthNarrow = " + widthNarrow + ", widthWide = " + widthWide + ", height = " + height + ", hri = " + hri + ", startingMode = " + startingMode + ", rotation = " + rotation);
-
-            if (this.IsOpen == false)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : MPOS_FAIL_NO_OPEN");
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : END");
-                return (1002);
-            }
 
             if (Enum.GetValues(typeof(MPosLabelBarcodeHri)).Cast<int>().Any(x => x == hri) == false
                 || Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation) == false)
@@ -106,17 +78,7 @@ namespace Plugin.BravoRia
             printCommand += hri + "," + startingMode + "," + rotation + ",";
             printCommand += "'" + data + "'" + "\r\n";
 
-            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : printCommand = " + printCommand);
-
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, 3000);
-
-            MPosDebug.WriteLine("PrinterImplementation drawBarcodeCode49 : written bytes = " + writtenBytes);
-            if (writtenBytes <= 0)
-            {
-                ret = 1000;
-            }
-            MPosDebug.WriteLine("PrinterImplementation drawBarcodeCode49 : END");
-            return (ret);
+            return await writeCommandLine("drawBarcodeCode49", printCommand);
         }
 
         /// <summary>
@@ -125,18 +87,9 @@ namespace Plugin.BravoRia
         /// </summary>
         private async Task<int> async_DrawBarcodeMSI(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, int checkDigitSelection, bool printCheckDigit, int hri, int rotation)
         {
-            int ret = 0;
-
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : narrowWidth = " + narrowWidth + ", wideWidth = " + wideWidth + ", height = " + height + ", checkDigitSelection = " + checkDigitSelection + ", printCheckDigit = " + printCheckDigit + ", hri = " + hri + ", rotation = " + rotation);
-
-            if (this.IsOpen == false)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : MPOS_FAIL_NO_OPEN");
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : END");
-                return (1002);
-            }
 
             if (Enum.GetValues(typeof(MPosLabelBarcodeHri)).Cast<int>().Any(x => x == hri) == false
                 || Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation) == false)
@@ -160,17 +113,7 @@ namespace Plugin.BravoRia
             printCommand += hri + "," + rotation + ",";
             printCommand += "'" + data + "'" + "\r\n";
 
-            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : printCommand = " + printCommand);
-
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, 3000);
-
-            MPosDebug.WriteLine("PrinterImplementation drawBarcodeMSI : written bytes = " + writtenBytes);
-            if (writtenBytes <= 0)
-            {
-                ret = 1000;
-            }
-            MPosDebug.WriteLine("PrinterImplementation drawBarcodeMSI : END");
-            return (ret);
+            return await writeCommandLine("drawBarcodeMSI", printCommand);
         }
 
         /// <summary>
@@ -179,18 +122,9 @@ namespace Plugin.BravoRia
         /// </summary>
         private async Task<int> async_DrawBarcodePlessey(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, bool printCheckDigit, int hri, int rotation)
         {
-            int ret = 0;
-
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : narrowWidth = " + narrowWidth + ", wideWidth = " + wideWidth + ", height = " + height + ", printCheckDigit = " + printCheckDigit + ", hri = " + hri + ", rotation = " + rotation);
-
-            if (this.IsOpen == false)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : MPOS_FAIL_NO_OPEN");
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : END");
-                return (1002);
-            }
 
             if (Enum.GetValues(typeof(MPosLabelBarcodeHri)).Cast<int>().Any(x => x == hri) == false
                 || Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation) == false)
@@ -211,17 +145,7 @@ namespace Plugin.BravoRia
             printCommand += (printCheckDigit ? "1," : "0,") + hri + "," + rotation + ",";
             printCommand += "'" + data + "'" + "\r\n";
 
-            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : printCommand = " + printCommand);
-
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, 3000);
-
-            MPosDebug.WriteLine("PrinterImplementation drawBarcodePlessey : written bytes = " + writtenBytes);
-            if (writtenBytes <= 0)
-            {
-                ret = 1000;
-            }
-            MPosDebug.WriteLine("PrinterImplementation drawBarcodePlessey : END");
-            return (ret);
+            return await writeCommandLine("drawBarcodePlessey", printCommand);
         }
 
         /// <summary>
@@ -230,18 +154,9 @@ namespace Plugin.BravoRia
         /// </summary>
         private async Task<int> async_DrawBarcodeTLC39(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, int rowHeightOfMicroPDF417, int narrowWidthOfMicroPDF417, int rotation)
         {
-            int ret = 0;
-
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : narrowWidth = " + narrowWidth + ", wideWidth = " + wideWidth + ", height = " + height + ", rowHeightOfMicroPDF417 = " + rowHeightOfMicroPDF417 + ", narrowWidthOfMicroPDF417 = " + narrowWidthOfMicroPDF417 + ", rotation = " + rotation);
-
-            if (this.IsOpen == false)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : MPOS_FAIL_NO_OPEN");
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : END");
-                return (1002);
-            }
 
             if (Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation) == false)
             {
@@ -263,17 +178,7 @@ namespace Plugin.BravoRia
             printCommand += rowHeightOfMicroPDF417 + "," + narrowWidthOfMicroPDF417 + "," + rotation + ",";
             printCommand += "'" + data + "'" + "\r\n";
 
-            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : printCommand = " + printCommand);
-
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, 3000);
-
-            MPosDebug.WriteLine("PrinterImplementation drawBarcodeTLC39 : written bytes = " + writtenBytes);
-            if (writtenBytes <= 0)
-            {
-                ret = 1000;
-            }
-            MPosDebug.WriteLine("PrinterImplementation drawBarcodeTLC39 : END");
-            return (ret);
+            return await writeCommandLine("drawBarcodeTLC39", printCommand);
         }
 
         /// <summary>
@@ -284,18 +189,9 @@ namespace Plugin.BravoRia
         /// </summary>
         private async Task<int> async_DrawBarcodeRSS(string data, int xPos, int yPos, int barcodeType, int magnification, int separatorHeight, int barcodeHeight, int segmentWidth, int rotation)
         {
-            int ret = 0;
-
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos + ", barcodeType = " + barcodeType);
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : magnification = " + magnification + ", separatorHeight = " + separatorHeight + ", barcodeHeight = " + barcodeHeight + ", segmentWidth = " + segmentWidth + ", rotation = " + rotation);
-
-            if (this.IsOpen == false)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : MPOS_FAIL_NO_OPEN");
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : END");
-                return (1002);
-            }
 
             if (Enum.GetValues(typeof(MPosLabelRssType)).Cast<int>().Any(x => x == barcodeType) == false
                 || Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation) == false)
@@ -320,17 +216,7 @@ namespace Plugin.BravoRia
             printCommand += barcodeHeight + "," + segmentWidth + "," + rotation + ",";
             printCommand += "'" + data + "'" + "\r\n";
 
-            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : printCommand = " + printCommand);
-
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, 3000);
-
-            MPosDebug.WriteLine("PrinterImplementation drawBarcodeRSS : written bytes = " + writtenBytes);
-            if (writtenBytes <= 0)
-            {
-                ret = 1000;
-            }
-            MPosDebug.WriteLine("PrinterImplementation drawBarcodeRSS : END");
-            return (ret);
+            return await writeCommandLine("drawBarcodeRSS", printCommand);
         }
 
         /// <summary>
@@ -409,6 +295,20 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("PrinterImplementation drawTextDeviceFont : END");
             return returnStatus;
+        }
+
+        /// <summary>
+        /// Writes one barcode command line as UTF-8; 0 when something was written, else 1000.
+        /// The public draw calls have checked the connection before.
+        /// </summary>
+        private async Task<int> writeCommandLine(string name, string printCommand)
+        {
+            MPosDebug.WriteLine("LabelPrinterImplementation " + name + " : printCommand = " + printCommand);
+
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, 3000);
+
+            MPosDebug.WriteLine("PrinterImplementation " + name + " : written bytes = " + writtenBytes + ", END");
+            return (writtenBytes <= 0) ? 1000 : 0;
         }
     }
 }
