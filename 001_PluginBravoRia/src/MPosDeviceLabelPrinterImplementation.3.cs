@@ -328,10 +328,6 @@ namespace Plugin.BravoRia
 
         public async Task<int> getFirmwareVersion(Action<string> versionDelegate)
         {
-            // The initial FAIL_INVALID_PARAM is always overwritten or bypassed before any return,
-            // since every path returns an explicit code.
-            int ret = (int)MPosFunctionResult.FAIL_INVALID_PARAM;
-
             MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : START");
 
             if (!this.IsOpen || this._MPosConnection == null)
@@ -354,44 +350,13 @@ namespace Plugin.BravoRia
                 return (int)MPosFunctionResult.SUCCESS;
             }
 
-            byte[] cmds = null;
+            // The reply is read up to CR LF with a 1500 ms limit. If none comes, the cache stays
+            // empty and the method reports FAIL_PRINT.
+            byte[] bytesReceived = await queryPrinter("CB@^PI2\r\n^PI0\r\n");
 
-            byte[] headerCmd = null;
-
-            string szCmd = "CB@^PI2\r\n^PI0\r\n";
-
-            cmds = Encoding.ASCII.GetBytes(szCmd);
-
-            // In BGATE mode the query is wrapped with an async read-mode header and the MPos
-            // header, so the byte count checked below is the wrapped length, not the plain ASCII
-            // length.
-            if (this.CommandMode == MPosCommandMode.BGATE)
+            if (bytesReceived != null)
             {
-                headerCmd = MPosBgateCmdBuilder.getReadModeCmd((uint)this.DeviceID, BgateDeviceReadMode.ASYNC);
-               
-                byte[] headerMPosCmd = MPosBgateCmdBuilder.addMPosHeaderData((uint)this.DeviceID, cmds);
-               
-                cmds = MPosByteArrayHelper.concat(headerCmd, headerMPosCmd);
-            }
-
-            // Unlike the setters, this write passes false for both flags, and success means every
-            // byte was written, not just a positive count.
-            ret = await this._MPosConnection.writeAsync(DeviceID, cmds, false, false, 3000);
-
-            int writtenBytes = ret;
-            
-            if (writtenBytes == cmds.Length)
-            {
-                byte[] terminator = { 0x0D, 0x0A };
-
-                // The reply is read up to CR LF with a 1500 ms limit. If it returns null, the
-                // cache stays empty and the method reports FAIL_PRINT.
-                byte[] bytesReceived = await this._DeviceDataProcessor.getDataFromMemoryStream(terminator, 1500);
-
-                if (bytesReceived != null)
-                {
-                    this._FirmwareVersion = Encoding.ASCII.GetString(bytesReceived);
-                }
+                this._FirmwareVersion = Encoding.ASCII.GetString(bytesReceived);
             }
 
             MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : _FirmwareVersion = " + this._FirmwareVersion);

@@ -296,8 +296,10 @@ namespace Plugin.BravoRia
 
         /// <summary>
         /// Sends an information query and returns the printer's reply line without its CR LF, or
-        /// null when no reply came. In the gateway mode the query is wrapped the way
-        /// getFirmwareVersion wraps it.
+        /// null when not every byte was written or no reply came within 1500 ms. In the gateway
+        /// mode the query is wrapped with an async read-mode header and the MPos header, so the
+        /// byte count checked is the wrapped length. Unlike the setters, the write passes false
+        /// for both flags.
         /// </summary>
         private async Task<byte[]> queryPrinter(string szCmd)
         {

@@ -2,7 +2,7 @@
 // access streams, DataReader, DataWriter, InMemoryRandomAccessStream, RandomAccessStreamReference)
 // and for System.Runtime.InteropServices.WindowsRuntime.WindowsRuntimeBufferExtensions.
 // Random access streams hand on to a System.IO.Stream (MemoryStream or FileStream); the socket
-// streams are in Sockets.cs.
+// streams are in Networking.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
