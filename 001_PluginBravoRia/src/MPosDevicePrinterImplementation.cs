@@ -138,7 +138,9 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("PrinterImplementation getModelName : no reply", _DebugId);
                 return MPosResult.MPOS_FAIL;
             }
-            _ModelName = Encoding.ASCII.GetString(reply).TrimStart('_');
+            // The name follows the reply's '_' header; a status byte still waiting from directIO may stand before it.
+            string text = Encoding.ASCII.GetString(reply);
+            _ModelName = text.Substring(text.IndexOf('_') + 1);
             modelDelegate?.Invoke(_ModelName);
             MPosDebug.WriteLine("PrinterImplementation getModelName : END : " + _ModelName, _DebugId);
             return MPosResult.MPOS_SUCCESS;

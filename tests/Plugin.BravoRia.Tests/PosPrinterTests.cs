@@ -77,6 +77,12 @@ namespace Plugin.BravoRia.Tests
                 + "\x1b" + "a\x01\x1dh\x32\x1dw\x02\x1dH\x00\x1dk\x45\x04" + "1234" + "A\n" + "\x1b@";
             Assert.Equal(expected.Replace("\x1b", "<ESC>"), (await ReceivedAfter(expected.Length)).Replace("\x1b", "<ESC>"));
 
+            // The status reply that directIO leaves waiting does not reach the model name.
+            string model = null;
+            Assert.Equal(0, await pos.directIO(new byte[] { 0x10, 0x04, 0x01 }));
+            Assert.Equal(0, await pos.getModelName(m => model = m));
+            Assert.Equal("SRP-STANDIN", model);
+
             Assert.Equal(0, await pos.closeService(0));
             Assert.False(pos.isOpen());
             Assert.Equal(MPosResult.MPOS_FAIL_NO_OPEN, await pos.printText("x", null));
