@@ -324,6 +324,9 @@ namespace Plugin.BravoRia
         }
 
 		internal async Task<int> drawImageBase64(string base64String, int brightness, int xPos, int yPos, int width, bool isCompress, bool isDithering) {
+			if (!this.IsOpen) {
+				return (int)POSPrinterResult.ERR_NO_OPEN;
+			}
 			// Invalid Base64 throws FormatException straight to the caller, since this method has
 			// no catch.
 			var bitmapBytes = Convert.FromBase64String(base64String);
@@ -342,6 +345,8 @@ namespace Plugin.BravoRia
 					var decid = await rastream.GetInputStreamAt(0).ReadAsync(new Windows.Storage.Streams.Buffer((uint)rastream.Size), (uint)rastream.Size, Windows.Storage.Streams.InputStreamOptions.ReadAhead);
 					checkBitmap = decid.ToArray();
 					
+					// The decoder reads from the stream's position, which the store left at the end.
+					rastream.Seek(0);
 					dec = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(rastream);
 					
 					transform.ScaledWidth = (uint)width;
@@ -349,7 +354,11 @@ namespace Plugin.BravoRia
 					// example, width 384 on a 1000 x 333 image gives 384 * 0.333 = 127.87, which
 					// becomes 128.
 					transform.ScaledHeight = (uint)Math.Ceiling((decimal)(width * ((double)dec.OrientedPixelHeight / (double)dec.OrientedPixelWidth)));
+					// Disposing the writer would close the stream that the decoder still reads.
+					writer.DetachStream();
 				}
+			} else {
+				return (int)POSPrinterResult.ERR_PARAM;
 			}
 			// This software bitmap is only used for its pixel size. Because it uses the same
 			// transform as the pixel data below, the reported width and height match the scaled

@@ -43,10 +43,9 @@ namespace Plugin.BravoRia
                     await inputWriter.StoreAsync();
 
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : CreateAsync");
-                    var decoder = await BitmapDecoder.CreateAsync(stream);
-                    // The decoder was created from this same stream, so the position goes back to
-                    // the start after the decoder has been built from the bytes stored above.
+                    // The decoder reads from the stream's position, which the store left at the end.
                     stream.Seek(0);
+                    var decoder = await BitmapDecoder.CreateAsync(stream);
 
                     var bitmap = await decoder.GetSoftwareBitmapAsync();
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : PixelHeight = " + bitmap.PixelHeight + ", PixelWidth = " + bitmap.PixelWidth);

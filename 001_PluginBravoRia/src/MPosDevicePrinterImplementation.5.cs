@@ -108,9 +108,9 @@ namespace Plugin.BravoRia
                     writer.WriteBytes(Convert.FromBase64String(base64String));
                     uint num = await writer.StoreAsync();
 
-                    var dec = await BitmapDecoder.CreateAsync(ms);
-
                     ms.Seek(0);
+
+                    var dec = await BitmapDecoder.CreateAsync(ms);
 
                     var sourceSoftwareBitmap = await dec.GetSoftwareBitmapAsync();
 

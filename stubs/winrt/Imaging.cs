@@ -131,7 +131,10 @@ namespace Windows.Graphics.Imaging
             get { return isTransposed(_Origin) ? PixelWidth : PixelHeight; }
         }
 
-        /// <summary>Reads the whole stream (from its start) and finds its format.</summary>
+        /// <summary>
+        /// Reads the image from the stream's current position to its end, as Windows does (a
+        /// stream just written to is sought back first), and finds its format.
+        /// </summary>
         public static IAsyncOperation<BitmapDecoder> CreateAsync(IRandomAccessStream stream)
         {
             return create(null, stream);
@@ -149,10 +152,11 @@ namespace Windows.Graphics.Imaging
 
         static IAsyncOperation<BitmapDecoder> create(SKEncodedImageFormat? format, IRandomAccessStream stream)
         {
+            ulong start = stream.Position;
             return AsyncInfo.Run(async token =>
             {
-                uint size = (uint)stream.Size;
-                IBuffer buffer = await stream.GetInputStreamAt(0).ReadAsync(new Windows.Storage.Streams.Buffer(size), size, InputStreamOptions.None).AsTask(token);
+                uint size = (uint)(stream.Size - start);
+                IBuffer buffer = await stream.GetInputStreamAt(start).ReadAsync(new Windows.Storage.Streams.Buffer(size), size, InputStreamOptions.None).AsTask(token);
                 byte[] data = buffer.ToArray();
                 using (SKCodec codec = SKCodec.Create(SKData.CreateCopy(data)))
                 {

@@ -81,6 +81,8 @@ namespace Windows.Storage.Streams
     {
         ulong Size { get; }
 
+        ulong Position { get; }
+
         void Seek(ulong position);
 
         IInputStream GetInputStreamAt(ulong position);
@@ -116,6 +118,11 @@ namespace Windows.Storage.Streams
         public ulong Size
         {
             get { return (ulong)_Stream.Length; }
+        }
+
+        public ulong Position
+        {
+            get { return (ulong)_Position; }
         }
 
         public void Seek(ulong position)
@@ -191,6 +198,11 @@ namespace Windows.Storage.Streams
         public ulong Size
         {
             get { return _Stream.Size; }
+        }
+
+        public ulong Position
+        {
+            get { return _Stream.Position; }
         }
 
         public void Seek(ulong position)

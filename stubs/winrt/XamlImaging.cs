@@ -30,11 +30,12 @@ namespace Windows.UI.Xaml.Media.Imaging
             get { return new Windows.Storage.Streams.Buffer(_Pixels); }
         }
 
-        /// <summary>Decodes the stream into the bitmap, which takes the image's size.</summary>
+        /// <summary>Decodes the stream, from its start, into the bitmap, which takes the image's size.</summary>
         public IAsyncAction SetSourceAsync(IRandomAccessStream streamSource)
         {
             return AsyncInfo.Run(async token =>
             {
+                streamSource.Seek(0);
                 BitmapDecoder decoder = await BitmapDecoder.CreateAsync(streamSource).AsTask(token);
                 PixelDataProvider provider = await decoder.GetPixelDataAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Premultiplied, new BitmapTransform(), ExifOrientationMode.RespectExifOrientation, ColorManagementMode.DoNotColorManage).AsTask(token);
                 _Pixels = provider.DetachPixelData();
