@@ -164,10 +164,10 @@ namespace Plugin.BravoRia
 
         #region Callback Delegate
 
-        private static event Action<int, byte[]> _StatusUpdateEvent = null;
-        private static event Action<int, byte[]> _DataEvent = null;
-        private static event Action _DisconnectedEvent = null;
-        private static event Action _ConnectedEvent = null;
+        private event Action<int, byte[]> _StatusUpdateEvent = null;
+        private event Action<int, byte[]> _DataEvent = null;
+        private event Action _DisconnectedEvent = null;
+        private event Action _ConnectedEvent = null;
 
         #endregion
 
@@ -279,8 +279,7 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("ConnectionImplementation addDataReadEvent", _DebugId);
             // The delegate is removed before it is added, so adding the same one twice leaves a
-            // single subscription. The events are static, so handlers receive events from every
-            // connection.
+            // single subscription. Handlers receive the events of this connection only.
             removeDataReadEvent(dataDelegate);
             _DataEvent += dataDelegate;
         }
@@ -614,9 +613,7 @@ namespace Plugin.BravoRia
             {
                 _StatusEventCts = new CancellationTokenSource();
 
-                // The read loop runs on its own long-running thread. Its token source and task are
-                // static, so every instance shares one read loop, and starting or cancelling it on
-                // one connection affects all of them.
+                // The read loop runs on its own long-running thread, one for each connection.
                 _StatusEventTask = Task.Factory.StartNew(() => dataReadTask(_StatusEventCts.Token), _StatusEventCts.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
             }
             else
@@ -662,8 +659,8 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("ConnectionImplementation cancelAllTasks : END");
         }
-        static Task _StatusEventTask = null;
-        static CancellationTokenSource _StatusEventCts = null;
+        Task _StatusEventTask = null;
+        CancellationTokenSource _StatusEventCts = null;
 
         async void dataReadTask(CancellationToken token)
         {
@@ -1183,6 +1180,9 @@ namespace Plugin.BravoRia
 
                             onReadWriteErrorEvent((uint)ex.HResult, ex.Message);
 
+                            // Nothing of this chunk counts as written.
+                            writtenBytes = 0;
+
                             // When sending remaining data, you need to use it as follows.
                             dataWriterObject.DetachStream();
 
@@ -1285,10 +1285,8 @@ namespace Plugin.BravoRia
 
             if (null != _DataStored)
             {
-                // This passes storeData true, so if page or transaction mode is still on, the
-                // buffer is appended to itself rather than sent. The result then equals the input
-                // length, and the return value is 0 whichever path ran.
-                int result = await writeAsync(deviceId, _DataStored, storeData: true); 
+                // storeData false sends the buffer even while page or transaction mode is still on.
+                int result = await writeAsync(deviceId, _DataStored, storeData: false); 
 
                 if (result != _DataStored.Length)
                 {

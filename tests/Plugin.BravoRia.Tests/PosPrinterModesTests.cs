@@ -128,6 +128,13 @@ namespace Plugin.BravoRia.Tests
             Assert.Equal(0, await pos.setPagemode((int)MPosPageMode.MPOS_PAGEMODE_OUT));
             await AssertReceived("1B4C" + "1B57 0000 0000 0002 2C01" + "1B5401" + "1B24 2C01 1D24 9001"
                 + "1C444C494E45 0000 0000 6400 0000 02" + "1C44424F58 0A00 0A00 C800 6400 03" + "1B7410 4869" + "0C");
+
+            // Leaving transaction mode sends what page mode held back, too.
+            _printer.ClearReceived();
+            Assert.Equal(0, await pos.setPagemode((int)MPosPageMode.MPOS_PAGEMODE_IN));
+            Assert.Equal(0, await pos.printText("Hi", null));
+            Assert.Equal(0, await pos.setTransactionmode((int)MPosTransactionMode.MPOS_TRANSACTION_OUT));
+            await AssertReceived("1B4C" + "1B7410 4869" + "1D28540100 02");
         }
 
         [Fact]

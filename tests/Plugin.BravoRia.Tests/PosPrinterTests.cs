@@ -89,6 +89,23 @@ namespace Plugin.BravoRia.Tests
         }
 
         [Fact]
+        public async Task SecondBypassLink_LeavesTheFirstItsOwnReplies()
+        {
+            var pos = await Open(MPosCommandMode.BYPASS);
+            var label = (MPosControllerLabelPrinter)MPosDeviceFactory.Current.createDevice(MPosDeviceType.LABEL_PRINTER);
+            label.selectInterface((int)MPosInterfaceType.NETWORK, "127.0.0.1:" + _printer.Port);
+            label.selectCommandMode((int)MPosCommandMode.BYPASS);
+            Assert.Equal(0, await label.openService(1, 3));
+
+            string model = null;
+            Assert.Equal(0, await pos.getModelName(m => model = m));
+            Assert.Equal("SRP-STANDIN", model);
+            Assert.Equal(0, await label.closeService(0));
+            Assert.Equal(0, await pos.getModelName(m => model = m));
+            Assert.Equal("SRP-STANDIN", model);
+        }
+
+        [Fact]
         public async Task GatewayOpen_NeedsAListedPosIdAndAModelAnswer()
         {
             // Id 11 is a POS printer id the gateway does not list; id 1 is its label printer.
