@@ -195,13 +195,11 @@ namespace Plugin.BravoRia
             // Print Text
             try
             {
-                // The built command is only checked for null here. The bytes that are written come
-                // from data.
                 byte[] printData = MPosEscPosCmdBuilder.getPrintTextCmd(data, attribute);
 
                 if (printData != null)
                 {
-                    written = await _MPosConnection.writeAsync(DeviceID, data, true, true, 3000);
+                    written = await _MPosConnection.writeAsync(DeviceID, printData, true, true, 3000);
                 }
             }
             catch (System.Exception ex)

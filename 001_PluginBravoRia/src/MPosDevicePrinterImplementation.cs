@@ -421,7 +421,7 @@ namespace Plugin.BravoRia
         /// inverted and size. A null attribute returns null. Font type and underline values not
         /// listed leave their byte at 0.
         /// </summary>
-        private byte[] getFontAttributeCommand(MPosFontAttribute attribute)
+        internal static byte[] getFontAttributeCommand(MPosFontAttribute attribute)
         {
             if (attribute == null)
             {

@@ -18,11 +18,11 @@ namespace Plugin.BravoRia
         }
 
         /// <summary>
-        /// Text bytes are printed as they are; null for no text.
+        /// The attribute's font commands, if any, then the text bytes as they are; null for no text.
         /// </summary>
         public static byte[] getPrintTextCmd(byte[] data, MPosFontAttribute attribute)
         {
-            return (data == null || data.Length == 0) ? null : data;
+            return (data == null || data.Length == 0) ? null : MPosByteArrayHelper.concat(MPosDevicePrinterImplementation.getFontAttributeCommand(attribute), data);
         }
 
         /// <summary>

@@ -69,12 +69,14 @@ namespace Plugin.BravoRia.Tests
             Assert.Equal(0, await pos.printText("Big", new MPosFontAttribute { Alignment = MPosAlignment.RIGHT, Bold = true, Width = 0x10 }));
             Assert.Equal(0, await pos.print1DBarcode("1234", (int)MPos1dCodeType.CODE39, 2, 50, 1, 0));
             Assert.Equal(0, await pos.printText(new byte[] { 0x41, 0x0A }, null));
+            Assert.Equal(0, await pos.printText(new byte[] { 0x42 }, new MPosFontAttribute { Bold = true }));
             Assert.Equal(0, await pos.directIO(new byte[] { 0x1B, 0x40 }));
 
             // ESC t 16 selects the default table 1252 before each text.
             string expected = "\x1bt\x10Hello\n" + "\x1b" + "E\x01\x1bt\x10" + "Bold"
                 + "\x1b" + "a\x02\x1bM\x00\x1b" + "E\x01\x1b-\x00\x1d" + "B\x00\x1d!\x10\x1bt\x10" + "Big"
-                + "\x1b" + "a\x01\x1dh\x32\x1dw\x02\x1dH\x00\x1dk\x45\x04" + "1234" + "A\n" + "\x1b@";
+                + "\x1b" + "a\x01\x1dh\x32\x1dw\x02\x1dH\x00\x1dk\x45\x04" + "1234" + "A\n"
+                + "\x1b" + "a\x00\x1bM\x00\x1b" + "E\x01\x1b-\x00\x1d" + "B\x00\x1d!\x00" + "B" + "\x1b@";
             Assert.Equal(expected.Replace("\x1b", "<ESC>"), (await ReceivedAfter(expected.Length)).Replace("\x1b", "<ESC>"));
 
             // The status reply that directIO leaves waiting does not reach the model name.
