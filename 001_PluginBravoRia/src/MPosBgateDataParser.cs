@@ -83,7 +83,7 @@ namespace Plugin.BravoRia
                 {
                     // The last frame runs to the end of the data; it is checked for completeness
                     // because more bytes may still arrive.
-                    subArray = MPosByteArrayHelper.getSubDataArray(data, positions[iy], data.Length);
+                    subArray = MPosByteArrayHelper.getSubDataArray(data, positions[iy], data.Length - positions[iy]);
 
                     // Six bytes are the header alone, so a frame this short has no payload yet and
                     // is kept for later.

@@ -85,7 +85,7 @@ namespace Plugin.BravoRia
                 // The stopwatch is paused while the buffer is scanned, so scan time is not counted
                 // against timeout; only delays and rescheduling are.
                 stopWatch.Stop();
-                index = MPosByteArrayHelper.searchBytePattern(expectedData, _DataStream.ToArray());
+                lock (_Locker) index = MPosByteArrayHelper.searchBytePattern(expectedData, _DataStream.ToArray());
                 if (index.Count > 0)
                 {
                     break;
@@ -135,9 +135,6 @@ namespace Plugin.BravoRia
                 }
             }
 
-            // Resets the stream again, so the leftover bytes written above are discarded before
-            // returning.
-            initDataStream();
             MPosDebug.WriteLine("MPosDeviceDataProcessor getDataFromMemoryStream : _DataStream.Length-2 = " + _DataStream.Length);
 
             return bytes;
@@ -203,8 +200,6 @@ namespace Plugin.BravoRia
             // The callback runs outside the lock with the same array that is returned.
             readEvent?.Invoke(bytes);
 
-            // As in the marker overload, this reset drops the carried-over bytes.
-            initDataStream();
             MPosDebug.WriteLine("MPosDeviceDataProcessor getDataFromMemoryStream : _DataStream.Length-2 = " + _DataStream.Length);
 
             return bytes;

@@ -135,7 +135,7 @@ namespace Plugin.BravoRia
             }
             else
             {
-                if ((statusBufferArray[2] & 0x8) != 0)
+                if ((statusBufferArray[2] & 0x03) != 0)
                 {
                     status |= 4u;
                 }

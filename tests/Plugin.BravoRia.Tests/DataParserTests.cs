@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Plugin.BravoRia.Tests
 {
     /// <summary>
-    /// The parsers of what the printer sends: gateway frames and the 4-byte status reports.
+    /// The parsers of what the printer sends: gateway frames, the 4-byte status reports, the
+    /// replies a device reads and what its status bits mean.
     /// </summary>
     public class DataParserTests
     {
@@ -43,6 +45,28 @@ namespace Plugin.BravoRia.Tests
             Assert.Single(statuses);
             Assert.Equal(new byte[] { 0x14, 0x00, 0x00, 0x0F }, parser._statusQueue.ToArray());
             Assert.Equal(new byte[] { 0x41, 0x30, 0x41 }, parser._dataQueue.ToArray());
+        }
+
+        [Fact]
+        public async Task RepliesRead_LeaveWhatFollowsForTheNextRead()
+        {
+            var processor = new MPosDeviceDataProcessor();
+
+            processor.writeData(new byte[] { 0x41, 0x00, 0x42, 0x00 });
+            Assert.Equal(new byte[] { 0x41 }, await processor.getDataFromMemoryStream(new byte[] { 0x00 }, 100));
+            Assert.Equal(new byte[] { 0x42 }, await processor.getDataFromMemoryStream(new byte[] { 0x00 }, 100));
+
+            processor.writeData(new byte[] { 1, 2, 3 });
+            Assert.Equal(new byte[] { 1, 2 }, await processor.getDataFromMemoryStream(2, null, 100));
+            Assert.Equal(new byte[] { 3 }, await processor.getDataFromMemoryStream(1, null, 100));
+        }
+
+        [Fact]
+        public void StatusBits_PaperEndAndNearEnd()
+        {
+            // The third byte holds the paper end sensor (0x0C) and the near-end sensor (0x03).
+            Assert.Equal(2u, MPosDevicePrinterImplementation.interpreteStatusData(new byte[] { 0x14, 0x00, 0x0C, 0x0F }));
+            Assert.Equal(4u, MPosDevicePrinterImplementation.interpreteStatusData(new byte[] { 0x14, 0x00, 0x03, 0x0F }));
         }
     }
 }
