@@ -219,8 +219,9 @@ namespace Plugin.BravoRia
                     cmdLabelBlock += thickness.ToString();
                     break;
 
-                // The fill box adds nothing after the four coordinates.
+                // The fill box carries its option letter alone, for example "BD10,20,300,20,C".
                 case MPosLabelBlock.BLOCK_NEW_FILL_BOX:                 // C : NEW Fill Box
+                    cmdLabelBlock += option.ToString();
                     break;
             }
 

@@ -182,6 +182,7 @@ namespace Plugin.BravoRia.Tests
             var label = await Open();
 
             Assert.Equal(0, await label.drawBlock(10, 20, 300, 20, (char)MPosLabelBlock.BLOCK_HORIZONTAL_LINE));
+            Assert.Equal(0, await label.drawBlock(10, 20, 300, 80, (char)MPosLabelBlock.BLOCK_NEW_FILL_BOX));
             Assert.Equal(0, await label.drawCircle(10, 20, (int)MPosLabelCircle.SIZE_1, 2));
             Assert.Equal(0, await label.drawBarcode1D("123456", 10, 20, (int)MPosLabelBarcode1DType.CODE128, 2, 4, 50, HriOn, 0, Rotation0));
             Assert.Equal(0, await label.drawBarcodeMaxiCode("MAXI", 10, 20, (int)MPosLabelMaxicodeMode.MODE_2));
@@ -200,7 +201,7 @@ namespace Plugin.BravoRia.Tests
             Assert.Equal(0, await label.drawTextVectorFont("Vec", 10, 20, (char)MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_UNICODE, 20, 20, 0, Rotation0, false, false, false, false, Left));
             Assert.Equal(0, await label.drawTextDeviceFont("Dev", 10, 20, (char)MPosLabelDeviceFont.MPOS_LABEL_DEVICE_FONT_12PT, 2, 2, -1, Rotation0, false, true, false, Left));
 
-            await AssertReceived("BD10,20,300,20,D", "CD10,20,1,2", "B110,20,1,2,4,50,0,1,0,'123456'", "B210,20,M,2,'MAXI'",
+            await AssertReceived("BD10,20,300,20,D", "BD10,20,300,80,C", "CD10,20,1,2", "B110,20,1,2,4,50,0,1,0,'123456'", "B210,20,M,2,'MAXI'",
                 "B410,20,", "B310,20,0,2,", "B210,20,D,3,N,0,'DM'", "B210,20,A,4,0,0,0,1,,0,'AZ'",
                 "B210,20,F,2,4,30,1,0,0,'C49'", "B210,20,C,2,4,30,0,10,A,3,0,'CB'", "B210,20,B,2,10,0,0,'MP'",
                 "B310,20,I,0,1,'0123'", "B110,20,M,2,4,30,1,1,1,0,'1234'", "B110,20,P,2,4,30,0,1,0,'5678'",
