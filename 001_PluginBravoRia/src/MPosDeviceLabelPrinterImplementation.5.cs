@@ -208,10 +208,8 @@ namespace Plugin.BravoRia
                 Guid bitmapDecoderGuid;
                 // filePath must be non-null; ToUpper runs outside the inner try, so a null path
                 // throws to the caller.
-                string checkUpperFilePath = filePath.ToUpper(); ;
-                // The type is chosen by a substring match on the upper-cased path, not by the real
-                // extension, so ".JPG" anywhere in the path (a folder name, for example) selects
-                // the JPEG decoder.
+                string checkUpperFilePath = System.IO.Path.GetExtension(filePath).ToUpper(); ;
+                // The type is chosen by the file's extension, not by a folder name in the path.
                 if (checkUpperFilePath.Contains(".JPG"))
                 {
                     bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;

@@ -329,10 +329,9 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation printBitmapFile : isDithering = " + isDithering.ToString()
                                 + ", isCompress = " + isCompress.ToString());
 
-            // The type check is a case-insensitive substring match on the whole path, not on its
-            // last extension. ".JPG" is tested before the others, so "a.jpg.png" is decoded as
-            // JPEG.
-            picType = filePath.ToUpper();
+            // The type is chosen by the file's extension, in any case, so "a.jpg.png" is decoded
+            // as PNG.
+            picType = System.IO.Path.GetExtension(filePath).ToUpper();
 
             if (picType.Contains(".JPG"))
             {

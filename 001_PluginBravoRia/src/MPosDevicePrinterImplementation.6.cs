@@ -398,7 +398,7 @@ namespace Plugin.BravoRia
                 // MPOS_ERR_GENERAL.
                 for (uint nCurPage = (uint)startPage; nCurPage <= endPage; nCurPage++)
                 {
-                    Windows.Data.Pdf.PdfPage pdfPage = pdfDocument.GetPage(nCurPage);
+                    using Windows.Data.Pdf.PdfPage pdfPage = pdfDocument.GetPage(nCurPage);
                     // The bitmap starts at the page size, and SetSourceAsync then loads the
                     // rendered page from the stream into it.
                     WriteableBitmap renderTargetBitmap = new WriteableBitmap((int)pdfPage.Size.Width, (int)pdfPage.Size.Height);

@@ -388,9 +388,8 @@ namespace Plugin.BravoRia
             byte[] query = null;
             byte[] result = null;
 
-            // The int.TryParse gate means a digit string too large for int takes the plain ASCII
-            // path instead of being packed.
-            if (data.Substring(0, 2).CompareTo("{C") == 0 && int.TryParse(data.Substring(2, data.Length - 2), out codeValue) == true && data.Length % 2 == 0)
+            // Digits after "{C" are packed however many there are.
+            if (data.Substring(0, 2).CompareTo("{C") == 0 && data.Substring(2, data.Length - 2).All(c => c >= '0' && c <= '9') && data.Length % 2 == 0)
             {
                 query = Encoding.ASCII.GetBytes(data);
                 result = new byte[query.Length / 2 + 1];

@@ -221,7 +221,7 @@ namespace Plugin.BravoRia
                     {
                         continue;
                     }
-                    BluetoothDevice objDeviceInformation = await BluetoothDevice.FromIdAsync(deviceInfo.Id);
+                    using BluetoothDevice objDeviceInformation = await BluetoothDevice.FromIdAsync(deviceInfo.Id);
 
                     if (objDeviceInformation != null)
                     {

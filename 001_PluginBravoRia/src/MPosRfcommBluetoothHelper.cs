@@ -55,11 +55,10 @@ namespace Plugin.BravoRia
                     new[] { "System.Devices.Aep.IsConnected" }
                     );
 
-                // The cast assumes the property is present and boolean; a missing or null value
-                // would throw here.
+                // A missing or null value cannot tell, so the result stays as it is.
                 returnValue = 
-                    (bool)deviceInfoDisp.Properties.FirstOrDefault(
-                        p => p.Key == "System.Devices.Aep.IsConnected").Value;
+                    (deviceInfoDisp.Properties.FirstOrDefault(
+                        p => p.Key == "System.Devices.Aep.IsConnected").Value as bool?) ?? returnValue;
             }
 
             MPosDebug.WriteLine("checkRfcommConnection : isConnected = " + returnValue.ToString());

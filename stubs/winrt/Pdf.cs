@@ -41,7 +41,7 @@ namespace Windows.Data.Pdf
         }
     }
 
-    public sealed class PdfPage
+    public sealed class PdfPage : IDisposable
     {
         const int Dpi = 96;
 
@@ -56,6 +56,11 @@ namespace Windows.Data.Pdf
         }
 
         public uint Index { get; }
+
+        /// <summary>The page holds no native resource here.</summary>
+        public void Dispose()
+        {
+        }
 
         public Size Size { get; }
 

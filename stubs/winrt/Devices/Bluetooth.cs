@@ -27,7 +27,7 @@ namespace Windows.Devices.Bluetooth
         public uint RawValue { get; }
     }
 
-    public sealed class BluetoothDevice
+    public sealed class BluetoothDevice : IDisposable
     {
         // Major device class Imaging (0x06), minor class Printer (0x80): the stand-in pairs printers.
         const uint PrinterClassOfDevice = 0x000680;
@@ -46,6 +46,11 @@ namespace Windows.Devices.Bluetooth
         {
             PairedDevices.Entry entry = PairedDevices.FindById(deviceId);
             return AsyncInfo.Run(token => Task.FromResult(entry == null ? null : new BluetoothDevice(entry)));
+        }
+
+        /// <summary>The device holds no native handle here.</summary>
+        public void Dispose()
+        {
         }
 
         public string DeviceId
