@@ -23,7 +23,7 @@ namespace Plugin.BravoRia.iOS
 
 		// -(instancetype)initWithTimeout:(float)timeout withRetryCount:(float)retry;
 		[Export ("initWithTimeout:withRetryCount:")]
-		NSObject InitWithTimeout (float timeout, float retry);
+		IntPtr Constructor (float timeout, float retry);
 
 		// -(MPOS_RESULTS)refreshBluetoothDevicesList;
 		[Export ("refreshBluetoothDevicesList")]
