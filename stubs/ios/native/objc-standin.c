@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Objective-C runtime /usr/lib/libobjc.dylib together with the native SDK class
- * BGateDevice, as far as the binding of 002 sends to them: sel_registerName, objc_getClass,
+ * BGateDevice, as far as the iOS binding sends to them: sel_registerName, objc_getClass,
  * class_createInstance, objc_msgSend and objc_msgSendSuper. An object keeps, per property, the value its
  * setter "setX:" stores and gives it back from the getter "x", as a synthesized property does. The values
  * are strings: an NSString handle here is a plain C string (see NSString.CreateNative in the managed

@@ -1,7 +1,7 @@
-// Example of library 001: prints on a POS printer and a label printer, or looks printers up.
+// Example of Plugin.BravoRia: prints on a POS printer and a label printer, or looks printers up.
 // Start the printer stand-in first (see README.md), then:
-//   dotnet run --project 001_PluginBravoRia/example -- 127.0.0.1:9100 gateway   (or bypass)
-//   dotnet run --project 001_PluginBravoRia/example -- lookup 9000
+//   dotnet run --project Plugin.BravoRia/example -- 127.0.0.1:9100 gateway   (or bypass)
+//   dotnet run --project Plugin.BravoRia/example -- lookup 9000
 using System;
 using System.Text;
 using System.Threading.Tasks;
