@@ -26,7 +26,7 @@ namespace Plugin.BravoRia.Tests
         }
 
         // 16x2, the left half black, the right half white.
-        static readonly byte[] HalfBlack = image(16, 2, (x, y) => (x < 8 ? (byte)0 : (byte)255, (byte)255));
+        static readonly byte[] HalfBlack = image(16, 2, (x, y) => (x < 8 ? (byte)0 : (byte)255, 255));
 
         [Fact]
         public void GSv0_RasterDecodesBackToTheDarkPixels()

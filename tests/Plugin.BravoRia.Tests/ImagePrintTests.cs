@@ -13,7 +13,7 @@ using Xunit;
 namespace Plugin.BravoRia.Tests
 {
     /// <summary>
-    /// Images and PDF (jobs 7 and 8) on the POS printer (id 10) and the label printer (id 1) of the
+    /// Images and PDF on the POS printer (id 10) and the label printer (id 1) of the
     /// printer stand-in, in the gateway mode. Each image the stand-in received is decoded back to
     /// rows of '#' (dot) and '.', whole bytes wide.
     /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 namespace Plugin.BravoRia.Tests
 {
     /// <summary>
-    /// The label printer (jobs 9 and 10) against the printer stand-in, whose label printer has id 1.
+    /// The label printer against the printer stand-in, whose label printer has id 1.
     /// </summary>
     public class LabelPrinterTests : IAsyncLifetime
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace Plugin.BravoRia.Tests
 {
     /// <summary>
-    /// The POS printer's code pages, page mode, transaction mode and events (jobs 4 to 6) against
+    /// The POS printer's code pages, page mode, transaction mode and events against
     /// the printer stand-in, whose POS printer has id 10.
     /// </summary>
     public class PosPrinterModesTests : IAsyncLifetime

@@ -7,7 +7,7 @@ using Xunit;
 namespace Plugin.BravoRia.Tests
 {
     /// <summary>
-    /// The POS printer's opening and printing (jobs 1 to 3) against the printer stand-in, whose
+    /// The POS printer's opening and printing against the printer stand-in, whose
     /// POS printer has id 10.
     /// </summary>
     public class PosPrinterTests : IAsyncLifetime
@@ -39,7 +39,7 @@ namespace Plugin.BravoRia.Tests
         async Task<MPosControllerPrinter> Open(MPosCommandMode mode)
         {
             Assert.Equal(0, await Create(mode).openService(10, 3));
-            for (int i = 0; i < 60 && !(await ReceivedAfter(0)).EndsWith("\x1d" + "a\x0f"); i++)
+            for (int i = 0; i < 60 && !(await ReceivedAtLeast(0)).EndsWith("\x1d" + "a\x0f"); i++)
             {
                 await Task.Delay(50);
             }
@@ -47,7 +47,7 @@ namespace Plugin.BravoRia.Tests
             return _pos;
         }
 
-        async Task<string> ReceivedAfter(int count)
+        async Task<string> ReceivedAtLeast(int count)
         {
             for (int i = 0; i < 60 && _printer.Received(10).Length < count; i++)
             {
@@ -77,7 +77,7 @@ namespace Plugin.BravoRia.Tests
                 + "\x1b" + "a\x02\x1bM\x00\x1b" + "E\x01\x1b-\x00\x1d" + "B\x00\x1d!\x10\x1bt\x10" + "Big"
                 + "\x1b" + "a\x01\x1dh\x32\x1dw\x02\x1dH\x00\x1dk\x45\x04" + "1234" + "A\n"
                 + "\x1b" + "a\x00\x1bM\x00\x1b" + "E\x01\x1b-\x00\x1d" + "B\x00\x1d!\x00" + "B" + "\x1b@";
-            Assert.Equal(expected.Replace("\x1b", "<ESC>"), (await ReceivedAfter(expected.Length)).Replace("\x1b", "<ESC>"));
+            Assert.Equal(expected.Replace("\x1b", "<ESC>"), (await ReceivedAtLeast(expected.Length)).Replace("\x1b", "<ESC>"));
 
             // The status reply that directIO leaves waiting does not reach the model name.
             string model = null;
@@ -149,7 +149,7 @@ namespace Plugin.BravoRia.Tests
         public async Task OpenPrinter_RejectsBadOutput()
         {
             var pos = await Open(MPosCommandMode.BGATE);
-            Assert.Equal(1, await pos.openService(10, 3));
+            Assert.Equal(MPosResult.MPOS_ALREADY_OPEN, await pos.openService(10, 3));
 
             Assert.Equal(MPosResult.MPOS_FAIL_INVALID_PARAMETER, await pos.directIO(new byte[0]));
             Assert.Equal(MPosResult.MPOS_FAIL_INVALID_PARAMETER, await pos.print1DBarcode("1", 10, 2, 50, 1, 0));
