@@ -17,8 +17,8 @@ namespace Plugin.BravoRia
         /// Entries are never removed, so every object passed in stays referenced. Keys compare by
         /// Equals, so equal objects share one id.
         /// </summary>
-        static Dictionary<System.Object, uint> _dobject = new Dictionary<System.Object, uint>();
-        static uint _gid = 0;
+        static Dictionary<System.Object, uint> _objectIds = new Dictionary<System.Object, uint>();
+        static uint _nextId = 0;
         #endregion
 
 
@@ -36,15 +36,15 @@ namespace Plugin.BravoRia
         {
             uint id = 0;
 
-            if (_dobject.ContainsKey(o))
+            if (_objectIds.ContainsKey(o))
             {
-                id = _dobject[o];
+                id = _objectIds[o];
             }
             else
             {
                 // Post-increment: the first object gets 0.
-                id = _gid++;
-                _dobject[o] = id;
+                id = _nextId++;
+                _objectIds[o] = id;
             }
 
             return id.ToString();

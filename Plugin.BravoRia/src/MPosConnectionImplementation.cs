@@ -91,7 +91,7 @@ namespace Plugin.BravoRia
 
         #endregion
 
-        #region Deivce ID
+        #region Device ID
 
         public async Task<int> getLowestDeviceId(uint timeout = 1500)
         {
@@ -896,7 +896,7 @@ namespace Plugin.BravoRia
 
         public async Task<byte[]> readAsync(uint timeoutInmilliseconds = 3000)
         {
-            ReadResultHolder class_elem = new ReadResultHolder
+            ReadResultHolder holder = new ReadResultHolder
             {
                 readResult = null,
                 owner = this
@@ -911,11 +911,11 @@ namespace Plugin.BravoRia
                 return null;
             }
 
-            await readSocketAsync(class_elem.onDataRead, timeoutInmilliseconds);
+            await readSocketAsync(holder.onDataRead, timeoutInmilliseconds);
 
             MPosDebug.WriteLine("ConnectionImplementation readAsync : END", _DebugId);
 
-            return class_elem.readResult;
+            return holder.readResult;
         }
 
         async Task<int> readSocketAsync(Action<byte[]> resultAction, uint timeoutInmilliseconds = 3000)

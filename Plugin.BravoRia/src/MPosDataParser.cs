@@ -88,7 +88,7 @@ namespace Plugin.BravoRia
             return true;
         }
 
-        protected bool is2stASB(byte dbData)
+        protected bool is2ndASB(byte dbData)
         {
             switch (dbData)
             {
@@ -109,7 +109,7 @@ namespace Plugin.BravoRia
             return true;
         }
 
-        protected bool is3stASB(byte dbData)
+        protected bool is3rdASB(byte dbData)
         {
             switch (dbData)
             {
@@ -127,7 +127,7 @@ namespace Plugin.BravoRia
             return true;
         }
 
-        protected bool is4stASB(byte dbData)
+        protected bool is4thASB(byte dbData)
         {
             switch (dbData)
             {
@@ -154,13 +154,13 @@ namespace Plugin.BravoRia
                     return this.is1stASB(dbByte);
 
                 case 1:
-                    return this.is2stASB(dbByte);
+                    return this.is2ndASB(dbByte);
 
                 case 2:
-                    return this.is3stASB(dbByte);
+                    return this.is3rdASB(dbByte);
 
                 case 3:
-                    return this.is4stASB(dbByte);
+                    return this.is4thASB(dbByte);
 
                 default:
                     return false;

@@ -337,10 +337,10 @@ namespace Plugin.BravoRia
             }
 
             // B4ps1,p2,p3,p4,p5,p6p7,p8,p9,p10,p11,p12
-            IEnumerable<int> errorCorrecttionLevelList = Enum.GetValues(typeof(MPosLabelPdf417ErrorCorrectionLevel)).Cast<int>();
+            IEnumerable<int> errorCorrectionLevelList = Enum.GetValues(typeof(MPosLabelPdf417ErrorCorrectionLevel)).Cast<int>();
             // Each enum-backed PDF417 parameter is checked in turn, and the first one out of range
             // ends the call with MPOS_FAIL_INVALID_PARAMETER.
-            if (errorCorrecttionLevelList.Any(x => x == errorCorrectionLevel) == false)
+            if (errorCorrectionLevelList.Any(x => x == errorCorrectionLevel) == false)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : END");

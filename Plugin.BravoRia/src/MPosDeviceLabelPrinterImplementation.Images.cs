@@ -52,7 +52,7 @@ namespace Plugin.BravoRia
                     MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : END");
                     return (int)POSPrinterResult.ERR_PARAM;
                 }
-                uint[] result2 = new uint[2];
+                uint[] imageSize = new uint[2];
                 byte[] imageCmds = null;
                 try
                 {
@@ -100,9 +100,9 @@ namespace Plugin.BravoRia
                         storageFile = await MPosImagePrintCommand.writeableBitmapToStorageFile (wb, bitmapEncoderGuid);
                         if (storageFile != null)
                         {
-                            // result2 receives the scaled width and height, read back as
-                            // result2[0] and result2[1] when building the commands.
-                            pixelData = await MPosImagePrintCommand.getResizedPixelData(storageFile, bitmapDecoderGuid, width, result2) ;
+                            // imageSize receives the scaled width and height, read back as
+                            // imageSize[0] and imageSize[1] when building the commands.
+                            pixelData = await MPosImagePrintCommand.getResizedPixelData(storageFile, bitmapDecoderGuid, width, imageSize) ;
                             storageFile = null;
                             // The temporary file is deleted after each attempt, so the next format
                             // starts fresh.
@@ -121,9 +121,9 @@ namespace Plugin.BravoRia
                             // A brightness of zero or less falls back to 50, so -5 and 0 both
                             // become 50 and 70 stays 70. Positions are cast unchecked, so a
                             // negative startPosX such as -1 wraps to 4294967295.
-                            imageCmds = MPosImagePrintCommand.getLabelRleCmd(pixelData, (UInt32)startPosX , (UInt32)startPosY, result2[0], result2[1], (uint)(brightness > 0 ? brightness : 50), isDithering) ;
+                            imageCmds = MPosImagePrintCommand.getLabelRleCmd(pixelData, (UInt32)startPosX , (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering) ;
                         } else {
-                            imageCmds = MPosImagePrintCommand.getLabelLDCmd(pixelData, (UInt32)startPosX , (UInt32)startPosY, result2[0], result2[1], (uint)(brightness > 0 ? brightness : 50), isDithering) ;
+                            imageCmds = MPosImagePrintCommand.getLabelLDCmd(pixelData, (UInt32)startPosX , (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering) ;
                         }
 
                         if (imageCmds != null)
@@ -177,7 +177,7 @@ namespace Plugin.BravoRia
                 }
                 finally
                 {
-                    result2 = null;
+                    imageSize = null;
                     imageCmds = null;
                 }
                 MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : END");
@@ -208,25 +208,25 @@ namespace Plugin.BravoRia
                 Guid bitmapDecoderGuid;
                 // filePath must be non-null; ToUpper runs outside the inner try, so a null path
                 // throws to the caller.
-                string checkUpperFilePath = System.IO.Path.GetExtension(filePath).ToUpper(); ;
+                string upperExtension = System.IO.Path.GetExtension(filePath).ToUpper(); ;
                 // The type is chosen by the file's extension, not by a folder name in the path.
-                if (checkUpperFilePath.Contains(".JPG"))
+                if (upperExtension.Contains(".JPG"))
                 {
                     bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
                 }
-                else if (checkUpperFilePath.Contains(".JPEG"))
+                else if (upperExtension.Contains(".JPEG"))
                 {
                     bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
                 }
-                else if (checkUpperFilePath.Contains(".GIF"))
+                else if (upperExtension.Contains(".GIF"))
                 {
                     bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.GifDecoderId;
                 }
-                else if (checkUpperFilePath.Contains(".PNG"))
+                else if (upperExtension.Contains(".PNG"))
                 {
                     bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.PngDecoderId;
                 }
-                else if (checkUpperFilePath.Contains(".BMP"))
+                else if (upperExtension.Contains(".BMP"))
                 {
                     bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.BmpDecoderId;
                 }
@@ -261,13 +261,13 @@ namespace Plugin.BravoRia
                         storageFile = await StorageFile.GetFileFromPathAsync(filePath);
                     }
 
-                    uint[] result2 = new uint[2];
-                    byte[] pixelData =  await MPosImagePrintCommand.getResizedPixelData (storageFile, bitmapDecoderGuid, width, result2);
+                    uint[] imageSize = new uint[2];
+                    byte[] pixelData =  await MPosImagePrintCommand.getResizedPixelData (storageFile, bitmapDecoderGuid, width, imageSize);
                     byte[] imageCmds;
                     if (isCompress) {
-                        imageCmds = MPosImagePrintCommand.getLabelRleCmd (pixelData, (UInt32)startPosX, (UInt32)startPosY, result2[0], result2[1], (uint)(brightness > 0 ? brightness : 50), isDithering);
+                        imageCmds = MPosImagePrintCommand.getLabelRleCmd (pixelData, (UInt32)startPosX, (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering);
                     } else {
-                        imageCmds = MPosImagePrintCommand.getLabelLDCmd (pixelData, (UInt32)startPosX, (UInt32)startPosY, result2[0], result2[1], (uint)(brightness > 0 ? brightness : 50), isDithering);
+                        imageCmds = MPosImagePrintCommand.getLabelLDCmd (pixelData, (UInt32)startPosX, (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering);
                     }
                     if (imageCmds != null)
                     {
@@ -340,8 +340,8 @@ namespace Plugin.BravoRia
 					
 					// The whole stream is read from offset 0 into a buffer sized to the stream,
 					// and the bytes are copied to checkBitmap.
-					var decid = await rastream.GetInputStreamAt(0).ReadAsync(new Windows.Storage.Streams.Buffer((uint)rastream.Size), (uint)rastream.Size, Windows.Storage.Streams.InputStreamOptions.ReadAhead);
-					checkBitmap = decid.ToArray();
+					var readBuffer = await rastream.GetInputStreamAt(0).ReadAsync(new Windows.Storage.Streams.Buffer((uint)rastream.Size), (uint)rastream.Size, Windows.Storage.Streams.InputStreamOptions.ReadAhead);
+					checkBitmap = readBuffer.ToArray();
 					
 					// The decoder reads from the stream's position, which the store left at the end.
 					rastream.Seek(0);

@@ -180,7 +180,7 @@ namespace Plugin.BravoRia
 
         public async Task<int> printLine(int x1, int y1, int x2, int y2, int thickness)
         {
-            int responseSize = 0;
+            int writtenBytes = 0;
             byte[] lineImage = { 0x1C, 0x44, 0x4C, 0x49, 0x4E, 0x45, 0, 0, 0, 0, 0, 0, 0, 0, 0 };
 
             MPosDebug.WriteLine("PrinterImplementation printLine : START", _DebugId);
@@ -219,17 +219,17 @@ namespace Plugin.BravoRia
                 lineImage[13] = (byte)(y2 / 256);
                 lineImage[14] = (byte)thickness;
 
-                responseSize = await _MPosConnection.writeAsync(DeviceID, lineImage);
+                writtenBytes = await _MPosConnection.writeAsync(DeviceID, lineImage);
             }
             catch (Exception e)
             {
                 MPosDebug.WriteLine("PrinterImplementation printLine : Exception = " + e.Message);
             }
 
-            MPosDebug.WriteLine("PrinterImplementation printLine : written bytes = " + responseSize);
+            MPosDebug.WriteLine("PrinterImplementation printLine : written bytes = " + writtenBytes);
             MPosDebug.WriteLine("PrinterImplementation printLine : END");
 
-            if (responseSize > 0)
+            if (writtenBytes > 0)
             {
                 return MPosResult.MPOS_SUCCESS;
             }

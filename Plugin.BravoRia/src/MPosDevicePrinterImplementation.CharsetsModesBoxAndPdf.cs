@@ -354,7 +354,7 @@ namespace Plugin.BravoRia
 
             // This starts as MPOS_ERR_GENERAL, so any exception other than the two HResults mapped
             // below returns a general error.
-            int ret1 = MPosErrorCode.MPOS_ERR_GENERAL;
+            int ret = MPosErrorCode.MPOS_ERR_GENERAL;
 
             MPosDebug.WriteLine("PrinterImplementation printPdfFile : START");
 
@@ -394,7 +394,7 @@ namespace Plugin.BravoRia
 
 
                 // With zero pages, both bounds become -1. The uint start then compares as
-                // 4294967295, which is greater than -1, so the body never runs and ret1 stays
+                // 4294967295, which is greater than -1, so the body never runs and ret stays
                 // MPOS_ERR_GENERAL.
                 for (uint nCurPage = (uint)startPage; nCurPage <= endPage; nCurPage++)
                 {
@@ -410,10 +410,10 @@ namespace Plugin.BravoRia
                         await pdfPage.RenderToStreamAsync(inMemoryRandomAccessStream);
                         await renderTargetBitmap.SetSourceAsync(inMemoryRandomAccessStream);
 
-                        ret1 = await printBitmap(renderTargetBitmap, width, alignment, brightness, isDithering, isCompress);
+                        ret = await printBitmap(renderTargetBitmap, width, alignment, brightness, isDithering, isCompress);
                         // Printing stops at the first page that fails. Earlier pages have already
                         // been sent, and that page's error code is returned.
-                        if (ret1 != MPosErrorCode.MPOS_ERR_SUCCESS)
+                        if (ret != MPosErrorCode.MPOS_ERR_SUCCESS)
                         {
                             MPosDebug.WriteLine("PrinterImplementation printPdfFile : printBitmap failed, break the loop");
                             break;
@@ -436,19 +436,19 @@ namespace Plugin.BravoRia
                 // come from GetFileFromPathAsync when the app cannot reach the path.
                 if (e.HResult == -2147024891)
                 {
-                    ret1 = MPosErrorCode.MPOS_ERR_UNAUTHORIZED_ACCESS;
+                    ret = MPosErrorCode.MPOS_ERR_UNAUTHORIZED_ACCESS;
                     MPosDebug.WriteLine("PrinterImplementation printPdfFile : UnauthorizedAccessException");
                 }
                 if (e.HResult == -2147024894)
                 {
                     // File not found 
                     MPosDebug.WriteLine("PrinterImplementation printPdfFile : FileNotFoundException");
-                    ret1 = MPosErrorCode.MPOS_ERR_OPEN;
+                    ret = MPosErrorCode.MPOS_ERR_OPEN;
                 }
             }
             //------------------------------------------------------------
 
-            return ret1;
+            return ret;
         }
 
         #endregion

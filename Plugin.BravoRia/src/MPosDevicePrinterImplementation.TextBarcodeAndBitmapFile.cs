@@ -309,7 +309,7 @@ namespace Plugin.BravoRia
 
             byte[] printData = null;
             string picType;
-            Guid encoderId;
+            Guid decoderId;
             
 
             MPosDebug.WriteLine("PrinterImplementation printBitmap : START");
@@ -335,23 +335,23 @@ namespace Plugin.BravoRia
 
             if (picType.Contains(".JPG"))
             {
-                encoderId = BitmapDecoder.JpegDecoderId;
+                decoderId = BitmapDecoder.JpegDecoderId;
             }
             else if (picType.Contains(".JPEG"))
             {
-                encoderId = BitmapDecoder.JpegDecoderId;
+                decoderId = BitmapDecoder.JpegDecoderId;
             }
             else if (picType.Contains(".GIF"))
             {
-                encoderId = BitmapDecoder.GifDecoderId;
+                decoderId = BitmapDecoder.GifDecoderId;
             }
             else if (picType.Contains(".PNG"))
             {
-                encoderId = BitmapDecoder.PngDecoderId;
+                decoderId = BitmapDecoder.PngDecoderId;
             }
             else if (picType.Contains(".BMP"))
             {
-                encoderId = BitmapDecoder.BmpDecoderId;
+                decoderId = BitmapDecoder.BmpDecoderId;
             }
             else
             {
@@ -403,7 +403,7 @@ namespace Plugin.BravoRia
 
                     // The decoder is chosen from the file name, not from the file content. A file
                     // whose name does not match its format fails here and ends in the catch block.
-                    BitmapDecoder decoder = await BitmapDecoder.CreateAsync(encoderId, randomAccessStream);
+                    BitmapDecoder decoder = await BitmapDecoder.CreateAsync(decoderId, randomAccessStream);
 
                     resultData = await getPrintImageData(decoder, width, isCompress, brightness, alignment, isDithering);
                     printData = resultData;

@@ -171,36 +171,36 @@ namespace Plugin.BravoRia
             if (data.Length >= 2 && char.IsDigit(data[0]))
             {
                 // data[0] is a digit, so the first digit run starts at index 0; "12lFabc" gives
-                // LFval "12", LFcnt "lF", data "abc" and twelve LF bytes.
-                string LFval = Regex.Match(data, @"\d+").Value;
-                string LFcnt;
-                if (LFval.Length + 2 <= data.Length)
+                // number "12", code "lF", data "abc" and twelve LF bytes.
+                string number = Regex.Match(data, @"\d+").Value;
+                string code;
+                if (number.Length + 2 <= data.Length)
                 {
-                    LFcnt = data.Substring(LFval.Length, 2);
-                    if (LFcnt == "lF")
+                    code = data.Substring(number.Length, 2);
+                    if (code == "lF")
                     {
-                        data = data.Substring(LFval.Length + 2, data.Length - (LFval.Length + 2));
+                        data = data.Substring(number.Length + 2, data.Length - (number.Length + 2));
                         // A digit run above int.MaxValue makes Int32.Parse throw
                         // OverflowException.
-                        byte[] tmpStr = new byte[Int32.Parse(LFval)];
-                        for (int i = 0; i < tmpStr.Length; i++)
+                        byte[] lineFeeds = new byte[Int32.Parse(number)];
+                        for (int i = 0; i < lineFeeds.Length; i++)
                         {
-                            tmpStr[i] = 10; //LF
+                            lineFeeds[i] = 10; //LF
                         }
 
-                        return tmpStr;
+                        return lineFeeds;
                     }
                     //Page length
-                    else if (LFcnt == "fP")
+                    else if (code == "fP")
                     {
-                        data = data.Substring(LFval.Length + 2, data.Length - (LFval.Length + 2));
+                        data = data.Substring(number.Length + 2, data.Length - (number.Length + 2));
                         return new byte[] { 0x1d, 0x56, 0x42, 0x00 };
                     }
                     //Font type
-                    else if (LFcnt == "fT")
+                    else if (code == "fT")
                     {
-                        data = data.Substring(LFval.Length + 2, data.Length - (LFval.Length + 2));
-                        switch (Int32.Parse(LFval))
+                        data = data.Substring(number.Length + 2, data.Length - (number.Length + 2));
+                        switch (Int32.Parse(number))
                         {
                             case 0:
                                 return new byte[] { 0x08, 0x4d, 0x00, 0x41 };
@@ -213,10 +213,10 @@ namespace Plugin.BravoRia
                         }
                     }
                     //Font size
-                    else if (LFcnt == "hC")
+                    else if (code == "hC")
                     {
-                        data = data.Substring(LFval.Length + 2, data.Length - (LFval.Length + 2));
-                        switch (Int32.Parse(LFval))
+                        data = data.Substring(number.Length + 2, data.Length - (number.Length + 2));
+                        switch (Int32.Parse(number))
                         {
                             case 1:
                                 return new byte[] { 0x1d, 0x21, 0x00 };
@@ -239,10 +239,10 @@ namespace Plugin.BravoRia
                         }
                     }
                     //Vertical direction enlargement
-                    else if (LFcnt == "vC")
+                    else if (code == "vC")
                     {
-                        data = data.Substring(LFval.Length + 2, data.Length - (LFval.Length + 2));
-                        switch (Int32.Parse(LFval))
+                        data = data.Substring(number.Length + 2, data.Length - (number.Length + 2));
+                        switch (Int32.Parse(number))
                         {
                             case 1:
                                 return new byte[] { 0x1d, 0x21, 0x00 };
@@ -265,10 +265,10 @@ namespace Plugin.BravoRia
                         }
                     }
                     //Underline
-                    else if (LFcnt == "uC")
+                    else if (code == "uC")
                     {
-                        data = data.Substring(LFval.Length + 2, data.Length - (LFval.Length + 2));
-                        switch (Int32.Parse(LFval))
+                        data = data.Substring(number.Length + 2, data.Length - (number.Length + 2));
+                        switch (Int32.Parse(number))
                         {
                             case 1:
                                 return new byte[] { 0x1b, 0x2d, 0x01 };
@@ -281,20 +281,20 @@ namespace Plugin.BravoRia
                 }
 
                 //Page cutout and speed
-                if (LFval.Length + 1 <= data.Length)
+                if (number.Length + 1 <= data.Length)
                 {
-                    LFcnt = data.Substring(LFval.Length, 1);
+                    code = data.Substring(number.Length, 1);
                     //Page cutout
-                    if (LFcnt == "P")
+                    if (code == "P")
                     {
-                        data = data.Substring(LFval.Length + 1, data.Length - (LFval.Length + 1));
+                        data = data.Substring(number.Length + 1, data.Length - (number.Length + 1));
                         return new byte[] { 0x1d, 0x56, 0x31 };
                     }
                     //Character pitch
-                    else if (LFcnt == "C")
+                    else if (code == "C")
                     {
-                        data = data.Substring(LFval.Length + 1, data.Length - (LFval.Length + 1));
-                        switch (Int32.Parse(LFval))
+                        data = data.Substring(number.Length + 1, data.Length - (number.Length + 1));
+                        switch (Int32.Parse(number))
                         {
                             case 1:
                                 return new byte[] { 0x1d, 0x21, 0x00 };

@@ -221,16 +221,16 @@ namespace Plugin.BravoRia
                     {
                         continue;
                     }
-                    using BluetoothDevice objDeviceInformation = await BluetoothDevice.FromIdAsync(deviceInfo.Id);
+                    using BluetoothDevice objBluetoothDevice = await BluetoothDevice.FromIdAsync(deviceInfo.Id);
 
-                    if (objDeviceInformation != null)
+                    if (objBluetoothDevice != null)
                     {
                         // Devices without a host name are skipped and never listed.
-                        if (objDeviceInformation.HostName != null)
+                        if (objBluetoothDevice.HostName != null)
                         {
-                            MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: HostName = " + objDeviceInformation.HostName.ToString());
+                            MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: HostName = " + objBluetoothDevice.HostName.ToString());
 
-                            string strMacAddress = objDeviceInformation.HostName.ToString();
+                            string strMacAddress = objBluetoothDevice.HostName.ToString();
 
 
                             // A host name wrapped in parentheses has its first and last characters
@@ -247,17 +247,17 @@ namespace Plugin.BravoRia
                             _pairedDeviceCollection.Add(new MposConnectionInformation()
                             {
                                 IntefaceType = MPosInterfaceType.MPOS_IF_BLUETOOTH,
-                                Name = objDeviceInformation.Name,
-                                BluetoohDeviceId = objDeviceInformation.DeviceId,
+                                Name = objBluetoothDevice.Name,
+                                BluetoohDeviceId = objBluetoothDevice.DeviceId,
                                 MacAddress = strMacAddress
                             });
 
-                            MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: BluetoothAddress = " + objDeviceInformation.BluetoothAddress + ", ClassOfDevice = " + objDeviceInformation.ClassOfDevice);
-                            MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: ConnectionStatus = " + objDeviceInformation.ConnectionStatus + ", DeviceId = " + objDeviceInformation.DeviceId);
-                            MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: HostName = " + objDeviceInformation.HostName + ", Name = " + objDeviceInformation.Name);
-                            if (objDeviceInformation.RfcommServices != null)
+                            MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: BluetoothAddress = " + objBluetoothDevice.BluetoothAddress + ", ClassOfDevice = " + objBluetoothDevice.ClassOfDevice);
+                            MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: ConnectionStatus = " + objBluetoothDevice.ConnectionStatus + ", DeviceId = " + objBluetoothDevice.DeviceId);
+                            MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: HostName = " + objBluetoothDevice.HostName + ", Name = " + objBluetoothDevice.Name);
+                            if (objBluetoothDevice.RfcommServices != null)
                             {
-                                MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: rfcommServices.Count = " + objDeviceInformation.RfcommServices.Count);
+                                MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: rfcommServices.Count = " + objBluetoothDevice.RfcommServices.Count);
                             }
                         }
                     }
@@ -285,14 +285,14 @@ namespace Plugin.BravoRia
             // Ethernet results.
             _networkDeviceCollection.Clear();
 
-            MPosNetworkDeviceDiscovery objMPosNetworkDeviceDiscoveryTCP = new MPosNetworkDeviceDiscovery(MPosInterfaceType.MPOS_IF_WLAN, timeout);
+            MPosNetworkDeviceDiscovery objMPosNetworkDeviceDiscovery = new MPosNetworkDeviceDiscovery(MPosInterfaceType.MPOS_IF_WLAN, timeout);
 
             // A new discovery object is created and subscribed on every call; networkInfoReceived
             // fills the list while startDiscover is awaited, so the count is read only after
             // discovery has finished.
-            objMPosNetworkDeviceDiscoveryTCP.dataEvent += networkInfoReceived;
+            objMPosNetworkDeviceDiscovery.dataEvent += networkInfoReceived;
 
-            await objMPosNetworkDeviceDiscoveryTCP.startDiscover();
+            await objMPosNetworkDeviceDiscovery.startDiscover();
 
             MPosDebug.WriteLine("MposLookupImplementation refreshWifiDevicesList : Count = " + _networkDeviceCollection.Count);
             MPosDebug.WriteLine("MposLookupImplementation refreshWifiDevicesList : END");
@@ -309,11 +309,11 @@ namespace Plugin.BravoRia
             // results.
             _networkDeviceCollection.Clear();
 
-            MPosNetworkDeviceDiscovery objMPosNetworkDeviceDiscoveryTCP = new MPosNetworkDeviceDiscovery(MPosInterfaceType.MPOS_IF_ENET, timeout);
+            MPosNetworkDeviceDiscovery objMPosNetworkDeviceDiscovery = new MPosNetworkDeviceDiscovery(MPosInterfaceType.MPOS_IF_ENET, timeout);
 
-            objMPosNetworkDeviceDiscoveryTCP.dataEvent += networkInfoReceived;
+            objMPosNetworkDeviceDiscovery.dataEvent += networkInfoReceived;
 
-            await objMPosNetworkDeviceDiscoveryTCP.startDiscover();
+            await objMPosNetworkDeviceDiscovery.startDiscover();
 
             MPosDebug.WriteLine("MposLookupImplementation refreshEthernetDevicesList : Count = " + _networkDeviceCollection.Count);
             MPosDebug.WriteLine("MposLookupImplementation refreshEthernetDevicesList : END");

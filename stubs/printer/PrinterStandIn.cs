@@ -522,13 +522,13 @@ namespace PrinterStandIn
 
         void LabelLine(Session session, DeviceState device, byte[] line)
         {
-            int text = 0;
-            while (text < line.Length && line[text] >= 0x20 && line[text] < 0x7F)
+            int headLength = 0;
+            while (headLength < line.Length && line[headLength] >= 0x20 && line[headLength] < 0x7F)
             {
-                text++;
+                headLength++;
             }
-            string head = Encoding.ASCII.GetString(line, 0, text);
-            Write(device.Prefix + " LINE \"" + head + "\"" + (text < line.Length ? " DATA " + Hex(line.Skip(text).ToList()) : ""));
+            string head = Encoding.ASCII.GetString(line, 0, headLength);
+            Write(device.Prefix + " LINE \"" + head + "\"" + (headLength < line.Length ? " DATA " + Hex(line.Skip(headLength).ToList()) : ""));
 
             string command = head.StartsWith("CB@") ? head.Substring(3) : head;
             (string Model, string Firmware) identity;
@@ -775,7 +775,7 @@ namespace PrinterStandIn
                 {
                     text.Append("\\t");
                 }
-                else if (b == (byte)'"' || b == (byte)'\\')
+                else if (b == '"' || b == '\\')
                 {
                     text.Append('\\').Append((char)b);
                 }

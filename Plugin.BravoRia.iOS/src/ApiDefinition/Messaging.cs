@@ -27,23 +27,23 @@ namespace ApiDefinition {
 		/// returning an NSString or init returning self.
 		/// </summary>
 		[DllImport (LIBOBJC_DYLIB, EntryPoint="objc_msgSend")]
-		public extern static IntPtr IntPtr_objc_msgSend (IntPtr receiever, IntPtr selector);
+		public extern static IntPtr IntPtr_objc_msgSend (IntPtr receiver, IntPtr selector);
 		
 		/// <summary>
 		/// The Super variants send to the superclass implementation. They are used when a managed
 		/// subclass overrides the method, so the call does not loop back into managed code.
 		/// </summary>
 		[DllImport (LIBOBJC_DYLIB, EntryPoint="objc_msgSendSuper")]
-		public extern static IntPtr IntPtr_objc_msgSendSuper (IntPtr receiever, IntPtr selector);
+		public extern static IntPtr IntPtr_objc_msgSendSuper (IntPtr receiver, IntPtr selector);
 		
 		/// <summary>
 		/// One pointer argument, pointer result.
 		/// </summary>
 		[DllImport (LIBOBJC_DYLIB, EntryPoint="objc_msgSend")]
-		public extern static IntPtr IntPtr_objc_msgSend_IntPtr (IntPtr receiever, IntPtr selector, IntPtr arg1);
+		public extern static IntPtr IntPtr_objc_msgSend_IntPtr (IntPtr receiver, IntPtr selector, IntPtr arg1);
 		
 		[DllImport (LIBOBJC_DYLIB, EntryPoint="objc_msgSendSuper")]
-		public extern static IntPtr IntPtr_objc_msgSendSuper_IntPtr (IntPtr receiever, IntPtr selector, IntPtr arg1);
+		public extern static IntPtr IntPtr_objc_msgSendSuper_IntPtr (IntPtr receiver, IntPtr selector, IntPtr arg1);
 
 		/// <summary>
 		/// Two floats are passed in floating-point registers, so a separate signature is needed
@@ -155,8 +155,7 @@ namespace ApiDefinition {
 		public extern static int int_objc_msgSendSuper_IntPtr_nint_nint_nint_nint (IntPtr receiver, IntPtr selector, IntPtr arg1, nint arg2, nint arg3, nint arg4, nint arg5);
 
 		/// <summary>
-		/// This form takes one pointer and seven nint arguments. Its name lists only six nints, so
-		/// go by the parameter list.
+		/// This form takes one pointer and seven nint arguments.
 		/// </summary>
 		[DllImport(LIBOBJC_DYLIB, EntryPoint="objc_msgSend")]
 		public extern static int int_objc_msgSend_IntPtr_nint_nint_nint_nint_nint_nint_nint (IntPtr receiver, IntPtr selector, IntPtr arg1, nint arg2, nint arg3, nint arg4, nint arg5, nint arg6, nint arg7, nint arg8);
