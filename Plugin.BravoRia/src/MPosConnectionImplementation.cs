@@ -189,11 +189,9 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("ConnectionImplementation onReadWriteErrorEvent : message = " + message + " (0x" + exceptionResult.ToString("x2") + ")", _DebugId);
 
-            var error = exceptionResult;
-
             // After restarting the printer, if you print immediately, you may get an exception.
 
-            switch (error)
+            switch (exceptionResult)
             {
                 // Only these HRESULTs count as a lost link. They mark the connection as down,
                 // which makes the read loop reconnect on its next pass. Any other read or write
@@ -937,7 +935,7 @@ namespace Plugin.BravoRia
             int rc = 0;
             // Each read creates a new DataReader on the same input stream and detaches it
             // afterwards. The stream outlives the reader, so the next read can attach again.
-            DataReader? dataReaderObject = new DataReader(_Streamsocket.InputStream);
+            DataReader dataReaderObject = new DataReader(_Streamsocket.InputStream);
             try
             {
                 dataReaderObject.InputStreamOptions = InputStreamOptions.Partial;
@@ -1144,7 +1142,7 @@ namespace Plugin.BravoRia
                     );
                 }
 
-                DataWriter? dataWriterObject = new DataWriter(_Streamsocket.OutputStream);
+                DataWriter dataWriterObject = new DataWriter(_Streamsocket.OutputStream);
                 try
                 {
                     CancellationTokenSource writeCts = new CancellationTokenSource();
@@ -1157,8 +1155,7 @@ namespace Plugin.BravoRia
                         {
                             dataWriterObject.WriteBytes(sendData);
 
-                            var store_result = await dataWriterObject.StoreAsync().AsTask(writeCts.Token);
-                            writtenBytes = (int)store_result;
+                            writtenBytes = (int)await dataWriterObject.StoreAsync().AsTask(writeCts.Token);
 
                             await dataWriterObject.FlushAsync();
 

@@ -23,133 +23,126 @@ namespace Plugin.BravoRia
         internal async Task<int> async_DrawImage (object bitmapSrc, int brightness, int startPosX, int startPosY , int width , bool isCompress, bool isDithering)
         {
             int result = (int)POSPrinterResult.ERR_FAILURE; 
-            try 
+            MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : START");
+            MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : brightness = " + brightness + ", startPosX = " + startPosX + ", startPosY = " + startPosY);
+
+            // The open check runs before any decoding, so a closed device returns ERR_NO_OPEN
+            // without touching the image.
+            if (!this.IsOpen)
             {
-                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : START");
-                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : brightness = " + brightness + ", startPosX = " + startPosX + ", startPosY = " + startPosY);
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : END");
+                return (int)POSPrinterResult.ERR_NO_OPEN;
+            }
 
-                // The open check runs before any decoding, so a closed device returns ERR_NO_OPEN
-                // without touching the image.
-                if (!this.IsOpen)
-                {
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : MPOS_FAIL_NO_OPEN");
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : END");
-                    return (int)POSPrinterResult.ERR_NO_OPEN;;
-                }
+            Windows.UI.Xaml.Media.Imaging.WriteableBitmap wb = bitmapSrc as Windows.UI.Xaml.Media.Imaging.WriteableBitmap;
+            if (wb == null)
+            {
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : END");
+                return (int)POSPrinterResult.ERR_PARAM;
+            }
 
-                Windows.UI.Xaml.Media.Imaging.WriteableBitmap wb = bitmapSrc as Windows.UI.Xaml.Media.Imaging.WriteableBitmap;
-                if (wb == null)
-                {
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : END");
-                    return (int)POSPrinterResult.ERR_PARAM;
-                }
+            // A width of 0 is rejected because it is the target width the image is scaled to.
+            if (width == 0)
+            {
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : END");
+                return (int)POSPrinterResult.ERR_PARAM;
+            }
+            uint[] imageSize = new uint[2];
+            byte[] imageCmds = null;
+            try
+            {
+                byte[] pixelData = null;
+                Guid bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.BmpEncoderId;
+                Guid  bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.BmpDecoderId;
 
-                // A width of 0 is rejected because it is the target width the image is scaled to.
-                if (width == 0)
+                StorageFile storageFile = null;
+                // The bitmap format is not known, so up to six encoder/decoder pairs are tried
+                // in this order: BMP, PNG, JPEG, GIF, TIFF, JPEG XR. The loop stops at the
+                // first pair that yields pixel data; if all six fail, pixelData stays null and
+                // the result is ERR_FAILURE.
+                for(int i = 0; i < 6;i++)
                 {
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : END");
-                    return (int)POSPrinterResult.ERR_PARAM;
-                }
-                uint[] imageSize = new uint[2];
-                byte[] imageCmds = null;
-                try
-                {
-                    byte[] pixelData = null;
-                    Guid bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.BmpEncoderId;
-                    Guid  bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.BmpDecoderId;
-
-                    StorageFile storageFile = null;
-                    // The bitmap format is not known, so up to six encoder/decoder pairs are tried
-                    // in this order: BMP, PNG, JPEG, GIF, TIFF, JPEG XR. The loop stops at the
-                    // first pair that yields pixel data; if all six fail, pixelData stays null and
-                    // the result is ERR_FAILURE.
-                    for(int i = 0; i < 6;i++)
+                    switch(i)
                     {
-                        switch(i)
-                        {
-                        case 0: 
-                            bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.BmpEncoderId;
-                            bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.BmpDecoderId;
-                            break;
-                        case 1: 
-                            bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.PngEncoderId;
-                            bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.PngDecoderId;
-                            break;
-                        case 2: 
-                            bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.JpegEncoderId;
-                            bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
-                            break;
-                        case 3: 
-                            bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.GifEncoderId;
-                            bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.GifDecoderId;
-                            break;
-                        case 4: 
-                            bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.TiffEncoderId;
-                            bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.TiffDecoderId;
-                            break;
-                        case 5: 
-                            bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.JpegXREncoderId;
-                            bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegXRDecoderId;
-                            break;
-                        }
-                        // The bitmap is round-tripped through a temporary file because
-                        // getResizedPixelData reads from a StorageFile, not from a
-                        // WriteableBitmap.
-                        storageFile = await MPosImagePrintCommand.writeableBitmapToStorageFile (wb, bitmapEncoderGuid);
-                        if (storageFile != null)
-                        {
-                            // imageSize receives the scaled width and height, read back as
-                            // imageSize[0] and imageSize[1] when building the commands.
-                            pixelData = await MPosImagePrintCommand.getResizedPixelData(storageFile, bitmapDecoderGuid, width, imageSize) ;
-                            storageFile = null;
-                            // The temporary file is deleted after each attempt, so the next format
-                            // starts fresh.
-                            await MPosImagePrintCommand.deleteTempImageFile ();
-                        }
-                        
-                        if (pixelData != null)
-                        {
-                            break;
-                        }
+                    case 0: 
+                        bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.BmpEncoderId;
+                        bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.BmpDecoderId;
+                        break;
+                    case 1: 
+                        bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.PngEncoderId;
+                        bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.PngDecoderId;
+                        break;
+                    case 2: 
+                        bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.JpegEncoderId;
+                        bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
+                        break;
+                    case 3: 
+                        bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.GifEncoderId;
+                        bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.GifDecoderId;
+                        break;
+                    case 4: 
+                        bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.TiffEncoderId;
+                        bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.TiffDecoderId;
+                        break;
+                    case 5: 
+                        bitmapEncoderGuid = Windows.Graphics.Imaging.BitmapEncoder.JpegXREncoderId;
+                        bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegXRDecoderId;
+                        break;
                     }
-
+                    // The bitmap is round-tripped through a temporary file because
+                    // getResizedPixelData reads from a StorageFile, not from a
+                    // WriteableBitmap.
+                    storageFile = await MPosImagePrintCommand.writeableBitmapToStorageFile (wb, bitmapEncoderGuid);
+                    if (storageFile != null)
+                    {
+                        // imageSize receives the scaled width and height, read back as
+                        // imageSize[0] and imageSize[1] when building the commands.
+                        pixelData = await MPosImagePrintCommand.getResizedPixelData(storageFile, bitmapDecoderGuid, width, imageSize) ;
+                        storageFile = null;
+                        // The temporary file is deleted after each attempt, so the next format
+                        // starts fresh.
+                        await MPosImagePrintCommand.deleteTempImageFile ();
+                    }
+                    
                     if (pixelData != null)
                     {
-                        if (isCompress) {
-                            // A brightness of zero or less falls back to 50, so -5 and 0 both
-                            // become 50 and 70 stays 70. Positions are cast unchecked, so a
-                            // negative startPosX such as -1 wraps to 4294967295.
-                            imageCmds = MPosImagePrintCommand.getLabelRleCmd(pixelData, (UInt32)startPosX , (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering) ;
-                        } else {
-                            imageCmds = MPosImagePrintCommand.getLabelLDCmd(pixelData, (UInt32)startPosX , (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering) ;
-                        }
+                        break;
+                    }
+                }
 
-                        if (imageCmds != null)
+                if (pixelData != null)
+                {
+                    if (isCompress) {
+                        // A brightness of zero or less falls back to 50, so -5 and 0 both
+                        // become 50 and 70 stays 70. Positions are cast unchecked, so a
+                        // negative startPosX such as -1 wraps to 4294967295.
+                        imageCmds = MPosImagePrintCommand.getLabelRleCmd(pixelData, (UInt32)startPosX , (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering) ;
+                    } else {
+                        imageCmds = MPosImagePrintCommand.getLabelLDCmd(pixelData, (UInt32)startPosX , (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering) ;
+                    }
+
+                    if (imageCmds != null)
+                    {
+                        // All three methods end the image command bytes with CR LF before
+                        // writing.
+                        byte[] printData = MPosByteArrayHelper.concat (imageCmds, Encoding.ASCII.GetBytes("\r\n"));
+
+                        // A returned count of zero or less is reported as ERR_FAILURE; any
+                        // positive count counts as SUCCESS.
+                        int bytesWrite = await _MPosConnection.writeAsync (this.DeviceID, printData, true, true, 3 * 1000);
+
+                        MPosDebug.WriteLine(   "PrinterImplementation drawImage : written bytes = " + bytesWrite);
+                        MPosDebug.WriteLine(   "PrinterImplementation drawImage : END");
+                        if (bytesWrite <= 0)
                         {
-                            // All three methods end the image command bytes with CR LF before
-                            // writing.
-                            byte[] printData = MPosByteArrayHelper.concat (imageCmds, Encoding.ASCII.GetBytes("\r\n"));
-
-                            // A returned count of zero or less is reported as ERR_FAILURE; any
-                            // positive count counts as SUCCESS.
-                            int bytesWrite = await _MPosConnection.writeAsync (this.DeviceID, printData, true, true, 3 * 1000);
-
-                            MPosDebug.WriteLine(   "PrinterImplementation drawImage : written bytes = " + bytesWrite);
-                            MPosDebug.WriteLine(   "PrinterImplementation drawImage : END");
-                            if (bytesWrite <= 0)
-                            {
-                                result = (int)POSPrinterResult.ERR_FAILURE;
-                            }
-                            else
-                            {
-                                result = (int)POSPrinterResult.SUCCESS;
-                            }
+                            result = (int)POSPrinterResult.ERR_FAILURE;
                         }
                         else
                         {
-                            result = (int)POSPrinterResult.ERR_FAILURE;
+                            result = (int)POSPrinterResult.SUCCESS;
                         }
                     }
                     else
@@ -157,168 +150,155 @@ namespace Plugin.BravoRia
                         result = (int)POSPrinterResult.ERR_FAILURE;
                     }
                 }
-                catch (Exception ex)
+                else
                 {
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : Exception Code = 0x" +  ex.HResult.ToString("X2"));
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : Exception = " + ex.ToString());
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : END");
-
-                    // Only these two HResult values are rethrown to the caller; any other
-                    // exception is logged and swallowed, so the method returns ERR_FAILURE.
-                    if (ex.HResult == unchecked((int)0x80070005))
-                    {
-                        throw ex;
-                    }
-
-                    if (ex.HResult == unchecked((int)0x80070002))
-                    {
-                        throw ex;
-                    }
+                    result = (int)POSPrinterResult.ERR_FAILURE;
                 }
-                finally
-                {
-                    imageSize = null;
-                    imageCmds = null;
-                }
-                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : END");
-                return result;
             }
+            catch (Exception ex)
+            {
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : Exception Code = 0x" +  ex.HResult.ToString("X2"));
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : Exception = " + ex.ToString());
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : END");
 
+                // Only these two HResult values are rethrown to the caller; any other
+                // exception is logged and swallowed, so the method returns ERR_FAILURE.
+                if (ex.HResult == unchecked((int)0x80070005))
+                {
+                    throw ex;
+                }
+
+                if (ex.HResult == unchecked((int)0x80070002))
+                {
+                    throw ex;
+                }
+            }
             finally
             {
-
+                imageSize = null;
+                imageCmds = null;
             }
+            MPosDebug.WriteLine(   "LabelPrinterImplementation drawImage : END");
+            return result;
         }
 
         internal async Task<int> async_DrawImageWithFile (string filePath , int brightness, int startPosX, int startPosY , int width , bool isCompress, bool isDithering)
         {
             int result = (int)POSPrinterResult.ERR_FAILURE; 
-            try 
+            MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : START");
+            MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : filePath = " + filePath + ", brightness = " + brightness + ", startPosX = " + startPosX + ", startPosY = " + startPosY);
+
+            if (!this.IsOpen)
             {
-                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : START");
-                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : filePath = " + filePath + ", brightness = " + brightness + ", startPosX = " + startPosX + ", startPosY = " + startPosY);
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : END");
+                return (int)POSPrinterResult.ERR_NO_OPEN;
+            }
 
-                if (!this.IsOpen)
+            Guid bitmapDecoderGuid;
+            // filePath must be non-null; ToUpper runs outside the inner try, so a null path
+            // throws to the caller.
+            string upperExtension = System.IO.Path.GetExtension(filePath).ToUpper();
+            // The type is chosen by the file's extension, not by a folder name in the path.
+            if (upperExtension.Contains(".JPG"))
+            {
+                bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
+            }
+            else if (upperExtension.Contains(".JPEG"))
+            {
+                bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
+            }
+            else if (upperExtension.Contains(".GIF"))
+            {
+                bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.GifDecoderId;
+            }
+            else if (upperExtension.Contains(".PNG"))
+            {
+                bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.PngDecoderId;
+            }
+            else if (upperExtension.Contains(".BMP"))
+            {
+                bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.BmpDecoderId;
+            }
+            else
+            {
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : MPOS_FAIL_NOT_SUPPORTED_IMAGE_TYPE");
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : END");
+                // This throw sits outside the inner try, so it always reaches the caller. The
+                // type check also runs before the width check, so an unsupported file throws
+                // even when width is 0.
+                throw new Exception ("NOT SUPPORTED IMAGE TYPE");
+            }
+            
+            if (width == 0)
+            {
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : END");
+                return (int)POSPrinterResult.ERR_PARAM;
+            }
+            try
+            {
+                StorageFile storageFile = null;
+                // App package and app data URIs go through GetFileFromApplicationUriAsync; any
+                // other string is treated as a file system path. The scheme test is
+                // case-sensitive, so only lowercase prefixes take the URI route.
+                if( filePath.Contains( "ms-appx:///") || filePath.Contains( "ms-appdata:///") || filePath.Contains( "ms-appx-web:///"))
                 {
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : MPOS_FAIL_NO_OPEN");
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : END");
-                    return (int)POSPrinterResult.ERR_NO_OPEN;;
-                }
-
-                Guid bitmapDecoderGuid;
-                // filePath must be non-null; ToUpper runs outside the inner try, so a null path
-                // throws to the caller.
-                string upperExtension = System.IO.Path.GetExtension(filePath).ToUpper(); ;
-                // The type is chosen by the file's extension, not by a folder name in the path.
-                if (upperExtension.Contains(".JPG"))
-                {
-                    bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
-                }
-                else if (upperExtension.Contains(".JPEG"))
-                {
-                    bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
-                }
-                else if (upperExtension.Contains(".GIF"))
-                {
-                    bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.GifDecoderId;
-                }
-                else if (upperExtension.Contains(".PNG"))
-                {
-                    bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.PngDecoderId;
-                }
-                else if (upperExtension.Contains(".BMP"))
-                {
-                    bitmapDecoderGuid = Windows.Graphics.Imaging.BitmapDecoder.BmpDecoderId;
+                    storageFile = await StorageFile.GetFileFromApplicationUriAsync(new Uri(filePath));
                 }
                 else
                 {
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : MPOS_FAIL_NOT_SUPPORTED_IMAGE_TYPE");
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : END");
-                    // This throw sits outside the inner try, so it always reaches the caller. The
-                    // type check also runs before the width check, so an unsupported file throws
-                    // even when width is 0.
-                    throw new Exception ("NOT SUPPORTED IMAGE TYPE");
+                    storageFile = await StorageFile.GetFileFromPathAsync(filePath);
                 }
-                
-                if (width == 0)
-                {
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : MPOS_FAIL_INVALID_PARAMETER");
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : END");
-                    return (int)POSPrinterResult.ERR_PARAM;
+
+                uint[] imageSize = new uint[2];
+                byte[] pixelData =  await MPosImagePrintCommand.getResizedPixelData (storageFile, bitmapDecoderGuid, width, imageSize);
+                byte[] imageCmds;
+                if (isCompress) {
+                    imageCmds = MPosImagePrintCommand.getLabelRleCmd (pixelData, (UInt32)startPosX, (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering);
+                } else {
+                    imageCmds = MPosImagePrintCommand.getLabelLDCmd (pixelData, (UInt32)startPosX, (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering);
                 }
-                try
+                if (imageCmds != null)
                 {
-                    StorageFile storageFile = null;
-                    // App package and app data URIs go through GetFileFromApplicationUriAsync; any
-                    // other string is treated as a file system path. The scheme test is
-                    // case-sensitive, so only lowercase prefixes take the URI route.
-                    if( filePath.Contains( "ms-appx:///") || filePath.Contains( "ms-appdata:///") || filePath.Contains( "ms-appx-web:///"))
-                    {
-                        storageFile = await StorageFile.GetFileFromApplicationUriAsync(new Uri(filePath));
-                    }
-                    else
-                    {
-                        storageFile = await StorageFile.GetFileFromPathAsync(filePath);
-                    }
+                    byte[] printData = MPosByteArrayHelper.concat (imageCmds, Encoding.ASCII.GetBytes("\r\n"));
 
-                    uint[] imageSize = new uint[2];
-                    byte[] pixelData =  await MPosImagePrintCommand.getResizedPixelData (storageFile, bitmapDecoderGuid, width, imageSize);
-                    byte[] imageCmds;
-                    if (isCompress) {
-                        imageCmds = MPosImagePrintCommand.getLabelRleCmd (pixelData, (UInt32)startPosX, (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering);
-                    } else {
-                        imageCmds = MPosImagePrintCommand.getLabelLDCmd (pixelData, (UInt32)startPosX, (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering);
-                    }
-                    if (imageCmds != null)
-                    {
-                        byte[] printData = MPosByteArrayHelper.concat (imageCmds, Encoding.ASCII.GetBytes("\r\n"));
+                    int bytesWrite = await _MPosConnection.writeAsync (this.DeviceID, printData, true, true, 3 * 1000);
 
-                        int bytesWrite = await _MPosConnection.writeAsync (this.DeviceID, printData, true, true, 3 * 1000);
-
-                        MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : written bytes = " + bytesWrite);
-                        MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : END");
-                        if (bytesWrite <= 0)
-                        {
-                            result = (int)POSPrinterResult.ERR_FAILURE;;
-                        }
-                        else
-                        {
-                            result = (int)POSPrinterResult.SUCCESS;;
-                        }
-                    }
-                    else
+                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : written bytes = " + bytesWrite);
+                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : END");
+                    if (bytesWrite <= 0)
                     {
                         result = (int)POSPrinterResult.ERR_FAILURE;
                     }
-                }
-                catch (Exception ex)
-                {
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : Exception Code = 0x" +  ex.HResult.ToString("X2"));
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : Exception = " + ex.ToString());
-                    MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : END");
-
-                    if (ex.HResult == unchecked((int)0x80070005))
+                    else
                     {
-                        throw ex;
-                    }
-
-                    if (ex.HResult == unchecked((int)0x80070002))
-                    {
-                        throw ex;
+                        result = (int)POSPrinterResult.SUCCESS;
                     }
                 }
-                finally
+                else
                 {
-
+                    result = (int)POSPrinterResult.ERR_FAILURE;
                 }
-                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : END");
-                return result;
             }
-
-            finally
+            catch (Exception ex)
             {
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : Exception Code = 0x" +  ex.HResult.ToString("X2"));
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : Exception = " + ex.ToString());
+                MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : END");
 
+                if (ex.HResult == unchecked((int)0x80070005))
+                {
+                    throw ex;
+                }
+
+                if (ex.HResult == unchecked((int)0x80070002))
+                {
+                    throw ex;
+                }
             }
+            MPosDebug.WriteLine(   "LabelPrinterImplementation drawImageFile : END");
+            return result;
         }
 
 		internal async Task<int> drawImageBase64(string base64String, int brightness, int xPos, int yPos, int width, bool isCompress, bool isDithering) {

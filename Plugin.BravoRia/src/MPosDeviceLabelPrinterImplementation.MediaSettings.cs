@@ -15,8 +15,6 @@ namespace Plugin.BravoRia
         /// </summary>
         public async Task<int> setWidth(int labelWidth)
         {
-            int ret;
-
             MPosDebug.WriteLine("LabelPrinterImplementation setWidth : START");
             MPosDebug.WriteLine("LabelPrinterImplementation setWidth : labelWidth = " + labelWidth.ToString());
 
@@ -24,7 +22,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setWidth : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation setWidth : END");
-                return (int)MPosFunctionResult.FAIL_NO_OPEN;
+                return MPosFunctionResult.FAIL_NO_OPEN;
             }
 
             // Negative widths are clamped to 0 rather than rejected, so the printer receives
@@ -36,31 +34,23 @@ namespace Plugin.BravoRia
 
             szCmd += labelWidth.ToString();
 
-            byte[] cmds = null;
-
-            cmds = Encoding.ASCII.GetBytes(szCmd + "\r\n");
+            byte[] cmds = Encoding.ASCII.GetBytes(szCmd + "\r\n");
 
             // Each setter waits up to 3000 ms. Any positive written count counts as success, even
             // a partial write, and no reply is read from the printer.
-            ret = await this._MPosConnection.writeAsync(DeviceID, cmds, true, true, 3000);
-
-            int writtenBytes = ret;
+            int writtenBytes = await this._MPosConnection.writeAsync(DeviceID, cmds, true, true, 3000);
 
             MPosDebug.WriteLine("PrinterImplementation setWidth : written bytes = " + writtenBytes.ToString());
             MPosDebug.WriteLine("PrinterImplementation setWidth : END");
 
             if (writtenBytes <= 0)
-                return (int)MPosFunctionResult.FAIL_PRINT;
+                return MPosFunctionResult.FAIL_PRINT;
 
-            ret = (int)MPosFunctionResult.SUCCESS;
-
-            return ret;
+            return MPosFunctionResult.SUCCESS;
         }
 
         public async Task<int> setLength(char mediaType, int labelLength, int gapLength, int offsetLength)
         {
-            int ret;
-
             MPosDebug.WriteLine("LabelPrinterImplementation setLength : START");
             MPosDebug.WriteLine("LabelPrinterImplementation setLength : labelLength = " + labelLength.ToString()
                                                 + ", gapLength = " + gapLength.ToString());
@@ -71,7 +61,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setLength : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation setLength : END");
-                return (int)MPosFunctionResult.FAIL_NO_OPEN;
+                return MPosFunctionResult.FAIL_NO_OPEN;
             }
 
             List<int> list = Enum.GetValues(typeof(MPosLabelMediaType)).Cast<int>().ToList();
@@ -83,7 +73,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setLength : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation setLength : END");
-                return (int)MPosFunctionResult.FAIL_INVALID_PARAM;
+                return MPosFunctionResult.FAIL_INVALID_PARAM;
             }
 
             // Negative lengths are clamped to 0 instead of being rejected. Example: setLength with
@@ -106,29 +96,21 @@ namespace Plugin.BravoRia
             szCmd += mediaType.ToString() + ",";
             szCmd += offsetLength.ToString();
 
-            byte[] cmds = null;
+            byte[] cmds = Encoding.ASCII.GetBytes(szCmd + "\r\n");
 
-            cmds = Encoding.ASCII.GetBytes(szCmd + "\r\n");
-
-            ret = await this._MPosConnection.writeAsync(DeviceID, cmds, true, true, 3000);
-
-            int writtenBytes = ret;
+            int writtenBytes = await this._MPosConnection.writeAsync(DeviceID, cmds, true, true, 3000);
 
             MPosDebug.WriteLine("PrinterImplementation setLength : written bytes = " + writtenBytes.ToString());
             MPosDebug.WriteLine("PrinterImplementation setLength : END");
 
             if (writtenBytes <= 0)
-                return (int)MPosFunctionResult.FAIL_PRINT;
+                return MPosFunctionResult.FAIL_PRINT;
 
-            ret = (int)MPosFunctionResult.SUCCESS;
-
-            return ret;
+            return MPosFunctionResult.SUCCESS;
         }
 
         public async Task<int> setMargin(int horizontalMargin, int verticalMargin)
         {
-            int ret;
-
             MPosDebug.WriteLine("LabelPrinterImplementation setMargin : START");
             MPosDebug.WriteLine("LabelPrinterImplementation setMargin : horizontalMargin = " + horizontalMargin.ToString() +
                                                     ", verticalMargin = " + verticalMargin.ToString());
@@ -137,7 +119,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setMargin : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation setMargin : END");
-                return (int)MPosFunctionResult.FAIL_NO_OPEN;
+                return MPosFunctionResult.FAIL_NO_OPEN;
             }
 
             // Negative margins are clamped to 0. Example: margins 10 and -3 send "SM10,0".
@@ -152,29 +134,21 @@ namespace Plugin.BravoRia
             szCmd += horizontalMargin.ToString() + ",";
             szCmd += verticalMargin.ToString();
 
-            byte[] cmds = null;
+            byte[] cmds = Encoding.ASCII.GetBytes(szCmd + "\r\n");
 
-            cmds = Encoding.ASCII.GetBytes(szCmd + "\r\n");
-
-            ret = await this._MPosConnection.writeAsync(DeviceID, cmds, true, true, 3000);
-
-            int writtenBytes = ret;
+            int writtenBytes = await this._MPosConnection.writeAsync(DeviceID, cmds, true, true, 3000);
 
             MPosDebug.WriteLine("PrinterImplementation setMargin : written bytes = " + writtenBytes.ToString());
             MPosDebug.WriteLine("PrinterImplementation setMargin : END");
 
             if (writtenBytes <= 0)
-                return (int)MPosFunctionResult.FAIL_PRINT;
+                return MPosFunctionResult.FAIL_PRINT;
 
-            ret = (int)MPosFunctionResult.SUCCESS;
-
-            return ret;
+            return MPosFunctionResult.SUCCESS;
         }
 
         public async Task<int> setBackFeedOption(bool bEnable, int stepQuantity)
         {
-            int ret;
-
             MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : START");
             MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : bEnable = " + bEnable.ToString());
             MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : stepQuantity = " + stepQuantity.ToString());
@@ -183,12 +157,10 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : END");
-                return (int)MPosFunctionResult.FAIL_NO_OPEN;
+                return MPosFunctionResult.FAIL_NO_OPEN;
             }
 
             string szCmd = "SF";
-
-            byte[] cmds = null;
 
             // When back-feed is disabled, stepQuantity is ignored and only "SF0" is sent. When it
             // is enabled, stepQuantity is sent as given, with no clamping, so a negative value
@@ -203,27 +175,21 @@ namespace Plugin.BravoRia
                 szCmd += "0";
             }
 
-            cmds = Encoding.ASCII.GetBytes(szCmd + "\r\n");
+            byte[] cmds = Encoding.ASCII.GetBytes(szCmd + "\r\n");
 
-            ret = await this._MPosConnection.writeAsync(DeviceID, cmds, true, true, 3000);
-
-            int writtenBytes = ret;
+            int writtenBytes = await this._MPosConnection.writeAsync(DeviceID, cmds, true, true, 3000);
 
             MPosDebug.WriteLine("PrinterImplementation setBackFeedOption : written bytes = " + writtenBytes.ToString());
             MPosDebug.WriteLine("PrinterImplementation setBackFeedOption : END");
 
             if (writtenBytes <= 0)
-                return (int)MPosFunctionResult.FAIL_PRINT;
+                return MPosFunctionResult.FAIL_PRINT;
 
-            ret = (int)MPosFunctionResult.SUCCESS;
-
-            return ret;
+            return MPosFunctionResult.SUCCESS;
         }
 
         public async Task<int> setPrintingType(char printingType)
         {
-            int ret;
-
             MPosDebug.WriteLine("LabelPrinterImplementation setPrintingType : START");
             MPosDebug.WriteLine("LabelPrinterImplementation setPrintingType : printingType = " + printingType.ToString());
 
@@ -231,7 +197,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setPrintingType : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation setPrintingType : END");
-                return (int)MPosFunctionResult.FAIL_NO_OPEN;
+                return MPosFunctionResult.FAIL_NO_OPEN;
             }
             
             List<int> list = Enum.GetValues(typeof(MPosLabelPrintingType)).Cast<int>().ToList();
@@ -243,28 +209,22 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setPrintingType : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation setPrintingType : END");
-                return (int)MPosFunctionResult.FAIL_INVALID_PARAM;
+                return MPosFunctionResult.FAIL_INVALID_PARAM;
             }
 
             string szCmd = "ST" + printingType.ToString();
 
-            byte[] cmds = null;
+            byte[] cmds = Encoding.ASCII.GetBytes(szCmd + "\r\n");
 
-            cmds = Encoding.ASCII.GetBytes(szCmd + "\r\n");
-
-            ret = await this._MPosConnection.writeAsync(DeviceID, cmds, true, true, 3000);
-
-            int writtenBytes = ret;
+            int writtenBytes = await this._MPosConnection.writeAsync(DeviceID, cmds, true, true, 3000);
 
             MPosDebug.WriteLine("PrinterImplementation setPrintingType : written bytes = " + writtenBytes.ToString());
             MPosDebug.WriteLine("PrinterImplementation setPrintingType : END");
 
             if (writtenBytes <= 0)
-                return (int)MPosFunctionResult.FAIL_PRINT;
+                return MPosFunctionResult.FAIL_PRINT;
 
-            ret = (int)MPosFunctionResult.SUCCESS;
-
-            return ret;
+            return MPosFunctionResult.SUCCESS;
         }
 
         public async Task<int> setTransaction(int transactionMode)
@@ -278,7 +238,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : END");
-                return (int)MPosFunctionResult.FAIL_NO_OPEN;
+                return MPosFunctionResult.FAIL_NO_OPEN;
             }
             
             MPosDebug.WriteLine("PrinterImplementation setTransaction : transactionMode = " + transactionMode.ToString());
@@ -289,7 +249,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : END");
-                return (int)MPosFunctionResult.FAIL_INVALID_PARAM;
+                return MPosFunctionResult.FAIL_INVALID_PARAM;
             }
             
             // Convert.ToBoolean maps zero to false and any nonzero mode to true, so every non-zero
@@ -314,7 +274,7 @@ namespace Plugin.BravoRia
             if (this._MPosConnection._TransactionModeInOut == true)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : END");
-                return (int)MPosFunctionResult.SUCCESS;
+                return MPosFunctionResult.SUCCESS;
             }
 
             // Buffered data is cleared only when leaving transaction mode; entering returns before
@@ -334,7 +294,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : END");
-                return (int)MPosFunctionResult.FAIL_NO_OPEN;
+                return MPosFunctionResult.FAIL_NO_OPEN;
             }
 
             // A cached version is returned without talking to the printer. Nothing in this class
@@ -347,7 +307,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : _FirmwareVersion = " + this._FirmwareVersion);
                 MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : END");
 
-                return (int)MPosFunctionResult.SUCCESS;
+                return MPosFunctionResult.SUCCESS;
             }
 
             // The reply is read up to CR LF with a 1500 ms limit. If none comes, the cache stays
@@ -364,11 +324,11 @@ namespace Plugin.BravoRia
 
             // An empty reply also counts as failure, and the delegate is not invoked on failure.
             if (String.IsNullOrEmpty(this._FirmwareVersion))
-                return (int)MPosFunctionResult.FAIL_PRINT;
+                return MPosFunctionResult.FAIL_PRINT;
 
             versionDelegate?.Invoke(this._FirmwareVersion);
 
-            return (int)MPosFunctionResult.SUCCESS;
+            return MPosFunctionResult.SUCCESS;
         }
     }
 }

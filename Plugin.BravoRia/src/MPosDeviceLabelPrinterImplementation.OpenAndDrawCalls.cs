@@ -122,7 +122,7 @@ namespace Plugin.BravoRia
         /// Returns 1 without touching the connection when the device is already open. Otherwise it
         /// opens with the stored DeviceID, so an unset ID there is resolved by the overload above.
         /// </summary>
-        public new async Task<int> openService(uint timeout)
+        public async Task<int> openService(uint timeout)
         {
             if (this.IsOpen)
             {

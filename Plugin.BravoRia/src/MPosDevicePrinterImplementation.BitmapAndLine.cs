@@ -106,7 +106,7 @@ namespace Plugin.BravoRia
                 using (DataWriter writer = new DataWriter(ms))
                 {
                     writer.WriteBytes(Convert.FromBase64String(base64String));
-                    uint num = await writer.StoreAsync();
+                    await writer.StoreAsync();
 
                     ms.Seek(0);
 

@@ -114,7 +114,7 @@ namespace Plugin.BravoRia
                 status |= 1u;
             }
 
-            if ((statusBufferArray[1] & (byte)0x20) != 0)
+            if ((statusBufferArray[1] & 0x20) != 0)
             {
                 status |= 128u;
             }
@@ -234,8 +234,8 @@ namespace Plugin.BravoRia
             }
 
             byte[] pData = new byte[10];
-            pData[0] = (byte)0x1b;  //ESC
-            pData[1] = (byte)0x57;  //W
+            pData[0] = 0x1b;  //ESC
+            pData[1] = 0x57;  //W
             // Each value is split into low and high bytes. Example: width = 512 gives 0 and 2.
             // Values above 65535 wrap through the byte casts.
             pData[2] = (byte)(x % 256);
@@ -270,7 +270,7 @@ namespace Plugin.BravoRia
                 throw new Exception("NOT IN PAGE MODE");
             }
 
-            byte[] pData = { (byte)0x1b, (byte)0x54, (byte)0x00 };	//ESC T 0
+            byte[] pData = { 0x1b, 0x54, 0x00 };	//ESC T 0
             switch ((MPosPageModeDirection)direction)
             {
                 case MPosPageModeDirection.MPOS_DIRECTION_LEFT_TO_RIGHT:
@@ -309,8 +309,8 @@ namespace Plugin.BravoRia
                 throw new Exception("NOT IN PAGE MODE");
             }
             // Both positions are sent as low byte then high byte, one command after the other.
-            byte[] pData = { (byte)0x1b, (byte)0x24, (byte)0x00, (byte)0x00,//ESC $ nL nH
-                (byte)0x1d, (byte)0x24, (byte)0x00, (byte)0x00 };//GS $ nL nH
+            byte[] pData = { 0x1b, 0x24, 0x00, 0x00,//ESC $ nL nH
+                0x1d, 0x24, 0x00, 0x00 };//GS $ nL nH
             // Example: x = 300 gives nL = 44, nH = 1. The byte casts truncate, so values above
             // 65535 (or above 32767 for y) wrap.
             pData[2] = (byte)(x % 256);

@@ -8,8 +8,6 @@ using Windows.UI.Xaml.Media.Imaging;
 
 using Plugin.BravoRia.Abstractions;
 using static Plugin.BravoRia.Abstractions.MPosConstants;
-using static Plugin.BravoRia.Abstractions.MPosExtention;
-using static Plugin.BravoRia.Abstractions.MPosFlags;
 using static Plugin.BravoRia.MPosImagePrintCommand;
 
 namespace Plugin.BravoRia
@@ -141,7 +139,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation closeService : START", _DebugId);
             if (CommandMode == default(MPosCommandMode))
             {
-                MPosConnectionBuilderImplementation.RemoveDevice((int)DeviceID);
+                MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
 
             // Closing Processing

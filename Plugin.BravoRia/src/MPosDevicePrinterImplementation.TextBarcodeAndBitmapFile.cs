@@ -399,14 +399,11 @@ namespace Plugin.BravoRia
                 // while it is still open.
                 using(randomAccessStream = await image.OpenAsync(FileAccessMode.Read))
                 {
-                    byte[] resultData;
-
                     // The decoder is chosen from the file name, not from the file content. A file
                     // whose name does not match its format fails here and ends in the catch block.
                     BitmapDecoder decoder = await BitmapDecoder.CreateAsync(decoderId, randomAccessStream);
 
-                    resultData = await getPrintImageData(decoder, width, isCompress, brightness, alignment, isDithering);
-                    printData = resultData;
+                    printData = await getPrintImageData(decoder, width, isCompress, brightness, alignment, isDithering);
 
                     if (printData != null)
                     {

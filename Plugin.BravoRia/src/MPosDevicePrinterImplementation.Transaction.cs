@@ -86,7 +86,7 @@ namespace Plugin.BravoRia
             if (_MPosConnection._TransactionModeInOut == true)
             {
                 MPosDebug.WriteLine("PrinterImplementation setTransaction : END", this._DebugId);
-                return (int)MPosResult.MPOS_SUCCESS;
+                return MPosResult.MPOS_SUCCESS;
             }
 
             // The connection's result is returned unchanged.

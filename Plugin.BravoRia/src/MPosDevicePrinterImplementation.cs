@@ -76,12 +76,12 @@ namespace Plugin.BravoRia
                 InterfaceType = (MPosInterfaceType)interfaceType;
                 _ConnectionString = address;
                 MPosDebug.WriteLine("PrinterImplementation selectInterface : END", _DebugId);
-                return (int)MPosResult.MPOS_SUCCESS;
+                return MPosResult.MPOS_SUCCESS;
             }
 
             MPosDebug.WriteLine("PrinterImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
             MPosDebug.WriteLine("PrinterImplementation selectInterface : END", _DebugId);
-            return (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+            return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
         }
         
         /// <summary>
@@ -96,12 +96,12 @@ namespace Plugin.BravoRia
             {
                 CommandMode = (MPosCommandMode)commandMode;
                 MPosDebug.WriteLine("PrinterImplementation selectCommandMode : END", _DebugId);
-                return (int)MPosResult.MPOS_SUCCESS;
+                return MPosResult.MPOS_SUCCESS;
             }
 
             MPosDebug.WriteLine("PrinterImplementation selectCommandMode : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
             MPosDebug.WriteLine("PrinterImplementation selectCommandMode : END", _DebugId);
-            return (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+            return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
         }
 
         public bool isOpen()
@@ -436,13 +436,13 @@ namespace Plugin.BravoRia
             switch (attribute.Alignment)
             {
                 case MPosAlignment.LEFT:
-                    fontAttributeCmd[2] = (byte)0x00;
+                    fontAttributeCmd[2] = 0x00;
                     break;
                 case MPosAlignment.CENTER:
-                    fontAttributeCmd[2] = (byte)0x01;
+                    fontAttributeCmd[2] = 0x01;
                     break;
                 case MPosAlignment.RIGHT:
-                    fontAttributeCmd[2] = (byte)0x02;
+                    fontAttributeCmd[2] = 0x02;
                     break;
                 default:
                     fontAttributeCmd[0] = 0x00;
@@ -453,40 +453,40 @@ namespace Plugin.BravoRia
             switch (attribute.FontType)
             {
                 case MPosFontType.TYPE_A:
-                    fontAttributeCmd[5] = (byte)0x00;
+                    fontAttributeCmd[5] = 0x00;
                     break;
                 case MPosFontType.TYPE_B:
-                    fontAttributeCmd[5] = (byte)0x01;
+                    fontAttributeCmd[5] = 0x01;
                     break;
                 case MPosFontType.TYPE_C:
-                    fontAttributeCmd[5] = (byte)0x02;
+                    fontAttributeCmd[5] = 0x02;
                     break;
             }
 
 
             if (attribute.Bold)
             {
-                fontAttributeCmd[8] = (byte)0x01;
+                fontAttributeCmd[8] = 0x01;
             }
 
             switch (attribute.Underline)
             {
                 case MPosFontUnderline.NORMAL:
-                    fontAttributeCmd[11] = (byte)0x01;
+                    fontAttributeCmd[11] = 0x01;
                     break;
                 case MPosFontUnderline.THICK:
-                    fontAttributeCmd[11] = (byte)0x02;
+                    fontAttributeCmd[11] = 0x02;
                     break;
             }
 
             if (attribute.Reverse)
             {
-                fontAttributeCmd[14] = (byte)0x01;
+                fontAttributeCmd[14] = 0x01;
             }
 
             // Width and Height are OR'ed into one size byte, so their values must use separate
             // bits; overlapping bits would merge into a different size.
-            fontAttributeCmd[17] = (byte)(Convert.ToInt32(attribute.Width) | Convert.ToInt32(attribute.Height));
+            fontAttributeCmd[17] = (byte)(attribute.Width | attribute.Height);
 
             return fontAttributeCmd;
         }
@@ -518,115 +518,115 @@ namespace Plugin.BravoRia
             switch (characterset)
             {
                 case ((int)MPosCodePage.MPOSCODEPAGE_437):
-                    ret[2] = (byte)0;
+                    ret[2] = 0;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_932):
-                    ret[2] = (byte)1;
+                    ret[2] = 1;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_850):
-                    ret[2] = (byte)2;
+                    ret[2] = 2;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_860):
-                    ret[2] = (byte)3;
+                    ret[2] = 3;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_863):
-                    ret[2] = (byte)4;
+                    ret[2] = 4;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_865):
-                    ret[2] = (byte)5;
+                    ret[2] = 5;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_1252):
-                    ret[2] = (byte)16;
+                    ret[2] = 16;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_866):
-                    ret[2] = (byte)17;
+                    ret[2] = 17;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_852):
-                    ret[2] = (byte)18;
+                    ret[2] = 18;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_858):
-                    ret[2] = (byte)19;
+                    ret[2] = 19;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_862):
-                    ret[2] = (byte)21;
+                    ret[2] = 21;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_864):
-                    ret[2] = (byte)22;
+                    ret[2] = 22;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_874):
-                    ret[2] = (byte)23;
+                    ret[2] = 23;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_1253):
-                    ret[2] = (byte)24;
+                    ret[2] = 24;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_1254):
-                    ret[2] = (byte)25;
+                    ret[2] = 25;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_1257):
-                    ret[2] = (byte)26;
+                    ret[2] = 26;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_WCP1252):
-                    ret[2] = (byte)27;
+                    ret[2] = 27;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_WCP866):
-                    ret[2] = (byte)27;
+                    ret[2] = 27;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_1251):
-                    ret[2] = (byte)28;
+                    ret[2] = 28;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_737):
-                    ret[2] = (byte)29;
+                    ret[2] = 29;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_775):
-                    ret[2] = (byte)30;
+                    ret[2] = 30;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_WPC775):
-                    ret[2] = (byte)31;
+                    ret[2] = 31;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_1255):
-                    ret[2] = (byte)33;
+                    ret[2] = 33;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_WPC855):
-                    ret[2] = (byte)34;
+                    ret[2] = 34;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_WPC857):
-                    ret[2] = (byte)35;
+                    ret[2] = 35;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_855):
-                    ret[2] = (byte)36;
+                    ret[2] = 36;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_857):
-                    ret[2] = (byte)37;
+                    ret[2] = 37;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_928):
-                    ret[2] = (byte)38;
+                    ret[2] = 38;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_WPC772):
-                    ret[2] = (byte)39;
+                    ret[2] = 39;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_1256):
-                    ret[2] = (byte)40;
+                    ret[2] = 40;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_1258):
-                    ret[2] = (byte)41;
+                    ret[2] = 41;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_WPC773):
-                    ret[2] = (byte)42;
+                    ret[2] = 42;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_1250):
-                    ret[2] = (byte)47;
+                    ret[2] = 47;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_WPC856):
-                    ret[2] = (byte)48;
+                    ret[2] = 48;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_WCP864):
-                    ret[2] = (byte)49;
+                    ret[2] = 49;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_DEVANAGARI):
-                    ret[2] = (byte)50;
+                    ret[2] = 50;
                     break;
                 case ((int)MPosCodePage.MPOSCODEPAGE_VIETNAMESE):
-                    ret[2] = (byte)51;
+                    ret[2] = 51;
                     break;
                 default:
                     // Any other accepted value is written as (byte)characterset, keeping only its
@@ -641,7 +641,7 @@ namespace Plugin.BravoRia
             switch (characterset)
             {
                 case ((int)MPosEastAsiaCodePage.MPOSCODEPAGE_SHIFT_JIS):
-                    ret[2] = (byte)1;
+                    ret[2] = 1;
                     break;
                 case ((int)MPosEastAsiaCodePage.MPOSCODEPAGE_GB18030):
                 case ((int)MPosEastAsiaCodePage.MPOSCODEPAGE_KSC):

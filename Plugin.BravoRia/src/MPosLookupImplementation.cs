@@ -75,8 +75,7 @@ namespace Plugin.BravoRia
         public async Task<int> requestPairing(Object obj, string printerName, string pinCode, int timeout = 5)
         {
             // This always returns 1000 without using any of its arguments.
-            int IResult = 1000;
-            return IResult;
+            return MPosResult.MPOS_FAIL;
         }
 
         /// <summary>
@@ -191,12 +190,9 @@ namespace Plugin.BravoRia
         /// <returns>Number of discovered printers</returns>
         private async Task<int> refreshBluetoothDevicesList(int timeout = 3)
         {
-            int iResult;
-
             MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList : START");
 
-            ObservableCollection<MPosRfcommDevice> resultCollection = null;
-            resultCollection = await MposRfcommDeviceWatcher.getRfcommDeviceCollection();
+            ObservableCollection<MPosRfcommDevice> resultCollection = await MposRfcommDeviceWatcher.getRfcommDeviceCollection();
 
             // A null watcher result returns 0 before the list is cleared, so in that case the
             // previous Bluetooth results stay visible.
@@ -271,9 +267,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList : Count = " + _pairedDeviceCollection.Count);
             MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList : END");
 
-            iResult = _pairedDeviceCollection.Count;
-
-            return iResult;
+            return _pairedDeviceCollection.Count;
         }
 
         private async Task<int> refreshWifiDevicesList(int timeout = 2)

@@ -37,13 +37,4 @@ namespace Plugin.BravoRia.Abstractions
     {
         public const int BRIGHTNESS = 50;
     }
-
-    // Named by the POS printer's usings; nothing in them is used yet.
-    public static class MPosExtention
-    {
-    }
-
-    public static class MPosFlags
-    {
-    }
 }
