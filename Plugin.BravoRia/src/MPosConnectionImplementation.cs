@@ -479,7 +479,7 @@ namespace Plugin.BravoRia
 
         async Task<int> connectSocketAsync(string hostName, string serviceName, uint timeout)
         {
-            int result = 1000;
+            int result = MPosResult.MPOS_FAIL;
 
             MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : START");
 
@@ -497,7 +497,7 @@ namespace Plugin.BravoRia
 
                         // 5001 means no Bluetooth permission, and 1000 means the connect failed.
                         // openAsync treats anything other than 0 as failure.
-                        return 5001;
+                        return MPosErrorCode.MPOS_ERR_UNAUTHORIZED_ACCESS;
                     }
                 }
             }
@@ -550,11 +550,11 @@ namespace Plugin.BravoRia
 
                 fireConnectedEvent();
 
-                result = 0;
+                result = MPosResult.MPOS_SUCCESS;
             }
             catch (Exception ex)
             {
-                result = 1000;
+                result = MPosResult.MPOS_FAIL;
 
                 MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : ex = " + ex.Message + ", ex.HResult = " + ex.HResult, _DebugId);
                 if (null != _Streamsocket)
@@ -1278,7 +1278,7 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("MPosConnectionImplementation clearBufferStored : START", _DebugId);
 
-            int ret = 0;
+            int ret = MPosResult.MPOS_SUCCESS;
 
             if (null != _DataStored)
             {
@@ -1287,7 +1287,7 @@ namespace Plugin.BravoRia
 
                 if (result != _DataStored.Length)
                 {
-                    ret = 1000;
+                    ret = MPosResult.MPOS_FAIL;
                 }
                 
                 MPosDebug.WriteLine("MPosConnectionImplementation clearBufferStored : _DataStored = " + _DataStored.Length + ", writtenBytes = " + result, _DebugId);

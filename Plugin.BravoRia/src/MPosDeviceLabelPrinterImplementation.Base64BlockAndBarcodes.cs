@@ -17,7 +17,7 @@ namespace Plugin.BravoRia
         {
             // 1000 is the result for every path that does not reach a full write, including a
             // decode failure caught below.
-            int ret = 1000;
+            int ret = MPosResult.MPOS_FAIL;
             MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : brightness = " + brightness + ", xPos = " + xPos + ", yPos = " + yPos + ", width = " + width);
             MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : isCompress = " + isCompress.ToString() + ", base64String.Length = " + base64String.Length + ", isDithering = " + isDithering.ToString());
@@ -237,7 +237,7 @@ namespace Plugin.BravoRia
             // is still reported as success.
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL_WRITE;
             }
 
             return MPosResult.MPOS_SUCCESS;
@@ -310,9 +310,7 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                // A failed MaxiCode write returns 1000, while the PDF417 and QR paths return
-                // MPOS_FAIL_WRITE for the same condition.
-                return 1000;
+                return MPosResult.MPOS_FAIL_WRITE;
             }
 
             return MPosResult.MPOS_SUCCESS;

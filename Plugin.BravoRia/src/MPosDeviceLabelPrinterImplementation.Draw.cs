@@ -26,7 +26,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : END");
-                return (1004);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // Negative positions and quiet zones become 0, bar sizes below 1 become 1.
@@ -61,7 +61,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : END");
-                return (1004);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // The starting mode is kept within 0..7.
@@ -96,7 +96,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : END");
-                return (1004);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0) xPos = 0;
@@ -131,7 +131,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : END");
-                return (1004);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0) xPos = 0;
@@ -162,7 +162,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : END");
-                return (1004);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0) xPos = 0;
@@ -198,7 +198,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : END");
-                return (1004);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0) xPos = 0;
@@ -229,7 +229,7 @@ namespace Plugin.BravoRia
         /// </summary>
         private async Task<int> async_DrawTextDeviceFont(string data, int xPos, int yPos, char fontSelection, int fontWidth, int fontHeight, int rightSpace, int rotation, bool reverse, bool bold, bool rightToLeft, int alignment)
         {
-            int returnStatus = 0;
+            int returnStatus = MPosResult.MPOS_SUCCESS;
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
@@ -240,7 +240,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // fontSelection is a char and is matched by its character code, as in drawTextVectorFont.
@@ -252,7 +252,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0) xPos = 0;
@@ -289,7 +289,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("PrinterImplementation drawTextDeviceFont : written bytes = " + bytesWritten);
                 if (bytesWritten <= 0)
                 {
-                    returnStatus = 1000;
+                    returnStatus = MPosResult.MPOS_FAIL_WRITE;
                 }
             }
 

@@ -119,9 +119,9 @@ namespace Plugin.BravoRia
                         // A brightness of zero or less falls back to 50, so -5 and 0 both
                         // become 50 and 70 stays 70. Positions are cast unchecked, so a
                         // negative startPosX such as -1 wraps to 4294967295.
-                        imageCmds = MPosImagePrintCommand.getLabelRleCmd(pixelData, (UInt32)startPosX , (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering) ;
+                        imageCmds = MPosImagePrintCommand.getLabelRleCmd(pixelData, (UInt32)startPosX , (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : MPosDefaultDefine.BRIGHTNESS), isDithering) ;
                     } else {
-                        imageCmds = MPosImagePrintCommand.getLabelLDCmd(pixelData, (UInt32)startPosX , (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering) ;
+                        imageCmds = MPosImagePrintCommand.getLabelLDCmd(pixelData, (UInt32)startPosX , (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : MPosDefaultDefine.BRIGHTNESS), isDithering) ;
                     }
 
                     if (imageCmds != null)
@@ -255,9 +255,9 @@ namespace Plugin.BravoRia
                 byte[] pixelData =  await MPosImagePrintCommand.getResizedPixelData (storageFile, bitmapDecoderGuid, width, imageSize);
                 byte[] imageCmds;
                 if (isCompress) {
-                    imageCmds = MPosImagePrintCommand.getLabelRleCmd (pixelData, (UInt32)startPosX, (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering);
+                    imageCmds = MPosImagePrintCommand.getLabelRleCmd (pixelData, (UInt32)startPosX, (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : MPosDefaultDefine.BRIGHTNESS), isDithering);
                 } else {
-                    imageCmds = MPosImagePrintCommand.getLabelLDCmd (pixelData, (UInt32)startPosX, (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : 50), isDithering);
+                    imageCmds = MPosImagePrintCommand.getLabelLDCmd (pixelData, (UInt32)startPosX, (UInt32)startPosY, imageSize[0], imageSize[1], (uint)(brightness > 0 ? brightness : MPosDefaultDefine.BRIGHTNESS), isDithering);
                 }
                 if (imageCmds != null)
                 {
@@ -348,9 +348,9 @@ namespace Plugin.BravoRia
 			var imageSizeInfo = new[] { (uint)bm.PixelWidth, (uint)bm.PixelHeight };
             byte[] imageCmds;
             if (isCompress) {
-                imageCmds = MPosImagePrintCommand.getLabelRleCmd(pixel_data, (UInt32)xPos, (UInt32)yPos, imageSizeInfo[0], imageSizeInfo[1], (uint)(brightness > 0 ? brightness : 50), isDithering);
+                imageCmds = MPosImagePrintCommand.getLabelRleCmd(pixel_data, (UInt32)xPos, (UInt32)yPos, imageSizeInfo[0], imageSizeInfo[1], (uint)(brightness > 0 ? brightness : MPosDefaultDefine.BRIGHTNESS), isDithering);
             } else {
-                imageCmds = MPosImagePrintCommand.getLabelLDCmd(pixel_data, (UInt32)xPos, (UInt32)yPos, imageSizeInfo[0], imageSizeInfo[1], (uint)(brightness > 0 ? brightness : 50), isDithering);
+                imageCmds = MPosImagePrintCommand.getLabelLDCmd(pixel_data, (UInt32)xPos, (UInt32)yPos, imageSizeInfo[0], imageSizeInfo[1], (uint)(brightness > 0 ? brightness : MPosDefaultDefine.BRIGHTNESS), isDithering);
             }
 			if (imageCmds != null) {
 				byte[] printData = MPosByteArrayHelper.concat(imageCmds, Encoding.ASCII.GetBytes("\r\n"));

@@ -15,7 +15,7 @@ namespace Plugin.BravoRia
         /// </summary>
         async Task<int> drawBarcodeDataMatrix(int rotation, string data, int xPos, int yPos, int size, bool reverse)
         {
-            int ret = 0;
+            int ret = MPosResult.MPOS_SUCCESS;
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeDataMatrix : START");
 
@@ -31,7 +31,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeDataMatrix : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeDataMatrix : END");
 
-                return (1002);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // Rotation is rejected rather than clamped, because there is no nearest legal value to
@@ -41,7 +41,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeDataMatrix : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeDataMatrix : END");
 
-                return (1004);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // Negative coordinates become 0 so the command never carries a minus sign.
@@ -100,7 +100,7 @@ namespace Plugin.BravoRia
             // shorter than the command, returns 0.
             if (writtenBytes <= 0)
             {
-                ret = 1000;
+                ret = MPosResult.MPOS_FAIL_WRITE;
             }
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeDataMatrix : END");
@@ -113,7 +113,7 @@ namespace Plugin.BravoRia
         /// </summary>
         async Task<int> drawBarcodeAztec(int rotation, string data, int xPos, int yPos, int size, bool extendedChannel, int errorCorrectionLevel, bool menuSymbol, int numberOfSymbols, string optionalID)
         {
-            int ret = 0;
+            int ret = MPosResult.MPOS_SUCCESS;
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeAztec : START");
 
@@ -127,7 +127,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeAztec : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeAztec : END");
 
-                return (1002);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation) == false)
@@ -135,7 +135,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeAztec : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeAztec : END");
 
-                return (1004);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -221,7 +221,7 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                ret = 1000;
+                ret = MPosResult.MPOS_FAIL_WRITE;
             }
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeAztec : END");
@@ -235,7 +235,7 @@ namespace Plugin.BravoRia
         /// </summary>
         async Task<int> drawBarcodeCodaBlock(char mode, string data, int xPos, int yPos, int widthNarrow, int widthWide, int height, bool securityLevel, int numberOfCharactersPerRow, int numberOfRowToEncode)
         {
-            int ret = 0;
+            int ret = MPosResult.MPOS_SUCCESS;
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodaBlock : START");
 
@@ -248,7 +248,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodaBlock : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodaBlock : END");
 
-                return (1002);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             bool[] checkParam = new bool[] { true, true };
@@ -263,7 +263,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodaBlock : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodaBlock : END");
 
-                return (1004);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -362,7 +362,7 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                ret = 1000;
+                ret = MPosResult.MPOS_FAIL_WRITE;
             }
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeCodaBlock : END");
@@ -375,7 +375,7 @@ namespace Plugin.BravoRia
         /// </summary>
         async Task<int> drawBarcodeMicroPDF(int rotation, string data, int xPos, int yPos, int moduleWidth, int moduleHeight, int mode)
         {
-            int ret = 0;
+            int ret = MPosResult.MPOS_SUCCESS;
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : START");
 
@@ -388,7 +388,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : END");
 
-                return (1002);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation) == false)
@@ -396,7 +396,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : END");
 
-                return (1004);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -463,7 +463,7 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                ret = 1000;
+                ret = MPosResult.MPOS_FAIL_WRITE;
             }
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeMicroPDF : END");
@@ -477,7 +477,7 @@ namespace Plugin.BravoRia
         /// </summary>
         async Task<int> drawBarcodeIMB(int rotation, string data, int xPos, int yPos, bool hri)
         {
-            int ret = 0;
+            int ret = MPosResult.MPOS_SUCCESS;
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeIMB : START");
 
@@ -489,7 +489,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeIMB : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeIMB : END");
 
-                return (1002);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation) == false)
@@ -497,7 +497,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeIMB : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeIMB : END");
 
-                return (1004);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -538,7 +538,7 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                ret = 1000;
+                ret = MPosResult.MPOS_FAIL_WRITE;
             }
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeIMB : END");

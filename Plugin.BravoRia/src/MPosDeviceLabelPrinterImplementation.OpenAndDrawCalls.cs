@@ -12,7 +12,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("LabelPrinterImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("LabelPrinterImplementation openService : CommandMode = " + CommandMode.ToString());
 
-            int errorCode = 0;
+            int errorCode = MPosResult.MPOS_SUCCESS;
             _MPosConnection = MPosConnectionBuilderImplementation.Build(InterfaceType, _ConnectionString, (int)CommandMode);
             // The builder returned no connection, so nothing was attached and nothing needs
             // closing. Return the failure code at once.
@@ -20,7 +20,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : MPosConnectionBuilder.Current.Build failed.");
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : END");
-                return 1006;
+                return MPosResult.MPOS_FAIL_UNABLE_TO_OPEN;
             }
 
             try
@@ -67,7 +67,7 @@ namespace Plugin.BravoRia
                         _ModelName = "";
                         // The model is checked only when getModelName returns 0. With any other
                         // result IsOpen keeps the value set above.
-                        if (0 == await this.getModelName(null))
+                        if (MPosResult.MPOS_SUCCESS == await this.getModelName(null))
                         {
                             MPosDebug.WriteLine("LabelPrinterImplementation openService : _ModelName = " + _ModelName);
                             // A match on any of these substrings anywhere in the model name counts
@@ -99,16 +99,16 @@ namespace Plugin.BravoRia
             {
                 await _MPosConnection.closeAsync(3);
                 _MPosConnection = null;
-                errorCode = 1006;
+                errorCode = MPosResult.MPOS_FAIL_UNABLE_TO_OPEN;
             }
             else
             {
-                errorCode = 0;
+                errorCode = MPosResult.MPOS_SUCCESS;
             }
 
             // Only a successful open in always-online mode registers the DeviceID with the
             // connection builder. A failed open registers nothing.
-            if (CommandMode == MPosCommandMode.ALWAYS_ONLINE && errorCode == 0)
+            if (CommandMode == MPosCommandMode.ALWAYS_ONLINE && errorCode == MPosResult.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -128,7 +128,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : END");
-                return 1;
+                return MPosResult.MPOS_ALREADY_OPEN;
             }
             return await openService((uint)DeviceID, timeout);
         }

@@ -12,7 +12,7 @@ namespace Plugin.BravoRia
 
         async Task<int> drawTextVectorFont(char fontSelection, int rotation, int alignment, string data, int xPos, int yPos, int fontWidth, int fontHeight, int rightSpace, bool reverse, bool bold, bool italic, bool rightToLeft)
         {
-            int returnStatus = 0;
+            int returnStatus = MPosResult.MPOS_SUCCESS;
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
@@ -26,7 +26,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : test-0");
@@ -46,7 +46,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // Negative coordinates are clamped to 0 rather than rejected, and the command is still
@@ -177,7 +177,7 @@ namespace Plugin.BravoRia
                 // 1000.
                 if (bytesWritten <= 0)
                 {
-                    returnStatus = 1000;
+                    returnStatus = MPosResult.MPOS_FAIL_WRITE;
                 }
             }
 

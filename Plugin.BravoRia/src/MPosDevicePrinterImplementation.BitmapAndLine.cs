@@ -117,7 +117,7 @@ namespace Plugin.BravoRia
                     MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : PixelHeight = " + sourceSoftwareBitmap.PixelHeight + ", PixelWidth = " + sourceSoftwareBitmap.PixelWidth);
 
                     uint resizeWidth = 0, resizeHeight = 0;
-                    if (width == -2 || width < 0)
+                    if (width == MPosExportWidthDefine.MPOS_BITMAP_ORIGINAL_SIZE || width < 0)
                     {
                         resizeWidth = dec.PixelWidth;
                         resizeHeight = dec.PixelHeight;

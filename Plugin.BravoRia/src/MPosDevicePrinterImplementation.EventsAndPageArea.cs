@@ -203,14 +203,14 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation setTextEncoding : MPOS_FAIL_NO_OPEN", this._DebugId);
                 MPosDebug.WriteLine("PrinterImplementation setTextEncoding : END", this._DebugId);
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // Only the stored value changes here; nothing is sent to the printer.
             this._TextEncoding = textEncoding;
             MPosDebug.WriteLine("PrinterImplementation setTextEncoding : TextEncoding = " + this._TextEncoding, this._DebugId);
             MPosDebug.WriteLine("PrinterImplementation setTextEncoding : END", this._DebugId);
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
 
         // Specifies Print Area in Page Mode.
@@ -221,7 +221,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation setPagemodePrintArea : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation setPagemodePrintArea : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // Not being open is reported by return code, but not being in page mode throws, so
@@ -249,7 +249,7 @@ namespace Plugin.BravoRia
 
             _MPosConnection.setBufferStored(pData, true);
             MPosDebug.WriteLine("PrinterImplementation setPagemodePrintArea : END");
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
 
         // Specifies Print Direction in Page Mode.
@@ -260,7 +260,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation setPagemodeDirection : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation setPagemodeDirection : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (!_MPosConnection._PageModeInOut)
@@ -285,10 +285,10 @@ namespace Plugin.BravoRia
                 default:
                     MPosDebug.WriteLine("PrinterImplementation setPagemodeDirection : END");
                     // Any other value returns 1004 and sends nothing.
-                    return 1004;
+                    return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
             MPosDebug.WriteLine("PrinterImplementation setPagemodeDirection : END");
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
 
         // Specifies absolute position in Page Mode.
@@ -299,7 +299,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation setPagemodePosition : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation setPagemodePosition : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (!_MPosConnection._PageModeInOut)
@@ -322,7 +322,7 @@ namespace Plugin.BravoRia
 
             _MPosConnection.setBufferStored(pData, true);
             MPosDebug.WriteLine("PrinterImplementation setPagemodePosition : END");
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
 
         // Call DataEvent

@@ -107,8 +107,7 @@ namespace Plugin.BravoRia
             else
             {
                 // Automatic status back, without which statusUpdateEvent never fires.
-                byte[] asbData = new byte[] { 29, 97, 15 };
-                await _MPosConnection.writeAsync(DeviceID, asbData, false, true, 3000);
+                await _MPosConnection.writeAsync(DeviceID, new byte[] { GS, (byte)'a', 15 }, false, true, _WriteTimeoutMilliseconds);
                 _AsbEnable = true;
                 rCode = MPosResult.MPOS_SUCCESS;
             }
@@ -294,7 +293,7 @@ namespace Plugin.BravoRia
                 uint renderedWidth = 0;
                 uint renderedHeight = 0;
 
-                if (width == -2)
+                if (width == MPosExportWidthDefine.MPOS_BITMAP_ORIGINAL_SIZE)
                 {
                     renderedWidth = decoder.PixelWidth;
                     renderedHeight = decoder.PixelHeight;

@@ -20,7 +20,6 @@ namespace Plugin.BravoRia
         // Printer related ////////////////////////////////////
         public async Task<int> printText(string data, MPosFontAttribute attribute)
         {
-            int result = 0;
             int written = 0;
 
             MPosDebug.WriteLine("PrinterImplementation printText : START", _DebugId);
@@ -32,7 +31,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("PrinterImplementation printText : MPOS_FAIL_NO_OPEN", _DebugId);
                 MPosDebug.WriteLine("PrinterImplementation printText : END", _DebugId);
 
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // Print Text
@@ -166,10 +165,10 @@ namespace Plugin.BravoRia
 
             if (written <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL;
             }
 
-            return result;
+            return MPosResult.MPOS_SUCCESS;
         }
 
         /// <summary>
@@ -178,7 +177,6 @@ namespace Plugin.BravoRia
         /// <param name="data">printBinaryData</param>
         public async Task<int> printText(byte[] data, MPosFontAttribute attribute)
         {
-            int result = 0;
             int written = 0;
 
             MPosDebug.WriteLine("PrinterImplementation printText : START", _DebugId);
@@ -189,7 +187,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("PrinterImplementation printText : MPOS_FAIL_NO_OPEN", _DebugId);
                 MPosDebug.WriteLine("PrinterImplementation printText : END");
 
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // Print Text
@@ -213,10 +211,10 @@ namespace Plugin.BravoRia
             // check result.
             if (written <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL;
             }
 
-            return result;
+            return MPosResult.MPOS_SUCCESS;
         }
 
         /// <summary>
@@ -225,7 +223,6 @@ namespace Plugin.BravoRia
         public async Task<int> print1DBarcode(string data,int symbology,int width,int height ,int alignment ,
                                                int textPosition)
         {
-            int result = 0;
             int written = 0;
             byte[] printData = null;
 
@@ -237,7 +234,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("PrinterImplementation print1DBarcode : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation print1DBarcode : END");
 
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             MPosDebug.WriteLine("PrinterImplementation print1DBarcode : data = " + data
@@ -264,7 +261,7 @@ namespace Plugin.BravoRia
                 default:
                     // not supported yet.
                     MPosDebug.WriteLine("PrinterImplementation print1DBarcode : END");
-                    return 1004;
+                    return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             written = 0;
@@ -293,10 +290,10 @@ namespace Plugin.BravoRia
             // check result.
             if (written <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL;
             }
 
-            return result;
+            return MPosResult.MPOS_SUCCESS;
         }
         
 
@@ -304,7 +301,7 @@ namespace Plugin.BravoRia
         {
             // 1000 stays the result until the whole job succeeds. Early exits and unmatched
             // exceptions return it as it is.
-            int result = 1000;
+            int result = MPosResult.MPOS_FAIL;
             int written = 0;
 
             byte[] printData = null;
@@ -320,7 +317,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
 
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             MPosDebug.WriteLine("PrinterImplementation printBitmapFile : filePath = " + filePath);
@@ -370,11 +367,11 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
 
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             written = 0;
-            result = 1000;      // Set temp value. Change value when all process success.
+            result = MPosResult.MPOS_FAIL;      // Set temp value. Change value when all process success.
 
             // Print Image
 
@@ -413,12 +410,12 @@ namespace Plugin.BravoRia
 
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : written bytes = " + written.ToString());
 
-                result = 0;
+                result = MPosResult.MPOS_SUCCESS;
                 // Success needs the full image to be written. A partial write, or no image data,
                 // gives 1000.
                 if (printData == null || written != printData.Length)
                 {
-                    result = 1000;
+                    result = MPosResult.MPOS_FAIL;
                 }
 
             }
@@ -433,14 +430,14 @@ namespace Plugin.BravoRia
                 // to 1008. Any other exception keeps 1000.
                 if (ex.HResult == unchecked((int)0x80070005))
                 {
-                    result = 5001;
+                    result = MPosErrorCode.MPOS_ERR_UNAUTHORIZED_ACCESS;
                     MPosDebug.WriteLine("PrinterImplementation printBitmapFile : UnauthorizedAccessException");
                 }
 
                 if (ex.HResult == unchecked((int)0x80070002))
                 {
                     MPosDebug.WriteLine("PrinterImplementation printBitmapFile : FileNotFoundException");
-                    result = 1008;
+                    result = MPosErrorCode.MPOS_ERR_OPEN;
                 }
             }
             // The catch block already logs END, so an exception logs it twice.

@@ -333,7 +333,7 @@ namespace Plugin.BravoRia
             if (!Enum.GetValues(typeof(MPosInterfaceType)).Cast<int>().Any(x => x == interfaceType))
             {
                 MPosDebug.WriteLine("MposLookupImplementation refreshDeivcesList : END");
-                return 1001;
+                return (int)MPosStatus.FailInvalidType;
             }
 
             // A negative timeout is clamped to zero before it is passed on.
