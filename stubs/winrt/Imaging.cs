@@ -245,8 +245,8 @@ namespace Windows.Graphics.Imaging
             int h = source.Height;
             bool transposed = isTransposed(origin);
             SKBitmap target = new SKBitmap(new SKImageInfo(transposed ? h : w, transposed ? w : h, source.ColorType, source.AlphaType));
-            Span<uint> from = System.Runtime.InteropServices.MemoryMarshal.Cast<byte, uint>(source.GetPixelSpan());
-            Span<uint> to = System.Runtime.InteropServices.MemoryMarshal.Cast<byte, uint>(target.GetPixelSpan());
+            Span<uint> from = MemoryMarshal.Cast<byte, uint>(source.GetPixelSpan());
+            Span<uint> to = MemoryMarshal.Cast<byte, uint>(target.GetPixelSpan());
             int targetWidth = target.Width;
             for (int y = 0; y < h; y++)
             {
